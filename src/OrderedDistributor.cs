@@ -1,0 +1,6 @@
+/// <summary>
+/// Holds no members or behaviour of its own.
+/// </summary>
+public class OrderedDistributor : UnityEngine.MonoBehaviour
+{
+}

@@ -1,0 +1,7 @@
+using UnityEngine.Events;
+
+/// <summary>
+/// Serializable so the inspector can show it.
+/// </summary>
+[System.Serializable]
+public class PlayerDeadUnityEvent : UnityEvent<PlayerDead>{}

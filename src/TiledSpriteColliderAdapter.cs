@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members, so attaching it has no effect.
+/// </summary>
+public class TiledSpriteColliderAdapter : MonoBehaviour
+{
+}

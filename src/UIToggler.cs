@@ -1,0 +1,26 @@
+using DV.Utils;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UIToggler : MonoBehaviour
+{
+    public List<Canvas> canvases;
+
+    private void OnEnable()
+    {
+        this.enabled = false;
+    }
+    protected void Start()
+    {
+        // In trailer mode every listed canvas is hidden. Outside trailer mode the canvases are
+        // left as they are.
+        if (BuildGameManager.Instance.TrailerMode)
+        {
+            for (int i = 0; i < canvases.Count; i++)
+            {
+                canvases[i].enabled = false;
+            }
+            
+        }
+    }
+}
