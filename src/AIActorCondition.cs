@@ -8,7 +8,7 @@ public class AIActorCondition : AICondition
 {
     [Header("GroundStep State")]
     public Condition groundStateCondition = Condition.Any;
-    public CharacterActorState groundState = null;
+    public CharacterActorState groundState;
 
     /// <summary>
     /// Checks the actor's current state against the chosen one; obj must be a CharacterActor or the

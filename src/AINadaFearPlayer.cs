@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Events;
+using Lightbug.CharacterControllerPro.Demo;
 
 /// <summary>
 /// Keeps the character away from the player along x: it waits while the gap is above

@@ -4,6 +4,7 @@ using System;
 using UnityEngine.Events;
 using Lightbug.CharacterControllerPro.Implementation;
 using System.Collections;
+using Lightbug.CharacterControllerPro.Demo;
 
 /// <summary>
 /// Enemy state that stops the character, grounds it and starts the cry animation after a delay.

@@ -4,6 +4,7 @@ using UnityEngine.Events;
 using Lightbug.CharacterControllerPro.Implementation;
 using System.Collections;
 using DV.Events;
+using Lightbug.CharacterControllerPro.Demo;
 
 /// <summary>
 /// Enemy attack state that fires the attack event after a delay and returns to movement once

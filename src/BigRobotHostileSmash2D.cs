@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using FMODUnity;
 using DG.Tweening;
+using Lightbug.Utilities;
 
 /// <summary>
 /// Boss attack state entered on the jump action; runs one timed arm smash, then returns to movement
@@ -110,7 +111,7 @@ public class BigRobotHostileSmash2D : CharacterState
     /// </summary>
     public override void CheckExitTransition()
     {
-        if (TopGlass.currentState != BigRobotGlass.State.WholeDefend)
+        if (TopGlass.currentState == BigRobotGlass.State.RecievingHit)
         {
             CharacterStateController.EnqueueTransition<BigRobotHostileHarmed2D>();
             return;

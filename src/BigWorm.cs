@@ -251,7 +251,7 @@ public class BigWorm : MonoBehaviour
                     if (h.IsHarming())
                     {
                         var test = h.harmType;
-                        if(test == Harm2D.HarmType.InfiniteHit || test == Harm2D.HarmType.InfiniteFall)
+                        if(test == Harm2D.HarmType.DeadlyHit || test == Harm2D.HarmType.InfiniteFall)
                         {
                             StartCoroutine(GoToState(State.Die));
                         }

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using DV.Events;
 using DV.Utils;
-using dvint;
 
 
 /// <summary>

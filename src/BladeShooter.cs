@@ -4,8 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using static BladeShooter;
-using dvint;
-using DV.UI;
 using UnityEngine.Rendering;
 
 /// <summary>

@@ -7,6 +7,8 @@ using DV.Utils;
 using FMODUnity;
 using UnityEngine;
 using UnityEngine.Playables;
+using Lightbug.CharacterControllerPro.Implementation;
+using Void = DV.Events.Void;
 
 /// <summary>
 /// Drives the cannon boss fight while a player's brain is connected: rotors and the head spin, the

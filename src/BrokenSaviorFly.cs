@@ -270,7 +270,7 @@ public class BrokenSaviorFly : MonoBehaviour
                 return Vector2.up;
 
             Vector2 myPosition = transform.position;
-            return Players.getOne().Center - myPosition;
+            return (Vector2)Players.getOne().Center - myPosition;
         }
     }
 

@@ -59,13 +59,13 @@ public class CameraActivationControl : MonoBehaviour
         }
     }
 
-    [Button("ForceEnabled", EButtonEnableMode.Playmode)]
+    [NaughtyAttributes.Button("ForceEnabled", EButtonEnableMode.Playmode)]
     public void ForceEnabled()
     {
         ForceEnabledTo(true);
     }
 
-    [Button("ForceDisabled", EButtonEnableMode.Playmode)]
+    [NaughtyAttributes.Button("ForceDisabled", EButtonEnableMode.Playmode)]
     public void ForceDisabled()
     {
         ForceEnabledTo(false);

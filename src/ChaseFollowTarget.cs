@@ -1,6 +1,5 @@
 using DG.Tweening;
 using Lightbug.CharacterControllerPro.Core;
-using Players;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;

@@ -7,7 +7,6 @@ using Lightbug.CharacterControllerPro.Core;
 using PowerTools;
 using UnityEngine.Events;
 using FMODUnity;
-using ScriptableObjects;
 using DV.Utils;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using I2.Loc;
 using Lightbug.CharacterControllerPro.Core;
 using Lightbug.CharacterControllerPro.Demo;
 using Rewired;
@@ -14,7 +13,6 @@ using DV;
 using DV.Events;
 using UnityEngine.Localization;
 using System.Collections.Generic;
-using DV.Localization;
 using UnityEngine.Localization.Settings;
 
 /// <summary>

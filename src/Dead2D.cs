@@ -9,9 +9,9 @@ using UnityEngine.Events;
 
 using FMODUnity;
 using FMOD.Studio;
-using static PlayerInputManager;
 using System;
 using DV.Utils;
+using Lightbug.CharacterControllerPro.Demo;
 
 /// <summary>
 /// Death state: knockback impulse, collider off, optional wait for an animation, then fade and

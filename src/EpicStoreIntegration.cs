@@ -1,6 +1,5 @@
 using UnityEngine;
 using PlayEveryWare.EpicOnlineServices;
-using DV.Localization;
 
 /// <summary>
 /// Holds no members of its own.

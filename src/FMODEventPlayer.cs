@@ -95,10 +95,10 @@ public class FMODEventPlayer : MonoBehaviour {
 
     public void Play(EventReference e, params FMODEvent.ParamReferece[] parameters)
     {
-        Play(e, null, false, parameters);
+        Play(e, (Transform)null, false, parameters);
     }
 
-    public void Play(FMODEvent e, Transform t, bool follow)
+    public void Play(FMODEvent e, Transform t, bool follow = true)
     {
         Play(new RunningEvent()
         {
@@ -110,7 +110,7 @@ public class FMODEventPlayer : MonoBehaviour {
     }
 
 
-    public void Play(EventReference e, Transform t, bool follow,params FMODEvent.ParamReferece[] parameters)
+    public void Play(EventReference e, Transform t, bool follow = true,params FMODEvent.ParamReferece[] parameters)
     {
         Play(new RunningEvent()
         {

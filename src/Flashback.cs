@@ -35,7 +35,7 @@ public class Flashback : MonoBehaviour
 		flashbackEvent.AddListener(gameObject, flashback);
     }
 
-	[Button("Trigger", EButtonEnableMode.Playmode)]
+	[NaughtyAttributes.Button("Trigger", EButtonEnableMode.Playmode)]
 	public void Trigger()
 	{
 		// A null payload uses defaultSprite.

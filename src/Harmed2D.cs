@@ -532,7 +532,7 @@ public class Harmed2D : NormalMovement2D
 		{
 		Vector3 dir;
 
-		if( currentHarm.harmDirectionMode == Harm2D.HarmDirectionMode.harmingObject )
+		if( currentHarm.harmDirectionMode == Harm2D.HarmDirectionMode.Velocity )
 			{
 			if( currentHarm.harmingActor != null && currentHarm.harmingActor.Velocity.magnitude > 0.01f )
 				dir = currentHarm.harmingActor.Velocity.normalized;
@@ -541,7 +541,7 @@ public class Harmed2D : NormalMovement2D
 			else
 				dir = ( CharacterActor.Center - currentHarm.Origin.position ).normalized;
 			}
-		else if( currentHarm.harmDirectionMode == Harm2D.HarmDirectionMode.harmingOrigin )
+		else if( currentHarm.harmDirectionMode == Harm2D.HarmDirectionMode.Body )
 			dir = ( CharacterActor.Center - currentHarm.Origin.position ).normalized;
 		else
 			dir = ( CharacterActor.Center - currentHarm.Origin.position ).normalized;

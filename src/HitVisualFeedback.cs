@@ -31,7 +31,7 @@ public class HitVisualFeedback : MonoBehaviour
 
     private int index;
     
-    [Button(enabledMode: EButtonEnableMode.Playmode)]
+    [NaughtyAttributes.Button(enabledMode: EButtonEnableMode.Playmode)]
     public void RunFeedback()
     {
         for (int i = 0; i < AlsoRun.Count; i++)

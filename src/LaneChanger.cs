@@ -1,7 +1,6 @@
 using Lightbug.CharacterControllerPro.Demo;
 using UnityEngine;
 using UnityEngine.Events;
-using DV.ScriptableObjects;
 using DV.Events;
 using DG.Tweening;
 

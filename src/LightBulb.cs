@@ -17,8 +17,8 @@ public class LightBulb : MonoBehaviour
         Off
     }
 
-    [Button("TurnOn")]
-    [Button("TurnOff")]
+    [Button(typeof(LightBulb), "TurnOn")]
+    [Button(typeof(LightBulb), "TurnOff")]
     public Status startStatus;
     public SpriteRenderer backSprite;
     public VolumetricOverlay spriteOverlay;

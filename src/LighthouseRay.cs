@@ -153,7 +153,7 @@ public class LighthouseRay : MonoBehaviour
 
 
                 // Receivers take the beam without sparks or hit sound.
-                if (!hit.collider.gameObject.isTaggedWith(CustomTags.RayReciever))
+                if (!TagManager.isTaggedWith(hit.collider.gameObject, CustomTags.RayReciever))
                 {
                     if (!rayParticles.isPlaying)
                     {

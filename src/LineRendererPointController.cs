@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public class LineRendererPointController : MonoBehaviour
 {
-    [Button("Update")]
+    [Button(typeof(LineRendererPointController), "Update")]
     public LineRenderer lineRenderer;
     public List<TransformIndex> ControlPoints;
 

@@ -30,7 +30,7 @@ public class MechanicPunch : MonoBehaviour
     /// <summary>
     /// Editor button, available only in play mode, for testing the punch.
     /// </summary>
-    [Button(null, EButtonEnableMode.Playmode)]
+    [NaughtyAttributes.Button(null, EButtonEnableMode.Playmode)]
     public void PunchPosition()
     {
         var dir = Vector3.zero;
@@ -58,7 +58,7 @@ public class MechanicPunch : MonoBehaviour
 
     }
 
-    [Button(null, EButtonEnableMode.Playmode)]
+    [NaughtyAttributes.Button(null, EButtonEnableMode.Playmode)]
     public void PunchRotation()
     {
         var dir = Vector3.zero;

@@ -4,7 +4,6 @@ using UnityEngine.Audio;
 using System.Collections;
 using System.Collections.Generic;
 using DV.Events;
-using DV.Persistence;
 using NaughtyAttributes;
 
 /// <summary>

@@ -279,7 +279,7 @@ public class PauseMenuUI : MonoBehaviour
 		{
 		case State.Done:
 			DisableAll();
-			settingsMenu.ExitSettingsMenu(fromSettinggs: false);
+			settingsMenu.ExitSettingsMenu(triggerEvent: false);
 			break;
 		case State.PauseMenu:
 		{
@@ -360,7 +360,7 @@ public class PauseMenuUI : MonoBehaviour
 			if (pressedPause() && !settingsMenu.controlMapper.isPollingForInput)
 			{
 				currentState = State.Done;
-				settingsMenu.ExitSettingsMenu(fromSettinggs: false);
+				settingsMenu.ExitSettingsMenu(triggerEvent: false);
 				UnPause();
 			}
 			break;

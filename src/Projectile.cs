@@ -203,7 +203,7 @@ public class Projectile : MonoBehaviour
         harm.setHarming(true);
         OnShoot.Invoke();
         shootSound.PlayOneShot(transform);
-        soundPlayer.Play(movementLoopSound, transform, loop: true);
+        soundPlayer.Play(movementLoopSound, transform, follow: true);
         // The lifetime starts counting at the shot, not when the object was taken from the pool.
         ReturnToPool(timeAlive);
     }

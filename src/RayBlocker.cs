@@ -164,7 +164,7 @@ public class RayBlocker : MonoBehaviour, ICharacterBrainControlled, IOppenable
         if (spark != null)
             spark.enabled = true;
         if (coverAnim != null)
-            coverAnim.Open(this, instantly: !playSound);
+            coverAnim.Open(this, instant: !playSound);
 
         // After a 1 s delay, the glass settles on the current cycle angle over 0.33 s.
         var q = Glass.DOLocalRotate(new Vector3(0f, 0f, angleCycle[currentAngle]), 0.33f)

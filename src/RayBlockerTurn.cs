@@ -1,7 +1,5 @@
 using System.Collections;
 using DG.Tweening;
-using TORRIREX.Events;
-using TORRIREX.Utils;
 using FMODUnity;
 using UnityEngine;
 using UnityEngine.U2D;

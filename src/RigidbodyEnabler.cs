@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TORRIREX.SpriteToolkit;
+using DV.SpriteToolkit;
 using UnityEngine;
 
 /// <summary>

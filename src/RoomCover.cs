@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Cinemachine;
 using DG.Tweening;
-using TORRIREX.Utils;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.U2D;

@@ -1,5 +1,5 @@
 using Rewired;
-using SettingsMenu;
+using static SettingsMenu;
 using UnityEngine;
 
 /// <summary>

@@ -27,7 +27,7 @@ public class SaveGameManager : SingletonScriptableObject<SaveGameManager>
     /// </summary>
     public static int slotCount = 3;
 
-    [Button(enabledMode: EButtonEnableMode.Playmode)]
+    [NaughtyAttributes.Button(enabledMode: EButtonEnableMode.Playmode)]
     private void Refresh()
     {
         // Editor button to rebuild the id lookup after References was edited during play mode; a
@@ -39,7 +39,7 @@ public class SaveGameManager : SingletonScriptableObject<SaveGameManager>
             ReferencesDict[References[i].Id] = References[i];
         }
     }
-    [Button(enabledMode: EButtonEnableMode.Editor)]
+    [NaughtyAttributes.Button(enabledMode: EButtonEnableMode.Editor)]
     public static void ClearSavedGames()
     {
         // Deletes every .json file in the persistent data folder, not only slot files, for all
@@ -53,7 +53,7 @@ public class SaveGameManager : SingletonScriptableObject<SaveGameManager>
         }
     }
 
-    [Button(enabledMode: EButtonEnableMode.Editor)]
+    [NaughtyAttributes.Button(enabledMode: EButtonEnableMode.Editor)]
     public static void ClearPlayerPrefs()
     {
         PlayerPrefs.DeleteAll();

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Cinemachine;
-using TORRIREX.Events;
+using DV.Events;
 using Lightbug.CharacterControllerPro.Core;
 using UnityEngine;
 using UnityEngine.Events;

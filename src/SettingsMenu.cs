@@ -6,7 +6,6 @@ using DG.Tweening;
 using DV.Events;
 using DV.Sets;
 using FMOD;
-using FMODEvent;
 using FMODUnity;
 using Rewired;
 using Rewired.UI.ControlMapper;

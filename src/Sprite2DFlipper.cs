@@ -3,7 +3,6 @@ using Lightbug.CharacterControllerPro.Core;
 using Lightbug.CharacterControllerPro.Implementation;
 using UnityEngine;
 
-using Lightbug.CharacterControllerPro.Core.Extensions;
 using NaughtyAttributes;
 using UnityEngine.Rendering;
 

@@ -26,7 +26,7 @@ public class SpriteRandomizer : MonoBehaviour
 			Randommize();
 	}
 
-	[Button]
+	[NaughtyAttributes.Button]
 	/// <summary>
 	/// Randomize the sprite on the list used.
 	/// </summary>

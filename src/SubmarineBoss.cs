@@ -159,7 +159,7 @@ public class SubmarineBoss : MonoBehaviour
 		harmedElectricity.Play();
 		animator.SetTrigger(dieParameter);
 		currentState = State.Dead;
-		bodyHarm.setHarming(val: false);
+		bodyHarm.setHarming(harming: false);
 		bodyHarmParticles.Stop();
 		soundPlayer.Stop(constantHarmLoop);
 		OnDead.Invoke();

@@ -21,7 +21,7 @@ public class TimeBubblePack : ScriptableObject
 
 	public TimerChangeGameEvent timeChangeEvent;
 
-	public void Trigger(Transform destination, Transform origin, MonoBehaviour sender, Vector3 offset)
+	public void Trigger(Transform destination, Transform origin, MonoBehaviour sender, Vector3 offset = default)
 	{
 		// The timer change is raised at once; the bubbles only play it out visually.
 		timeChangeEvent.Raise(sender, EventScope.Local, action);

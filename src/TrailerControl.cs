@@ -77,7 +77,7 @@ public class TrailerControl : MonoBehaviour
         soundPlayer.Play(videoAudio);
     }
 
-    [Button]
+    [NaughtyAttributes.Button]
     public void ResetVideoSkipping()
     {
         PlayerPrefs.DeleteKey(WATCHED_VIDEO);

@@ -297,11 +297,11 @@ public class TweenControl : MonoBehaviour
 					// matching the playback speed.
 					if (currentState == State.Start || currentState == State.Paused || currentState == State.Backward) {
 						onForwardStart.Invoke();
-						eventPlayer.Play(movementSound, null, true, new FMODEvent.ParamReferece() {
+						eventPlayer.Play(movementSound, (Transform)null, true, new FMODEvent.ParamReferece() {
 							Name = "DoorMultiplier",
 							ValueFloat = ForwardSpeedMultiplier
 						});
-						eventPlayer.Play(movementForwardSound, null, true, new FMODEvent.ParamReferece() {
+						eventPlayer.Play(movementForwardSound, (Transform)null, true, new FMODEvent.ParamReferece() {
 							Name = "DoorMultiplier",
 							ValueFloat = ForwardSpeedMultiplier
 						});
@@ -331,12 +331,12 @@ public class TweenControl : MonoBehaviour
 					
 					if (currentState == State.End || currentState == State.Paused || currentState == State.Forward) {
 						onBackwardStart.Invoke();
-						eventPlayer.Play(movementSound, null, true, new FMODEvent.ParamReferece() {
+						eventPlayer.Play(movementSound, (Transform)null, true, new FMODEvent.ParamReferece() {
 							Name = "DoorMultiplier",
 							ValueFloat = BackwardSpeedMultiplier
 						});
 
-						eventPlayer.Play(movementBackwardSound, null, true, new FMODEvent.ParamReferece() {
+						eventPlayer.Play(movementBackwardSound, (Transform)null, true, new FMODEvent.ParamReferece() {
 							Name = "DoorMultiplier",
 							ValueFloat = BackwardSpeedMultiplier
 						});

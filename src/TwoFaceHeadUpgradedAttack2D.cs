@@ -7,6 +7,7 @@ using DG.Tweening;
 using UnityEngine.Events;
 using FMODUnity;
 using DV.Events;
+using Lightbug.CharacterControllerPro.Demo;
 
 
 /// <summary>

@@ -1,6 +1,5 @@
 using Cinemachine;
 using DV.Events;
-using DV.Spritetoolkit;
 using DV.Utils;
 using Lightbug.CharacterControllerPro.Core;
 using Rewired;

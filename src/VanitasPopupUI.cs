@@ -1,5 +1,4 @@
 using DV.Events;
-using DV.Spritetoolkit;
 using Rewired;
 using TMPro;
 using UnityEngine;

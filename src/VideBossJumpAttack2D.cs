@@ -5,6 +5,7 @@ using Lightbug.CharacterControllerPro.Core;
 using Lightbug.CharacterControllerPro.Implementation;
 using UnityEngine.Events;
 using DG.Tweening;
+using Lightbug.CharacterControllerPro.Demo;
 
 /// <summary>
 /// Boss leap that lands just short of the player and becomes hittable soon after landing.

@@ -72,7 +72,7 @@ public class VolumetricOverlay : MonoBehaviour
     static MaterialPropertyBlock temp_mpb = null;
     MaterialPropertyBlock mpb = null;
 
-    [Button(enabledMode: EButtonEnableMode.Playmode)]
+    [NaughtyAttributes.Button(enabledMode: EButtonEnableMode.Playmode)]
     public void Apply()
     {
         if (renderer == null)

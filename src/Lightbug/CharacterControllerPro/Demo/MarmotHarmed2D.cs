@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.Rendering;
 
 using DG.Tweening;
-using Lightbug.CharacterControllerPro.Demo.Harms2D;
 using Lightbug.CharacterControllerPro.Demo;
 using DV.Utils;
 using DV.Events;

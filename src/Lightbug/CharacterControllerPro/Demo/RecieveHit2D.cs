@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 
 using Lightbug.CharacterControllerPro.Core;
-using Lightbug.CharacterControllerPro.Demo.Harms2D;
 using Lightbug.CharacterControllerPro.Implementation;
 using Lightbug.Utilities;
 

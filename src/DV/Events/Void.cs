@@ -1,0 +1,10 @@
+namespace DV.Events
+{
+    /// <summary>
+    /// The empty payload of events that carry nothing (VoidGameEvent).
+    /// </summary>
+    [System.Serializable]
+    public struct Void
+    {
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Something a cover opens and closes (see CoverAnimator).
+/// </summary>
+public interface IOppenable
+{
+    void SetOpen(bool open);
+}

@@ -1,0 +1,34 @@
+// Stand-in for Epic Online Services and the PlayEveryWare EOS plugin (namespaces
+// PlayEveryWare.EpicOnlineServices, Epic.OnlineServices.Connect, Epic.OnlineServices.Achievements), not
+// available here. src only declares an empty manager implementing the plugin's two interfaces
+// (src/EpicAchievementManager.cs) and imports the namespaces; nothing calls into Epic.
+namespace PlayEveryWare.EpicOnlineServices
+{
+    /// <summary>Marks a sub-manager of the EOS manager.</summary>
+    public interface IEOSSubManager
+    {
+    }
+
+    /// <summary>
+    /// A sub-manager told about Connect logins. Holds no member: src/EpicAchievementManager.cs
+    /// implements it with an empty body and nothing here logs in (see shared/MENDS.md).
+    /// </summary>
+    public interface IEOSOnConnectLogin
+    {
+    }
+}
+
+namespace Epic.OnlineServices.Connect
+{
+    /// <summary>What a Connect login reports (no login happens here).</summary>
+    public struct LoginCallbackInfo
+    {
+    }
+}
+
+namespace Epic.OnlineServices.Achievements
+{
+    internal static class AchievementsStandIn
+    {
+    }
+}

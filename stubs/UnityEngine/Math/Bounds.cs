@@ -1,0 +1,89 @@
+// Stand-in for UnityEngine.Bounds (the engine is not available here): the members the game calls.
+using System;
+
+namespace UnityEngine
+{
+    // An axis-aligned box kept as the public fields center and extents (half the size).
+    [Serializable]
+    public struct Bounds : IEquatable<Bounds>
+    {
+        public Vector3 center;
+        public Vector3 extents;
+
+        public Bounds(Vector3 center, Vector3 size)
+        {
+            this.center = center;
+            extents = size * 0.5f;
+        }
+
+        public Vector3 size
+        {
+            get => extents * 2f;
+            set => extents = value * 0.5f;
+        }
+
+        public Vector3 min
+        {
+            get => center - extents;
+            set => SetMinMax(value, max);
+        }
+
+        public Vector3 max
+        {
+            get => center + extents;
+            set => SetMinMax(min, value);
+        }
+
+        public void SetMinMax(Vector3 min, Vector3 max)
+        {
+            extents = (max - min) * 0.5f;
+            center = min + extents;
+        }
+
+        public void Encapsulate(Vector3 point)
+        {
+            SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
+        }
+
+        public void Encapsulate(Bounds bounds)
+        {
+            Encapsulate(bounds.center - bounds.extents);
+            Encapsulate(bounds.center + bounds.extents);
+        }
+
+        // Grows the size (not the extents) by amount on every axis.
+        public void Expand(float amount)
+        {
+            amount *= 0.5f;
+            extents += new Vector3(amount, amount, amount);
+        }
+
+        public void Expand(Vector3 amount)
+        {
+            extents += amount * 0.5f;
+        }
+
+        public bool Contains(Vector3 point)
+        {
+            Vector3 lo = min, hi = max;
+            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
+        }
+
+        public bool Intersects(Bounds bounds)
+        {
+            Vector3 lo = min, hi = max, otherLo = bounds.min, otherHi = bounds.max;
+            return lo.x <= otherHi.x && hi.x >= otherLo.x && lo.y <= otherHi.y && hi.y >= otherLo.y && lo.z <= otherHi.z && hi.z >= otherLo.z;
+        }
+
+        // The point itself when inside, otherwise the nearest point on the box.
+        public Vector3 ClosestPoint(Vector3 point) => Vector3.Min(Vector3.Max(point, min), max);
+
+        public static bool operator ==(Bounds lhs, Bounds rhs) => lhs.center == rhs.center && lhs.extents == rhs.extents;
+        public static bool operator !=(Bounds lhs, Bounds rhs) => !(lhs == rhs);
+
+        public override bool Equals(object other) => other is Bounds b && Equals(b);
+        public bool Equals(Bounds other) => center.Equals(other.center) && extents.Equals(other.extents);
+        public override int GetHashCode() => center.GetHashCode() ^ (extents.GetHashCode() << 2);
+        public override string ToString() => "Center: " + center + ", Extents: " + extents;
+    }
+}

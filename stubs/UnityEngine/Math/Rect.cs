@@ -1,0 +1,140 @@
+// Stand-in for UnityEngine.Rect (the engine is not available here): the members the game calls.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    // Kept as the four public fields x, y, width, height so that a field serializer keeps them.
+    [Serializable]
+    public struct Rect : IEquatable<Rect>
+    {
+        public float x;
+        public float y;
+        public float width;
+        public float height;
+
+        public Rect(float x, float y, float width, float height)
+        {
+            this.x = x;
+            this.y = y;
+            this.width = width;
+            this.height = height;
+        }
+
+        public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y)
+        {
+        }
+
+        public Rect(Rect source) : this(source.x, source.y, source.width, source.height)
+        {
+        }
+
+        public static Rect zero => new Rect(0f, 0f, 0f, 0f);
+
+        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
+
+        public Vector2 position
+        {
+            get => new Vector2(x, y);
+            set
+            {
+                x = value.x;
+                y = value.y;
+            }
+        }
+
+        public Vector2 size
+        {
+            get => new Vector2(width, height);
+            set
+            {
+                width = value.x;
+                height = value.y;
+            }
+        }
+
+        public Vector2 center
+        {
+            get => new Vector2(x + width / 2f, y + height / 2f);
+            set
+            {
+                x = value.x - width / 2f;
+                y = value.y - height / 2f;
+            }
+        }
+
+        public Vector2 min
+        {
+            get => new Vector2(xMin, yMin);
+            set
+            {
+                xMin = value.x;
+                yMin = value.y;
+            }
+        }
+
+        public Vector2 max
+        {
+            get => new Vector2(xMax, yMax);
+            set
+            {
+                xMax = value.x;
+                yMax = value.y;
+            }
+        }
+
+        // Setting a minimum keeps the opposite edge where it is.
+        public float xMin
+        {
+            get => x;
+            set
+            {
+                float oldMax = xMax;
+                x = value;
+                width = oldMax - x;
+            }
+        }
+
+        public float yMin
+        {
+            get => y;
+            set
+            {
+                float oldMax = yMax;
+                y = value;
+                height = oldMax - y;
+            }
+        }
+
+        public float xMax
+        {
+            get => x + width;
+            set => width = value - x;
+        }
+
+        public float yMax
+        {
+            get => y + height;
+            set => height = value - y;
+        }
+
+        // The maximum edges are excluded, as in Unity.
+        public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
+        public bool Contains(Vector3 point) => Contains((Vector2)point);
+
+        public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
+
+        public static bool operator ==(Rect lhs, Rect rhs) => lhs.Equals(rhs);
+        public static bool operator !=(Rect lhs, Rect rhs) => !lhs.Equals(rhs);
+
+        public override bool Equals(object other) => other is Rect r && Equals(r);
+        public bool Equals(Rect other) => x == other.x && y == other.y && width == other.width && height == other.height;
+        public override int GetHashCode() => x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1);
+
+        public override string ToString()
+        {
+            var f = CultureInfo.InvariantCulture.NumberFormat;
+            return "(x:" + x.ToString("F2", f) + ", y:" + y.ToString("F2", f) + ", width:" + width.ToString("F2", f) + ", height:" + height.ToString("F2", f) + ")";
+        }
+    }
+}

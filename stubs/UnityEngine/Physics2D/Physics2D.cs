@@ -1,0 +1,391 @@
+// Stand-in for UnityEngine.Physics2D (the engine is not available here): the settings (gravity,
+// simulation mode, queries hitting triggers, the layer collision matrix), Simulate, and the queries
+// (ray, line, box, circle and capsule casts; point, box, circle, area and capsule overlaps) in their
+// single-result, All, NonAlloc and ContactFilter2D forms. Every shape is its axis-aligned box (circles
+// stay round for overlaps; box angles are taken to the nearest quarter turn). Cast results are sorted
+// by distance; a cast starting inside a collider hits it at distance 0 with normal -direction.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum SimulationMode2D { FixedUpdate = 0, Update = 1, Script = 2 }
+
+    public static class Physics2D
+    {
+        public const int IgnoreRaycastLayer = 1 << 2;
+        public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+        public const int AllLayers = -1;
+
+        static Physics2D() => PhysicsWorld2D.Init();
+
+        public static Vector2 gravity { get; set; } = new Vector2(0f, -9.81f);
+
+        /// <summary>FixedUpdate: a step after each FixedUpdate; Update: once a frame; Script: only Simulate.</summary>
+        public static SimulationMode2D simulationMode { get; set; } = SimulationMode2D.FixedUpdate;
+
+        /// <summary>Whether the layer-mask queries see trigger colliders.</summary>
+        public static bool queriesHitTriggers { get; set; } = true;
+
+        /// <summary>Whether casts starting inside a collider report it (at distance 0).</summary>
+        public static bool queriesStartInColliders { get; set; } = true;
+
+        internal static void ResetSettings()
+        {
+            gravity = new Vector2(0f, -9.81f);
+            simulationMode = SimulationMode2D.FixedUpdate;
+            queriesHitTriggers = true;
+            queriesStartInColliders = true;
+        }
+
+        /// <summary>Runs one physics step of `step` seconds; only in SimulationMode2D.Script, as the engine does.</summary>
+        public static bool Simulate(float step)
+        {
+            if (simulationMode != SimulationMode2D.Script) return false;
+            PhysicsWorld2D.Step(step);
+            return true;
+        }
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) => PhysicsWorld2D.IgnoreLayerCollision(layer1, layer2, ignore);
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => PhysicsWorld2D.GetIgnoreLayerCollision(layer1, layer2);
+
+        public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore = true) => PhysicsWorld2D.IgnoreCollision(collider1, collider2, ignore);
+
+        public static bool GetIgnoreCollision(Collider2D collider1, Collider2D collider2) => PhysicsWorld2D.GetIgnoreCollision(collider1, collider2);
+
+        // ---------------------------------------------------------------- filters
+
+        /// <summary>What a query keeps, from a layer mask or a ContactFilter2D.</summary>
+        struct Filter
+        {
+            public int mask;
+            public bool triggers, useDepth, outsideDepth, useNormal, outsideNormal;
+            public float minDepth, maxDepth, minNormal, maxNormal;
+
+            public static Filter Of(int layerMask, float minDepth, float maxDepth) => new Filter
+            {
+                mask = layerMask,
+                triggers = queriesHitTriggers,
+                useDepth = !float.IsNegativeInfinity(minDepth) || !float.IsPositiveInfinity(maxDepth),
+                minDepth = minDepth,
+                maxDepth = maxDepth,
+            };
+
+            public static Filter Of(ContactFilter2D f) => new Filter
+            {
+                mask = f.useLayerMask ? f.layerMask.value : AllLayers,
+                triggers = f.useTriggers,
+                useDepth = f.useDepth,
+                outsideDepth = f.useOutsideDepth,
+                minDepth = f.minDepth,
+                maxDepth = f.maxDepth,
+                useNormal = f.useNormalAngle,
+                outsideNormal = f.useOutsideNormalAngle,
+                minNormal = f.minNormalAngle,
+                maxNormal = f.maxNormalAngle,
+            };
+
+            public bool Keeps(Collider2D c)
+            {
+                if ((mask & (1 << c.gameObject.layer)) == 0) return false;
+                if (c.isTrigger && !triggers) return false;
+                if (useDepth)
+                {
+                    float z = c.transform.position.z;
+                    bool within = z >= minDepth && z <= maxDepth;
+                    if (within == outsideDepth) return false;
+                }
+                return true;
+            }
+
+            public bool KeepsNormal(Vector2 normal)
+            {
+                if (!useNormal) return true;
+                float angle = Mathf.Repeat(Mathf.Atan2(normal.y, normal.x) * Mathf.Rad2Deg, 360f);
+                bool within = angle >= minNormal && angle <= maxNormal;
+                return within != outsideNormal;
+            }
+        }
+
+        // ---------------------------------------------------------------- the query core
+
+        static Vector2 Turned(Vector2 size, float angle)
+        {
+            size = new Vector2(Mathf.Abs(size.x), Mathf.Abs(size.y));
+            return Math.Abs(Mathf.RoundToInt(angle / 90f)) % 2 == 1 ? new Vector2(size.y, size.x) : size;
+        }
+
+        static List<RaycastHit2D> Cast(Vector2 origin, Vector2 half, Vector2 direction, float distance, Filter filter)
+        {
+            var hits = new List<RaycastHit2D>();
+            Vector2 dir = direction.sqrMagnitude > 1e-12f ? direction.normalized : Vector2.zero;
+            if (float.IsNaN(distance) || distance < 0f) distance = 0f;
+            foreach (var (c, shapes) in PhysicsWorld2D.LiveShapes())
+            {
+                if (!filter.Keeps(c)) continue;
+                bool found = false;
+                float best = 0f;
+                Vector2 bestNormal = default, bestPoint = default;
+                foreach (var s in shapes)
+                    if (PhysicsWorld2D.Sweep(origin, half, dir, distance, s, out float d, out Vector2 n, out Vector2 p) && (!found || d < best))
+                    {
+                        found = true;
+                        best = d;
+                        bestNormal = n;
+                        bestPoint = p;
+                    }
+                if (!found || !filter.KeepsNormal(bestNormal)) continue;
+                float fraction = float.IsInfinity(distance) || distance <= 0f ? 0f : best / distance;
+                hits.Add(new RaycastHit2D(c, origin + dir * best, bestPoint, bestNormal, best, fraction));
+            }
+            return hits.OrderBy(h => h.distance).ToList();
+        }
+
+        static List<Collider2D> Overlap(Shape2D query, Filter filter, bool point)
+        {
+            var found = new List<Collider2D>();
+            foreach (var (c, shapes) in PhysicsWorld2D.LiveShapes())
+            {
+                if (!filter.Keeps(c)) continue;
+                foreach (var s in shapes)
+                    if (point ? s.Contains(query.center) : PhysicsWorld2D.Separation(query, s) < -PhysicsWorld2D.Eps)
+                    {
+                        found.Add(c);
+                        break;
+                    }
+            }
+            return found;
+        }
+
+        static Shape2D BoxQuery(Vector2 center, Vector2 size, float angle) => Shape2D.Box(center, Turned(size, angle) * 0.5f);
+
+        static Shape2D PointQuery(Vector2 point) => Shape2D.Box(point, Vector2.zero);
+
+        static Shape2D AreaQuery(Vector2 a, Vector2 b) => Shape2D.Box((a + b) * 0.5f, new Vector2(Mathf.Abs(a.x - b.x), Mathf.Abs(a.y - b.y)) * 0.5f);
+
+        static int Fill<T>(List<T> found, T[] results)
+        {
+            int n = Math.Min(found.Count, results.Length);
+            for (int i = 0; i < n; i++) results[i] = found[i];
+            return n;
+        }
+
+        static int Fill<T>(List<T> found, List<T> results)
+        {
+            results.Clear();
+            results.AddRange(found);
+            return found.Count;
+        }
+
+        // ---------------------------------------------------------------- rays and lines
+
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Cast(origin, Vector2.zero, direction, distance, Filter.Of(layerMask, minDepth, maxDepth)).FirstOrDefault();
+
+        public static int Raycast(Vector2 origin, Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results, float distance = float.PositiveInfinity)
+            => Fill(Cast(origin, Vector2.zero, direction, distance, Filter.Of(contactFilter)), results);
+
+        public static int Raycast(Vector2 origin, Vector2 direction, ContactFilter2D contactFilter, List<RaycastHit2D> results, float distance = float.PositiveInfinity)
+            => Fill(Cast(origin, Vector2.zero, direction, distance, Filter.Of(contactFilter)), results);
+
+        public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Cast(origin, Vector2.zero, direction, distance, Filter.Of(layerMask, minDepth, maxDepth)).ToArray();
+
+        public static int RaycastNonAlloc(Vector2 origin, Vector2 direction, RaycastHit2D[] results, float distance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Fill(Cast(origin, Vector2.zero, direction, distance, Filter.Of(layerMask, minDepth, maxDepth)), results);
+
+        public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Cast(start, Vector2.zero, end - start, (end - start).magnitude, Filter.Of(layerMask, minDepth, maxDepth)).FirstOrDefault();
+
+        public static int Linecast(Vector2 start, Vector2 end, ContactFilter2D contactFilter, RaycastHit2D[] results)
+            => Fill(Cast(start, Vector2.zero, end - start, (end - start).magnitude, Filter.Of(contactFilter)), results);
+
+        public static int Linecast(Vector2 start, Vector2 end, ContactFilter2D contactFilter, List<RaycastHit2D> results)
+            => Fill(Cast(start, Vector2.zero, end - start, (end - start).magnitude, Filter.Of(contactFilter)), results);
+
+        public static RaycastHit2D[] LinecastAll(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Cast(start, Vector2.zero, end - start, (end - start).magnitude, Filter.Of(layerMask, minDepth, maxDepth)).ToArray();
+
+        public static int LinecastNonAlloc(Vector2 start, Vector2 end, RaycastHit2D[] results, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Fill(Cast(start, Vector2.zero, end - start, (end - start).magnitude, Filter.Of(layerMask, minDepth, maxDepth)), results);
+
+        // ---------------------------------------------------------------- box casts
+
+        public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(layerMask, minDepth, maxDepth)).FirstOrDefault();
+
+        public static int BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results,
+            float distance = float.PositiveInfinity)
+            => Fill(Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(contactFilter)), results);
+
+        public static int BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, ContactFilter2D contactFilter, List<RaycastHit2D> results,
+            float distance = float.PositiveInfinity)
+            => Fill(Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(contactFilter)), results);
+
+        public static RaycastHit2D[] BoxCastAll(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(layerMask, minDepth, maxDepth)).ToArray();
+
+        public static int BoxCastNonAlloc(Vector2 origin, Vector2 size, float angle, Vector2 direction, RaycastHit2D[] results,
+            float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Fill(Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(layerMask, minDepth, maxDepth)), results);
+
+        // ---------------------------------------------------------------- circle casts (as boxes)
+
+        public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Cast(origin, new Vector2(radius, radius), direction, distance, Filter.Of(layerMask, minDepth, maxDepth)).FirstOrDefault();
+
+        public static int CircleCast(Vector2 origin, float radius, Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results,
+            float distance = float.PositiveInfinity)
+            => Fill(Cast(origin, new Vector2(radius, radius), direction, distance, Filter.Of(contactFilter)), results);
+
+        public static int CircleCast(Vector2 origin, float radius, Vector2 direction, ContactFilter2D contactFilter, List<RaycastHit2D> results,
+            float distance = float.PositiveInfinity)
+            => Fill(Cast(origin, new Vector2(radius, radius), direction, distance, Filter.Of(contactFilter)), results);
+
+        public static RaycastHit2D[] CircleCastAll(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity,
+            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Cast(origin, new Vector2(radius, radius), direction, distance, Filter.Of(layerMask, minDepth, maxDepth)).ToArray();
+
+        public static int CircleCastNonAlloc(Vector2 origin, float radius, Vector2 direction, RaycastHit2D[] results,
+            float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Fill(Cast(origin, new Vector2(radius, radius), direction, distance, Filter.Of(layerMask, minDepth, maxDepth)), results);
+
+        // ---------------------------------------------------------------- capsule casts (as boxes)
+
+        public static RaycastHit2D CapsuleCast(Vector2 origin, Vector2 size, CapsuleDirection2D capsuleDirection, float angle, Vector2 direction,
+            float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(layerMask, minDepth, maxDepth)).FirstOrDefault();
+
+        public static int CapsuleCast(Vector2 origin, Vector2 size, CapsuleDirection2D capsuleDirection, float angle, Vector2 direction,
+            ContactFilter2D contactFilter, RaycastHit2D[] results, float distance = float.PositiveInfinity)
+            => Fill(Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(contactFilter)), results);
+
+        public static int CapsuleCast(Vector2 origin, Vector2 size, CapsuleDirection2D capsuleDirection, float angle, Vector2 direction,
+            ContactFilter2D contactFilter, List<RaycastHit2D> results, float distance = float.PositiveInfinity)
+            => Fill(Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(contactFilter)), results);
+
+        public static RaycastHit2D[] CapsuleCastAll(Vector2 origin, Vector2 size, CapsuleDirection2D capsuleDirection, float angle, Vector2 direction,
+            float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(layerMask, minDepth, maxDepth)).ToArray();
+
+        public static int CapsuleCastNonAlloc(Vector2 origin, Vector2 size, CapsuleDirection2D capsuleDirection, float angle, Vector2 direction,
+            RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Fill(Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(layerMask, minDepth, maxDepth)), results);
+
+        // ---------------------------------------------------------------- point overlaps
+
+        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Overlap(PointQuery(point), Filter.Of(layerMask, minDepth, maxDepth), true).FirstOrDefault();
+
+        public static int OverlapPoint(Vector2 point, ContactFilter2D contactFilter, Collider2D[] results)
+            => Fill(Overlap(PointQuery(point), Filter.Of(contactFilter), true), results);
+
+        public static int OverlapPoint(Vector2 point, ContactFilter2D contactFilter, List<Collider2D> results)
+            => Fill(Overlap(PointQuery(point), Filter.Of(contactFilter), true), results);
+
+        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Overlap(PointQuery(point), Filter.Of(layerMask, minDepth, maxDepth), true).ToArray();
+
+        public static int OverlapPointNonAlloc(Vector2 point, Collider2D[] results, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Fill(Overlap(PointQuery(point), Filter.Of(layerMask, minDepth, maxDepth), true), results);
+
+        // ---------------------------------------------------------------- circle overlaps
+
+        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Overlap(Shape2D.Circle(point, radius), Filter.Of(layerMask, minDepth, maxDepth), false).FirstOrDefault();
+
+        public static int OverlapCircle(Vector2 point, float radius, ContactFilter2D contactFilter, Collider2D[] results)
+            => Fill(Overlap(Shape2D.Circle(point, radius), Filter.Of(contactFilter), false), results);
+
+        public static int OverlapCircle(Vector2 point, float radius, ContactFilter2D contactFilter, List<Collider2D> results)
+            => Fill(Overlap(Shape2D.Circle(point, radius), Filter.Of(contactFilter), false), results);
+
+        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Overlap(Shape2D.Circle(point, radius), Filter.Of(layerMask, minDepth, maxDepth), false).ToArray();
+
+        public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Fill(Overlap(Shape2D.Circle(point, radius), Filter.Of(layerMask, minDepth, maxDepth), false), results);
+
+        // ---------------------------------------------------------------- box overlaps
+
+        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Overlap(BoxQuery(point, size, angle), Filter.Of(layerMask, minDepth, maxDepth), false).FirstOrDefault();
+
+        public static int OverlapBox(Vector2 point, Vector2 size, float angle, ContactFilter2D contactFilter, Collider2D[] results)
+            => Fill(Overlap(BoxQuery(point, size, angle), Filter.Of(contactFilter), false), results);
+
+        public static int OverlapBox(Vector2 point, Vector2 size, float angle, ContactFilter2D contactFilter, List<Collider2D> results)
+            => Fill(Overlap(BoxQuery(point, size, angle), Filter.Of(contactFilter), false), results);
+
+        public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Overlap(BoxQuery(point, size, angle), Filter.Of(layerMask, minDepth, maxDepth), false).ToArray();
+
+        public static int OverlapBoxNonAlloc(Vector2 point, Vector2 size, float angle, Collider2D[] results, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Fill(Overlap(BoxQuery(point, size, angle), Filter.Of(layerMask, minDepth, maxDepth), false), results);
+
+        // ---------------------------------------------------------------- area overlaps
+
+        public static Collider2D OverlapArea(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Overlap(AreaQuery(pointA, pointB), Filter.Of(layerMask, minDepth, maxDepth), false).FirstOrDefault();
+
+        public static int OverlapArea(Vector2 pointA, Vector2 pointB, ContactFilter2D contactFilter, Collider2D[] results)
+            => Fill(Overlap(AreaQuery(pointA, pointB), Filter.Of(contactFilter), false), results);
+
+        public static int OverlapArea(Vector2 pointA, Vector2 pointB, ContactFilter2D contactFilter, List<Collider2D> results)
+            => Fill(Overlap(AreaQuery(pointA, pointB), Filter.Of(contactFilter), false), results);
+
+        public static Collider2D[] OverlapAreaAll(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Overlap(AreaQuery(pointA, pointB), Filter.Of(layerMask, minDepth, maxDepth), false).ToArray();
+
+        public static int OverlapAreaNonAlloc(Vector2 pointA, Vector2 pointB, Collider2D[] results, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Fill(Overlap(AreaQuery(pointA, pointB), Filter.Of(layerMask, minDepth, maxDepth), false), results);
+
+        // ---------------------------------------------------------------- capsule overlaps (as boxes)
+
+        public static Collider2D OverlapCapsule(Vector2 point, Vector2 size, CapsuleDirection2D direction, float angle, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Overlap(BoxQuery(point, size, angle), Filter.Of(layerMask, minDepth, maxDepth), false).FirstOrDefault();
+
+        public static int OverlapCapsule(Vector2 point, Vector2 size, CapsuleDirection2D direction, float angle, ContactFilter2D contactFilter, Collider2D[] results)
+            => Fill(Overlap(BoxQuery(point, size, angle), Filter.Of(contactFilter), false), results);
+
+        public static int OverlapCapsule(Vector2 point, Vector2 size, CapsuleDirection2D direction, float angle, ContactFilter2D contactFilter, List<Collider2D> results)
+            => Fill(Overlap(BoxQuery(point, size, angle), Filter.Of(contactFilter), false), results);
+
+        public static Collider2D[] OverlapCapsuleAll(Vector2 point, Vector2 size, CapsuleDirection2D direction, float angle, int layerMask = DefaultRaycastLayers,
+            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Overlap(BoxQuery(point, size, angle), Filter.Of(layerMask, minDepth, maxDepth), false).ToArray();
+
+        public static int OverlapCapsuleNonAlloc(Vector2 point, Vector2 size, CapsuleDirection2D direction, float angle, Collider2D[] results,
+            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
+            => Fill(Overlap(BoxQuery(point, size, angle), Filter.Of(layerMask, minDepth, maxDepth), false), results);
+    }
+}

@@ -1,0 +1,19 @@
+// Stand-in for UnityEngine.RectTransform (the engine is not available here): a Transform whose anchored
+// position is its local position and which keeps its size.
+namespace UnityEngine
+{
+    public class RectTransform : Transform
+    {
+        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+
+        public Vector2 anchoredPosition
+        {
+            get => localPosition;
+            set => localPosition = new Vector3(value.x, value.y, localPosition.z);
+        }
+
+        public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
+    }
+}

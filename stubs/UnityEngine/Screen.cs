@@ -1,0 +1,72 @@
+// Stand-in for UnityEngine.Screen, QualitySettings and Cursor (the engine is not available here): one
+// display whose resolution and mode the game sets and reads back.
+using System;
+
+namespace UnityEngine
+{
+    public struct Resolution
+    {
+        public int width, height;
+        public RefreshRate refreshRateRatio;
+
+        public override string ToString() => $"{width} x {height} @ {refreshRateRatio.value}Hz";
+    }
+
+    public struct RefreshRate
+    {
+        public uint numerator, denominator;
+
+        public double value => denominator == 0 ? 0 : (double)numerator / denominator;
+    }
+
+    public struct DisplayInfo
+    {
+        public string name;
+        public int width, height;
+    }
+
+    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+
+    public static class Screen
+    {
+        public static int width { get; private set; } = 1920;
+
+        public static int height { get; private set; } = 1080;
+
+        public static bool fullScreen { get; set; } = true;
+
+        public static Resolution[] resolutions { get; } =
+        {
+            new Resolution { width = 1280, height = 720, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } },
+            new Resolution { width = 1920, height = 1080, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } },
+        };
+
+        public static DisplayInfo mainWindowDisplayInfo => new DisplayInfo { name = "Stand-in display", width = 1920, height = 1080 };
+
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+            Screen.width = width;
+            Screen.height = height;
+            fullScreen = fullscreen;
+        }
+
+        public static void SetResolution(int width, int height, FullScreenMode mode, RefreshRate rate)
+            => SetResolution(width, height, mode != FullScreenMode.Windowed);
+    }
+
+    public static class QualitySettings
+    {
+        public static int vSyncCount { get; set; }
+
+        public static int qualityLevel { get; private set; }
+
+        public static void SetQualityLevel(int index) => qualityLevel = index;
+
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => qualityLevel = index;
+    }
+
+    public static class Cursor
+    {
+        public static bool visible { get; set; } = true;
+    }
+}
