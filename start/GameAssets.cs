@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Localization;
 
-public static class GameAssets
+public static partial class GameAssets
 {
     public const string MainMenuScene = "Assets/Scenes/MainMenu.unity";
     public const string StartScene = "Assets/Scenes/Start.unity";
@@ -28,6 +28,9 @@ public static class GameAssets
     // The singletons.
     public static SaveGameManager SaveGameManager;
     public static GlobalEvents GlobalEvents;
+
+    static partial void CreateMenuAssets();
+    static partial void CreatePlayerAssets();
 
     public static LocalizedString Text(string key) => new LocalizedString("UI", key);
 
@@ -81,6 +84,8 @@ public static class GameAssets
             g.OnPause = Build.Asset<VoidGameEvent>("OnPause");
             g.OnUnPause = Build.Asset<VoidGameEvent>("OnUnPause");
         });
+        CreateMenuAssets();
+        CreatePlayerAssets();
         EngineStandIn.AddResource("SaveGameManager", SaveGameManager);
         EngineStandIn.AddResource("GlobalEvents", GlobalEvents);
     }

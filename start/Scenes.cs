@@ -5,15 +5,7 @@ public static partial class Scenes
 {
     public static void Register()
     {
-        EngineStandIn.RegisterScene(GameAssets.MainMenuScene, Build.Scene(MainMenu));
-        EngineStandIn.RegisterScene(GameAssets.StartScene, Build.Scene(Start));
-    }
-
-    static void MainMenu()
-    {
-    }
-
-    static void Start()
-    {
+        EngineStandIn.RegisterScene(GameAssets.MainMenuScene, Build.Scene(BuildMainMenu));
+        EngineStandIn.RegisterScene(GameAssets.StartScene, Build.Scene(BuildStart));
     }
 }
