@@ -24,7 +24,7 @@ public class PeriodicEvents : MonoBehaviour
     [System.Serializable]
     public class EventSequence {
         public List<Event> events;
-        int current;
+        int current = -1;
 
         public Event Current {
             get {
@@ -36,8 +36,7 @@ public class PeriodicEvents : MonoBehaviour
         }
 
         public Event GetNext() {
-            // Increments before reading, so the first event played is index 1, with index 0
-            // reached only after the wrap.
+            // Increments before reading; starting at -1, the first event played is index 0.
             current++;
             return Current;
         }

@@ -97,15 +97,14 @@ namespace UnityEngine
         internal void DestroyHierarchy()
         {
             if (destroyed) return;
-            foreach (var go in Subtree().Reverse().ToList())
-            {
-                bool wasActive = go.activeInHierarchy;
-                foreach (var c in go.components.ToList())
-                {
-                    if (wasActive) c.OnBecameInactive();
-                    c.Destroyed();
-                }
-            }
+            // As the engine does: the whole hierarchy is switched off first (OnDisable still finds its
+            // sibling components), then destroyed (OnDestroy).
+            var subtree = Subtree().Reverse().ToList();
+            foreach (var go in subtree)
+                if (go.activeInHierarchy)
+                    foreach (var c in go.components.ToList()) c.OnBecameInactive();
+            foreach (var go in subtree)
+                foreach (var c in go.components.ToList()) c.Destroyed();
             foreach (var go in Subtree().ToList())
             {
                 go.destroyed = true;

@@ -159,6 +159,12 @@ namespace Unity.Services.Authentication
 
 namespace Unity.Services.RemoteConfig
 {
+    /// <summary>The Remote Config sample's reachability check. The stand-in services are local, so they are always reachable; nothing is probed.</summary>
+    public static class Utilities
+    {
+        public static bool CheckForInternetConnection() => true;
+    }
+
     public enum ConfigOrigin
     {
         Default,

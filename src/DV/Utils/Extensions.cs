@@ -108,12 +108,5 @@ namespace DV.Utils
             return null;
         }
 
-        /// <summary>
-        /// True when the GameObject has a <see cref="TagManager"/> listing <paramref name="tag"/>.
-        /// </summary>
-        public static bool isTaggedWith(this GameObject go, CustomTags tag)
-        {
-            return TagManager.isTaggedWith(go, tag);
-        }
     }
 }
