@@ -37,6 +37,7 @@ public class FlickerLight : MonoBehaviour
 	void OnEnable()
 	{
 		currentIntensity = refIntensity;
+		targetIntensity = refIntensity;
 		light.intensity = refIntensity;
 		StartCoroutine(lightFlicker());
 	}

@@ -279,6 +279,7 @@ public class MusicTrack : MonoBehaviour {
             return;
 
         muted = true;
+        stopMixerCoroutines();
         mixerGroup.audioMixer.SetFloat(volumeParamName, scaledVolume(0));
     }
 

@@ -66,8 +66,8 @@ public class ParallaxMover : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Needs at least one direct child, and a SpriteRenderer on the rightmost one; an empty list
-	/// throws at childs[0].
+	/// Needs at least one direct child, and a SpriteRenderer on the rightmost and leftmost ones; an
+	/// empty list throws at childs[0].
 	/// </summary>
 	private void getLimits()
 	{
@@ -85,7 +85,7 @@ public class ParallaxMover : MonoBehaviour
 			}
 		}
 		right_limit = transform.transform.localPosition + Vector3.right * (transform.GetComponent<SpriteRenderer>().localBounds.extents.x - (right ? overlap : 0f));
-		left_limit = transform2.transform.localPosition - Vector3.right * (transform.GetComponent<SpriteRenderer>().localBounds.extents.x + (right ? 0f : overlap));
+		left_limit = transform2.transform.localPosition - Vector3.right * (transform2.GetComponent<SpriteRenderer>().localBounds.extents.x + (right ? 0f : overlap));
 		// A child that passes a limit jumps by this span to the other end. For example, limits 20
 		// and -10 give a jump of 30.
 		jump_size = Mathf.Abs(right_limit.x - left_limit.x);

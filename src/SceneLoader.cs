@@ -65,6 +65,11 @@ public class SceneLoader : MonoBehaviour
         blackOverlay.color = blackOverlay.color.withAlpha(1f);
     }
 
+    private void OnDestroy()
+    {
+        SceneManager.sceneLoaded -= SceneManagerOnSceneLoaded;
+    }
+
     private void Start()
     {
         // Set before calling the handler by hand, since sceneLoaded does not fire here for the

@@ -31,12 +31,14 @@ public static partial class GameAssets
 
     static partial void CreateMenuAssets();
     static partial void CreatePlayerAssets();
+    static partial void CreateResourceAssets();
 
     public static LocalizedString Text(string key) => new LocalizedString("UI", key);
 
     static SceneSpawnPoint Spawn(string id, string scene, string title) => Build.Asset<SceneSpawnPoint>(id, s =>
     {
         s.Id = id;
+        s.progressCount = 0;
         s.scene = new SceneReference { ScenePath = scene };
         s.PointName = Build.Asset<LocalizedStringObject>(id + ".name", n => n.text = Text(id));
         LocalizationStandIn.AddEntry("UI", id, "en", title);
@@ -86,6 +88,7 @@ public static partial class GameAssets
         });
         CreateMenuAssets();
         CreatePlayerAssets();
+        CreateResourceAssets();
         EngineStandIn.AddResource("SaveGameManager", SaveGameManager);
         EngineStandIn.AddResource("GlobalEvents", GlobalEvents);
     }

@@ -38,7 +38,8 @@ public static class GameHost
     /// <summary>
     /// One act of the player: "Submit", "Up"/"Down"/"Left"/"Right" (menu navigation), "wait N",
     /// "Horizontal v [frames]" / "Vertical v [frames]" (an axis held), or an action name with the frames
-    /// it is held ("Jump", "Attack 10", "Delete 70"). Runs the frames the act takes, plus one.
+    /// it is held ("Jump", "Attack 10", "Delete 70"). Runs the frames the act takes, plus one (two for a
+    /// menu act: what the menu starts on the act resumes a frame later, as in the engine).
     /// </summary>
     public static void Act(string line)
     {
@@ -50,13 +51,11 @@ public static class GameHost
             case "wait":
                 EngineStandIn.Step(Int(1, 1));
                 return;
-            case "submit":
-                UIStandIn.Submit();
-                break;
-            case "up": UIStandIn.Move(MoveDirection.Up); break;
-            case "down": UIStandIn.Move(MoveDirection.Down); break;
-            case "left": UIStandIn.Move(MoveDirection.Left); break;
-            case "right": UIStandIn.Move(MoveDirection.Right); break;
+            case "submit": UIStandIn.Submit(); EngineStandIn.Step(1); break;
+            case "up": UIStandIn.Move(MoveDirection.Up); EngineStandIn.Step(1); break;
+            case "down": UIStandIn.Move(MoveDirection.Down); EngineStandIn.Step(1); break;
+            case "left": UIStandIn.Move(MoveDirection.Left); EngineStandIn.Step(1); break;
+            case "right": UIStandIn.Move(MoveDirection.Right); EngineStandIn.Step(1); break;
             case "horizontal":
             case "vertical":
             case "uihorizontal":

@@ -1,8 +1,10 @@
 // The main menu scene, as its scene file would hold it: the event system, the camera, Steam, the glyphs,
-// the brightness volume, the scene loader with its black overlay, and the menu canvas with the game's
-// MainMenu and SettingsMenu and the panels, buttons, selectors and prompts they reference. Each panel's
-// NavigationSetup chains its buttons for up/down; texts are placeholders.
+// the brightness volume, rumble (answering the settings' vibration event), the dialogue language, the
+// scene loader with its black overlay, and the menu canvas with the game's MainMenu and SettingsMenu and
+// the panels, buttons, selectors and prompts they reference. Each panel's NavigationSetup chains its
+// buttons for up/down; texts are placeholders.
 using System.Collections.Generic;
+using DV.Events;
 using Rewired.UI.ControlMapper;
 using TMPro;
 using UnityEngine;
@@ -22,25 +24,23 @@ public static partial class Scenes
         camera.tag = "MainCamera";
         Build.Add<Camera>(camera);
         Build.Add<SteamManager>(Build.Root("SteamManager"));
-        Build.Add<ControllerGlyphs>(Build.Root("ControllerGlyphs"));
+        // Private serialized fields of a private type, given as the scene file holds them.
+        Build.Add<ControllerGlyphs>(Build.Root("ControllerGlyphs"), g => JsonUtility.FromJsonOverwrite(GameAssets.ControllerGlyphsData, g));
 
         var brightness = Build.Root("Brightness");
         var volume = Build.Add<Volume>(brightness, v => v.sharedProfile = GameAssets.BrightnessProfile);
         Build.Add<BrightnessManager>(brightness, b => b.brigthnessVolume = volume);
 
-        var loader = Build.Root("SceneLoader");
-        Build.Add<Canvas>(loader);
-        var black = Build.Child<Image>(loader, "Black", i => i.color = Color.black);
-        Build.Add<SceneLoader>(loader, s =>
+        var rumble = Build.Root("Rumble");
+        var rumbleManager = Build.Add<RumbleManager>(rumble);
+        Build.Add<VoidGameEventListener>(rumble, l =>
         {
-            s.SceneLoadEvent = GameAssets.SceneLoad;
-            s.SceneStatedLoading = GameAssets.SceneStartedLoading;
-            s.SceneDoneLoading = GameAssets.SceneDoneLoading;
-            s.disablePlayerControl = GameAssets.DisablePlayerControl;
-            s.enablePlayerControl = GameAssets.EnablePlayerControl;
-            s.PlayerDead = GameAssets.PlayerDead;
-            s.blackOverlay = black;
+            l.gameEvent = GameAssets.VibrationChanged;
+            EngineStandIn.AddPersistentListener(l.EventResponse, rumbleManager, nameof(RumbleManager.Rumble));
         });
+        Build.Add<DialogueSystemLanguageManager>(Build.Root("DialogueSystemLanguage"));
+
+        SceneLoaderRoot();
 
         var canvas = Build.Root("Canvas");
         Build.Add<Canvas>(canvas);
@@ -122,7 +122,9 @@ public static partial class Scenes
         var effects = SliderRow(audio, "Effects");
         var audioBack = MenuButton(audio, "Back", "Back");
 
-        var mapper = Build.Child<ControlMapper>(root, "ControlMapper");
+        var mapper = Build.Child<ControlMapper>(root, "ControlMapper", m => m.language = GameAssets.MapperLanguage);
+        MapperTab(mapper, "GameplayTab", 0, new Vector3(-100f, 0f, 0f));
+        MapperTab(mapper, "MenusTab", 1, new Vector3(100f, 0f, 0f));
         var prompt = Prompt(root, "BackPrompt", "[0] Back", "UICancel");
 
         return Build.Add<SettingsMenu>(root, s =>
@@ -166,6 +168,19 @@ public static partial class Scenes
                 new SettingsMenu.LanguageEntry("es", GameAssets.Text("language.es")),
             };
         });
+    }
+
+    /// <summary>A map category tab of the control mapper's window, which switches the category when selected.</summary>
+    static void MapperTab(ControlMapper mapper, string name, int mapCategoryId, Vector3 position)
+    {
+        var go = Build.Child(mapper.gameObject, name, position);
+        Build.Add<Button>(go);
+        var info = Build.Add<ButtonInfo>(go, b =>
+        {
+            b.identifier = "MapCategorySelected";
+            b.intData = mapCategoryId;
+        });
+        Build.Add<ControlMapperAutoselect>(go, a => a.info = info);
     }
 
     /// <summary>A menu panel: a CanvasGroup the menus show and hide, and a NavigationSetup chaining its selectables top to bottom.</summary>

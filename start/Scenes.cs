@@ -7,5 +7,6 @@ public static partial class Scenes
     {
         EngineStandIn.RegisterScene(GameAssets.MainMenuScene, Build.Scene(BuildMainMenu));
         EngineStandIn.RegisterScene(GameAssets.StartScene, Build.Scene(BuildStart));
+        EngineStandIn.RegisterScene(GameAssets.CreditsScene, Build.Scene(BuildCredits));
     }
 }

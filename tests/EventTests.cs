@@ -1,28 +1,15 @@
 using System.Collections.Generic;
+using System.Linq;
 using DV.Events;
 using Lightbug.CharacterControllerPro.Core;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class EventTests
 {
     const string TestScene = "Assets/Scenes/Test.unity";
-
-    /// <summary>The player, in the game's Players set, walking right from x = 0; an area trigger at x = 3 whose sender raises `entered` with `scope`.</summary>
-    static CharacterActor PlayerAndArea(VoidGameEvent entered, EventScope scope)
-    {
-        var go = Build.Root("Player");
-        Build.Add<BoxCollider2D>(go);
-        var player = Build.Add<CharacterActor>(go);
-        Build.Add<CharacterActorRuntimeSetElement>(go, m => m.set = GameAssets.Players);
-
-        var area = Build.Root("Area", new Vector3(3f, 0f, 0f));
-        Build.Add<BoxCollider2D>(area, c => { c.isTrigger = true; c.size = new Vector2(1f, 4f); });
-        var detector = Build.Add<TriggerDetector>(area, d => d.TriggerOnEnter = true);
-        Build.Add<TriggerEventSender>(area, s => { s.detector = detector; s.voidGameEvent = entered; s.eventScope = scope; });
-        return player;
-    }
 
     static PeriodicEvents.Event Timed(float before, Object target, string method, params object[] args)
     {
@@ -41,7 +28,16 @@ public class EventTests
         GameObject lamp = null;
         Build.Scene(() =>
         {
-            player = PlayerAndArea(entered, EventScope.Everywhere);
+            // The player, in the game's Players set, and an area ahead whose sender raises `entered` everywhere.
+            var go = Build.Root("Player");
+            Build.Add<BoxCollider2D>(go);
+            player = Build.Add<CharacterActor>(go);
+            Build.Add<CharacterActorRuntimeSetElement>(go, m => m.set = GameAssets.Players);
+            var area = Build.Root("Area", new Vector3(3f, 0f, 0f));
+            Build.Add<BoxCollider2D>(area, c => { c.isTrigger = true; c.size = new Vector2(1f, 4f); });
+            var detector = Build.Add<TriggerDetector>(area, d => d.TriggerOnEnter = true);
+            Build.Add<TriggerEventSender>(area, s => { s.detector = detector; s.voidGameEvent = entered; s.eventScope = EventScope.Everywhere; });
+
             // A gate far away: the event fulfils its condition, which switches its timed events on.
             var gate = Build.Root("Gate", new Vector3(40f, 0f, 0f));
             lamp = Build.Child(gate, "Lamp");
@@ -81,28 +77,48 @@ public class EventTests
         TestData.AssertNoErrors();
     }
 
-    [Fact]
-    public void J36_a_raise_with_scope_Self_reaches_only_the_listener_on_the_object_that_entered()
+    /// <summary>A door on the object that unlocks when the object's listener of `entered` gets a raise.</summary>
+    static GameObject Door(GameObject go, VoidGameEvent entered)
+    {
+        var door = Build.Add<LockedEvent>(go, d => d.unityEvent = new UnityEvent());
+        var listener = Build.Add<VoidGameEventListener>(go, l => l.gameEvent = entered);
+        EngineStandIn.AddPersistentListener(listener.EventResponse, door, "setLock", false);
+        return go;
+    }
+
+    [Theory]
+    [InlineData(EventScope.Self, "Body")]
+    [InlineData(EventScope.ParentToChildren, "Body Lamp")]
+    [InlineData(EventScope.Containee, "Player Body")]
+    [InlineData(EventScope.Local, "Player Body Lamp")]
+    [InlineData(EventScope.Scene, "Player Body Lamp Far")]
+    public void J36_a_raise_aimed_at_the_body_that_entered_reaches_the_listeners_its_scope_covers(EventScope scope, string reached)
     {
         GameHost.Boot(TestData.NewFolder(), TestScene);
         var entered = Build.Asset<VoidGameEvent>("AreaEntered");
-        CharacterActor player = null;
-        GameObject near = null, far = null;
+        Rigidbody2D body = null;
         Build.Scene(() =>
         {
-            player = PlayerAndArea(entered, EventScope.Self);
-            near = Build.Root("NearMark");
-            far = Build.Root("FarMark");
-            var onPlayer = Build.Add<VoidGameEventListener>(player.gameObject, l => l.gameEvent = entered);
-            EngineStandIn.AddPersistentListener(onPlayer.EventResponse, near, "SetActive", false);
-            var elsewhere = Build.Add<VoidGameEventListener>(Build.Root("Elsewhere"), l => l.gameEvent = entered);
-            EngineStandIn.AddPersistentListener(elsewhere.EventResponse, far, "SetActive", false);
+            // The player's body (a child of the player, with a lamp below it) walks into the area.
+            var player = Door(Build.Root("Player"), entered);
+            var bodyObject = Door(Build.Child(player, "Body"), entered);
+            Door(Build.Child(bodyObject, "Lamp"), entered);
+            body = Build.Add<Rigidbody2D>(bodyObject, r => r.bodyType = RigidbodyType2D.Kinematic);
+            Build.Add<BoxCollider2D>(bodyObject);
+            Door(Build.Root("Far", new Vector3(40f, 0f, 0f)), entered);
+            var area = Build.Root("Area", new Vector3(3f, 0f, 0f));
+            Build.Add<BoxCollider2D>(area, c => c.isTrigger = true);
+            var detector = Build.Add<TriggerDetector>(area, d => d.TriggerOnEnter = true);
+            Build.Add<TriggerEventSender>(area, s => { s.detector = detector; s.voidGameEvent = entered; s.eventScope = scope; });
         })();
+        EngineStandIn.RegisterScene("Assets/Scenes/Other.unity", Build.Scene(() => Door(Build.Root("OtherScene"), entered)));
+        SceneManager.LoadScene("Assets/Scenes/Other.unity", LoadSceneMode.Additive);
+        EngineStandIn.Step();
 
-        player.Velocity = new Vector3(6f, 0f, 0f);
+        body.velocity = new Vector2(6f, 0f);
         EngineStandIn.Step(40);
-        Assert.False(near.activeSelf);
-        Assert.True(far.activeSelf);
+        var unlocked = Object.FindObjectsOfType<LockedEvent>().Where(d => !d.locked).Select(d => d.name).OrderBy(n => n);
+        Assert.Equal(reached.Split(' ').OrderBy(n => n), unlocked);
         TestData.AssertNoErrors();
     }
 }

@@ -95,13 +95,13 @@ namespace DG.Tweening
             return DOTween.Sequence().Append(jump).SetTarget(target);
         }
 
-        /// <summary>Pushes the local position towards `punch` and springs back to the start `vibrato` times, fading out.</summary>
+        /// <summary>Pushes the local position towards `punch` and springs back to the start, `vibrato` times a second (as DOShakePosition counts it), fading out.</summary>
         public static Tweener DOPunchPosition(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f, bool snapping = false)
         {
             Vector3 start = default;
             var t = new FuncTweener(
                 () => start = target.localPosition,
-                e => target.localPosition = Snap(start + punch * PunchWave(e, vibrato, elasticity), snapping));
+                e => target.localPosition = Snap(start + punch * PunchWave(e, vibrato * duration, elasticity), snapping));
             return DOTween.Add(t, duration).SetTarget(target);
         }
 
@@ -111,7 +111,7 @@ namespace DG.Tweening
             Vector3 start = default;
             var t = new FuncTweener(
                 () => start = target.localEulerAngles,
-                e => target.localEulerAngles = start + punch * PunchWave(e, vibrato, elasticity));
+                e => target.localEulerAngles = start + punch * PunchWave(e, vibrato * duration, elasticity));
             return DOTween.Add(t, duration).SetTarget(target);
         }
 
@@ -143,11 +143,11 @@ namespace DG.Tweening
             return DOTween.Add(t, duration).SetTarget(target).SetEase(Ease.Linear);
         }
 
-        /// <summary>0 at both ends; `vibrato` half-waves decaying linearly, the backward ones scaled by `elasticity`.</summary>
-        static float PunchWave(float e, int vibrato, float elasticity)
+        /// <summary>0 at both ends; `halfWaves` half-waves (at least one) decaying linearly, the backward ones scaled by `elasticity`.</summary>
+        static float PunchWave(float e, float halfWaves, float elasticity)
         {
             if (e <= 0f || e >= 1f) return 0f;
-            float s = Mathf.Sin(e * Mathf.PI * Math.Max(1, vibrato));
+            float s = Mathf.Sin(e * Mathf.PI * Math.Max(1f, halfWaves));
             if (s < 0f) s *= Mathf.Clamp01(elasticity);
             return s * (1f - e);
         }

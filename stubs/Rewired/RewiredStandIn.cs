@@ -218,6 +218,9 @@ namespace Rewired
         /// <summary>The button the Control Mapper was last told about through OnButtonActivated.</summary>
         public static ButtonInfo LastActivatedButton(ControlMapper mapper) => mapper.lastActivatedButton;
 
+        /// <summary>The texts an open Control Mapper shows: a header (map category, keyboard, mouse and controller column labels), then per action row its name and its element on each of the three.</summary>
+        public static IReadOnlyList<string[]> MapperRows(ControlMapper mapper) => mapper.rows;
+
         // ---------------------------------------------------------------- internals
 
         static Player PlayerNamed(string name)

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Screen, QualitySettings and Cursor (the engine is not available here): one
-// display whose resolution and mode the game sets and reads back.
+// display whose resolution and mode the game sets and reads back. As the engine's player does, the window
+// size and mode are kept in PlayerPrefs ("Screenmanager ..." keys), so a restart opens the window as left.
 using System;
 
 namespace UnityEngine
@@ -29,11 +30,17 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; private set; } = 1920;
+        const string WidthKey = "Screenmanager Resolution Width", HeightKey = "Screenmanager Resolution Height", ModeKey = "Screenmanager Fullscreen mode";
 
-        public static int height { get; private set; } = 1080;
+        public static int width => PlayerPrefs.GetInt(WidthKey, 1920);
 
-        public static bool fullScreen { get; set; } = true;
+        public static int height => PlayerPrefs.GetInt(HeightKey, 1080);
+
+        public static bool fullScreen
+        {
+            get => PlayerPrefs.GetInt(ModeKey, (int)FullScreenMode.FullScreenWindow) != (int)FullScreenMode.Windowed;
+            set => PlayerPrefs.SetInt(ModeKey, (int)(value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed));
+        }
 
         public static Resolution[] resolutions { get; } =
         {
@@ -45,8 +52,8 @@ namespace UnityEngine
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
-            Screen.width = width;
-            Screen.height = height;
+            PlayerPrefs.SetInt(WidthKey, width);
+            PlayerPrefs.SetInt(HeightKey, height);
             fullScreen = fullscreen;
         }
 
