@@ -445,7 +445,7 @@ public class BrokenSaviorFly : MonoBehaviour
                     if (moveToBellReaction())
                     {
                         setBallTo(false);
-                        harmDetector.active = true;
+                        harmDetector.active = currentState != State.Dead;
                         return;
                     }
 

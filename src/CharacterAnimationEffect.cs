@@ -87,7 +87,7 @@ public class CharacterAnimationEffect : MonoBehaviour
         Transform ground = null;
         // Parenting to the ground makes the effect ride moving platforms; false keeps the world
         // position ready for the assignment below.
-        if (p.setAsGroundChild&&actor.GroundObject)
+        if (actor != null && p.setAsGroundChild&&actor.GroundObject)
         {
             effect.transform.SetParent(actor.GroundObject.transform, false);
             ground = actor.GroundObject.transform;
@@ -100,7 +100,7 @@ public class CharacterAnimationEffect : MonoBehaviour
         effect.transform.position = p.eventPosition.transform.position;
 
         Vector3 s = effect.transform.localScale;
-        if (p.inheritScale)
+        if (actor != null && p.inheritScale)
         {
             float scale = Mathf.Abs(s.x);
             // The sign of x scale mirrors the effect toward the facing direction, and its
@@ -112,7 +112,7 @@ public class CharacterAnimationEffect : MonoBehaviour
             effect.transform.localScale = new Vector3(Mathf.Abs(s.x)*p.scaleMultiplier, s.y, s.z);
         }
 
-        if (p.inheritRotation)
+        if (actor != null && p.inheritRotation)
         {
             // Tilts the effect to match the slope between the actor's up and the ground normal
             // around z.

@@ -286,12 +286,7 @@ public class CinematicItem : MonoBehaviour
     {
         for (int i = 0; i < messagesTexts.Count; i++)
         {
-            // Page 0 is skipped, so the text on the template page is not updated when the locale
-            // changes.
-            if (i != 0) 
-            {
-                messagesTexts[i].text = messages[i].GetLocalizedString();
-            }
+            messagesTexts[i].text = messages[i].GetLocalizedString();
         }
     }
     private void OnEnable()

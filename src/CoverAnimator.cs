@@ -46,7 +46,7 @@ public class CoverAnimator : MonoBehaviour
 		// OnOpen fires half a second in, and the blocker changes state only once the full time has
 		// passed, so time should be at least 0.5.
 		yield return new WaitForSeconds(0.5f);
-		OnOpen.Invoke();
+		if (open) OnOpen.Invoke();
 		yield return new WaitForSeconds(time - 0.5f);
 		blocker.SetOpen(open);
 	}

@@ -58,7 +58,7 @@ public class CrushDetector : MonoBehaviour
                 return;
             // A falling, airborne actor faster than the threshold counts as a stomp.
             if (Stomp)
-                wasCrushedThisFrame = !actor.IsGrounded && !actor.IsAscending && Mathf.Abs(actor.Velocity.y) > minHorizontalVelocity;
+                wasCrushedThisFrame = !actor.IsGrounded && !actor.IsAscending && Mathf.Abs(actor.Velocity.y) > minVerticalVelocity;
 
             if (!wasCrushedThisFrame && WalkOver)
             {
@@ -72,9 +72,7 @@ public class CrushDetector : MonoBehaviour
         {
             if (DragOver && IndexedMonoBehaviour<Draggable>.TryGetMonoBehaviour(other, out var draggable))
             {
-                // This actor here is the unresolved out variable, so the check uses the owning
-                // actor's field only via default.
-                if (actor == null || actor.IsGrounded) 
+                if (this.actor == null || this.actor.IsGrounded) 
                     wasCrushedThisFrame = Mathf.Abs(draggable.rigidbody2D.velocity.x) > minHorizontalVelocity;
             }
 
@@ -82,8 +80,8 @@ public class CrushDetector : MonoBehaviour
             {
                 if (other.GetComponent<Rigidbody2D>() is { } rb)
                 {
-                    if (actor == null || actor.IsGrounded) 
-                        wasCrushedThisFrame = Mathf.Abs(rb.velocity.y) > minHorizontalVelocity;
+                    if (this.actor == null || this.actor.IsGrounded) 
+                        wasCrushedThisFrame = Mathf.Abs(rb.velocity.y) > minVerticalVelocity;
                 }
             }
         }

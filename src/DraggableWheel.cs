@@ -78,7 +78,7 @@ public class DraggableWheel : MonoBehaviour
                         soundPlayer.Play(particlesSound, transform);
                     }
                 }
-                else
+                else if (rightUp.isPlaying)
                 {
                     rightUp.Stop();
                     soundPlayer.Stop(particlesSound);
@@ -94,7 +94,7 @@ public class DraggableWheel : MonoBehaviour
                         soundPlayer.Play(particlesSound, transform);
                     }
                 }
-                else
+                else if (leftDown.isPlaying)
                 {
                     leftDown.Stop();
                     soundPlayer.Stop(particlesSound);
@@ -115,7 +115,7 @@ public class DraggableWheel : MonoBehaviour
                         soundPlayer.Play(particlesSound, transform);
                     }
                 }
-                else
+                else if (rightUp.isPlaying)
                 {
                     rightUp.Stop();
                     soundPlayer.Stop(particlesSound);
@@ -131,7 +131,7 @@ public class DraggableWheel : MonoBehaviour
                         soundPlayer.Play(particlesSound, transform);
                     }
                 }
-                else
+                else if (leftDown.isPlaying)
                 {
                     leftDown.Stop();
                     soundPlayer.Stop(particlesSound);

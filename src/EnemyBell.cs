@@ -29,7 +29,7 @@ public class EnemyBell : MonoBehaviour
     int coroutineIndex;
     bool forever;
     
-    public static List<EnemyBell> ringingBells;
+    public static List<EnemyBell> ringingBells = new List<EnemyBell>();
 
         
     void Awake()

@@ -176,6 +176,7 @@ public class FallingPlatform : MonoBehaviour
             // Runs after the increment, so with this flag the step-out count is always wiped out.
             hitCount = 0;
             coroutineRef++;
+            aboutToFall = false;
         }
         // Shake stops only when the last actor leaves and the countdown is not being reset.
         if (!stepOutResetsCountdown && shakeWhileStepping && actorsStepping <= 0 && stopShakeWhileNotStepping )

@@ -128,8 +128,8 @@ public class HarmDetector: MonoBehaviour
 
             HitSplash.transform.localPosition = new Vector3((left? 1 : -1) * coll.bounds.extents.x, localPos.y, localPos.z);
             
-            var detailInstance = HitSplash.GetDetailIndex(0);
-            detailInstance.scale = new Vector3(left ? 1 : -1, 1, 1);
+            var d = HitSplash.GetDetailIndex(0);
+            var detailInstance = new PoolInstantiator.InstantiationDetails(d.offset, d.rotationOffset, new Vector3(left ? 1 : -1, 1, 1), d.setVelocity, d.velocityAngle, d.velocity, d.setColor, d.color, d.zeroZPosition);
             HitSplash.Instantiate(detailInstance);
         }
 

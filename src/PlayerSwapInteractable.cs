@@ -172,8 +172,7 @@ public class PlayerSwapInteractable : Interactable
         if (!aereal)
         {
             soundPlayer.Play(ConverterDown , transform , true);
-            Converter.DOLocalMoveY(-3, 2).SetDelay(1).SetRelative().SetEase(Ease.Linear);
-            soundPlayer.Stop(ConverterDown);
+            Converter.DOLocalMoveY(-3, 2).SetDelay(1).SetRelative().SetEase(Ease.Linear).OnComplete(() => soundPlayer.Stop(ConverterDown));
         }
 
         if (swapBreakable != null)

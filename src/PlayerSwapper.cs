@@ -198,14 +198,14 @@ public class PlayerSwapper : MonoBehaviour
 		}
 		else if (current == Character.Savior)
 		{
-			// Velocity comes from direction. A nonzero y gives (0,-1); otherwise the sign of x
-			// picks (7,2) or (-7,2).
+			// Velocity comes from direction. No direction gives none, a nonzero y gives (0,-1);
+			// otherwise the sign of x picks (7,2) or (-7,2).
 			activated.Forward = forward;
 			if (direction == Vector3.zero)
 			{
 				activated.Velocity = new Vector3(0f, 0f, 0f);
 			}
-			if (direction.y == 0f)
+			else if (direction.y == 0f)
 			{
 				if (direction.x > 0f)
 				{

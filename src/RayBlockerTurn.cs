@@ -160,8 +160,8 @@ public class RayBlockerTurn : MonoBehaviour, IOppenable
         // earlier run does nothing here.
         if (index == coroutineIndex)
         {
-            setExitRayForward(true);
             setExitRayTurn(false);
+            setExitRayForward(true);
             timer.StopTimer();
         }
     }

@@ -338,8 +338,7 @@ public class Rope2D : IndexedMonoBehaviour<Rope2D>, IGrabbable
         soundEventPlayer = gameObject.AddComponent<FMODEventPlayer>();
 
         // Links are created or destroyed before they are gathered below, so the arrays match
-        // Length. Destroy is deferred to the end of the frame, however, so destroyed extras are
-        // still picked up in this same frame.
+        // Length.
         CreateAdditionalLinks();
 
         //gather all links, ordered from first to last
@@ -488,7 +487,7 @@ public class Rope2D : IndexedMonoBehaviour<Rope2D>, IGrabbable
                 // any extra capsules must be destroyed
                 for (int index = capsules.Count - 1; index > Length - 1; index--)
                 {
-                    Destroy(capsules[index].gameObject);
+                    DestroyImmediate(capsules[index].gameObject);
                 }
             }
             else

@@ -827,8 +827,15 @@ public class SaveGameManager : SingletonScriptableObject<SaveGameManager>
         }
         else
         {
-
-            store.loadFromJSON(s);
+            // A file that is not JSON (JsonUtility throws) gives a fresh copy of the default save.
+            try
+            {
+                store.loadFromJSON(s);
+            }
+            catch (ArgumentException)
+            {
+                store = Instantiate<SaveGame>(this.defaultSaveGame);
+            }
         }
 
         if (debug)

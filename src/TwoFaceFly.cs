@@ -128,8 +128,7 @@ public class TwoFaceFly : MonoBehaviour
             var right = lastHarm.Origin.transform.position.x <= transform.position.x;
             var p = HitSplash.transform.localPosition;
             HitSplash.transform.localPosition = new Vector3(right ? 1 : -1, p.y, p.z);
-            var deets = PoolInstantiator.defaultDetails;
-            deets.scale = new Vector3(right ? 1 : -1, 1, 1);
+            var deets = new PoolInstantiator.InstantiationDetails(Vector3.zero, Vector3.zero, new Vector3(right ? 1 : -1, 1, 1), false, 0, 0, false, Color.white, false);
             HitSplash.Instantiate(deets);
         }
 

@@ -32,6 +32,8 @@ public static partial class GameAssets
     static partial void CreateMenuAssets();
     static partial void CreatePlayerAssets();
     static partial void CreateResourceAssets();
+    static partial void CreateItemAssets();
+    static partial void CreateEnemyAssets();
 
     public static LocalizedString Text(string key) => new LocalizedString("UI", key);
 
@@ -89,6 +91,8 @@ public static partial class GameAssets
         CreateMenuAssets();
         CreatePlayerAssets();
         CreateResourceAssets();
+        CreateItemAssets();
+        CreateEnemyAssets();
         EngineStandIn.AddResource("SaveGameManager", SaveGameManager);
         EngineStandIn.AddResource("GlobalEvents", GlobalEvents);
     }

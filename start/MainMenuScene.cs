@@ -19,17 +19,10 @@ public static partial class Scenes
 
     static void BuildMainMenu()
     {
-        Build.Add<EventSystem>(Build.Root("EventSystem"));
+        MenuServices();
         var camera = Build.Root("Main Camera", new Vector3(0f, 0f, -10f));
         camera.tag = "MainCamera";
         Build.Add<Camera>(camera);
-        Build.Add<SteamManager>(Build.Root("SteamManager"));
-        // Private serialized fields of a private type, given as the scene file holds them.
-        Build.Add<ControllerGlyphs>(Build.Root("ControllerGlyphs"), g => JsonUtility.FromJsonOverwrite(GameAssets.ControllerGlyphsData, g));
-
-        var brightness = Build.Root("Brightness");
-        var volume = Build.Add<Volume>(brightness, v => v.sharedProfile = GameAssets.BrightnessProfile);
-        Build.Add<BrightnessManager>(brightness, b => b.brigthnessVolume = volume);
 
         var rumble = Build.Root("Rumble");
         var rumbleManager = Build.Add<RumbleManager>(rumble);
@@ -87,6 +80,19 @@ public static partial class Scenes
             m.SaveGameSlot = GameAssets.Text("slot");
             m.SaveGameNewFile = GameAssets.Text("newfile");
         });
+    }
+
+    /// <summary>What the menus of every scene rest on: the event system, Steam, the glyphs and the brightness volume.</summary>
+    static void MenuServices()
+    {
+        Build.Add<EventSystem>(Build.Root("EventSystem"));
+        Build.Add<SteamManager>(Build.Root("SteamManager"));
+        // Private serialized fields of a private type, given as the scene file holds them.
+        Build.Add<ControllerGlyphs>(Build.Root("ControllerGlyphs"), g => JsonUtility.FromJsonOverwrite(GameAssets.ControllerGlyphsData, g));
+
+        var brightness = Build.Root("Brightness");
+        var volume = Build.Add<Volume>(brightness, v => v.sharedProfile = GameAssets.BrightnessProfile);
+        Build.Add<BrightnessManager>(brightness, b => b.brigthnessVolume = volume);
     }
 
     /// <summary>The settings menu and its four panels (main, game, graphics, audio), the control mapper and its back prompt.</summary>

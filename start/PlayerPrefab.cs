@@ -21,19 +21,25 @@ public static partial class GameAssets
     /// <summary>Names the animator trigger HighFall2D sets (raised by cinematics).</summary>
     public static StringGameEvent PlayerAction;
 
+    /// <summary>Raised by the animation event at the end of the player's clips (PlayAnimation2D's finished).</summary>
+    public static AnimationGameEvent PlayerAnimationFinished;
+
     static partial void CreatePlayerAssets()
     {
         // The project's layer collision matrix: the player does not touch an edge while it is hidden.
         Physics2D.IgnoreLayerCollision(PlayerLayer, LayerMask.NameToLayer("GroundGhost"));
 
         PlayerAction = Build.Asset<StringGameEvent>("PlayerAction");
+        PlayerAnimationFinished = Build.Asset<AnimationGameEvent>("PlayerAnimationFinished");
         CreateStartAssets();
         PlayerPrefab = BuildPlayer();
+        CreateSaviorAssets();
     }
 
-    static GameObject BuildPlayer()
+    /// <summary>The player's prefab; the Savior (start/SaviorPrefab.cs) is built on the same components.</summary>
+    static GameObject BuildPlayer(string name = "Player")
     {
-        var player = EngineStandIn.Prefab("Player");
+        var player = EngineStandIn.Prefab(name);
         player.layer = PlayerLayer;
 
         var graphics = Build.Child(player, "Graphics");
@@ -47,7 +53,18 @@ public static partial class GameAssets
             b.bodySize = new Vector2(0.8f, 1.6f);
         });
         Build.Add<CharacterActor>(player);
-        Build.Add<MaterialController>(player);
+        Build.Add<MaterialController>(player, m => m.volumes.Add(new MaterialController.Volume
+        {
+            // Water: slow moves, light gravity, a fall eased down to a slow sink.
+            tagName = "Water",
+            accelerationMultiplier = 0.5f,
+            decelerationMultiplier = 0.5f,
+            speedMultiplier = 0.5f,
+            gravityAscendingMultiplier = 0.25f,
+            gravityDescendingMultiplier = 0.25f,
+            descendingMaxSpeed = 2f,
+            descendingSlowDownSpeed = 20f,
+        }));
         var normal = Build.Add<NormalMovement2D>(player, n =>
         {
             n.movementParameters = MovementParameters;
@@ -55,6 +72,22 @@ public static partial class GameAssets
         });
         var dash = Build.Add<Dash2D>(player);
         Build.Add<WallSlide>(player);
+        // Its own parameters: PushPull2D rewrites the speeds while dragging and restores the run
+        // speed to the walk speed, which would slow NormalMovement2D's run for good on a shared asset.
+        Build.Add<PushPull2D>(player, p => p.movementParameters = Build.Asset<NormalMovementParameters>("PlayerPushPull", a =>
+        {
+            a.planarMovementParameters.baseSpeedLimit = 4f;
+            a.planarMovementParameters.boostSpeedLimit = 4f;
+            a.crouchParameters.enableCrouch = false;
+        }));
+        Build.Add<Float2D>(player, f => f.movementParameters = MovementParameters);
+        Build.Add<FlyingAway2D>(player, f => f.movementParameters = MovementParameters);
+        Build.Add<WaterMovement2D>(player, w =>
+        {
+            w.movementParameters = MovementParameters;
+            w.underwaterBubbles = Build.Child<ParticleSystem>(player, "UnderwaterBubbles");
+            w.underwaterTimer = timer;
+        });
         Build.Add<HighFall2D>(player, h =>
         {
             h.movementParameters = MovementParameters;
@@ -69,6 +102,13 @@ public static partial class GameAssets
             h.dashState = dash;
             h.onPlayerDead = PlayerDead;
         });
+        Build.Add<PlayAnimation2D>(player, p =>
+        {
+            p.movementParameters = MovementParameters;
+            p.finished = PlayerAnimationFinished;
+            p.AnimationNode = Build.Child(graphics, "AnimationNode").transform;
+        });
+        AddInteractionClips(animator);
         Build.Add<CharacterStateController>(player, c => c.currentState = normal);
         Build.Add<CharacterBrain>(player, b => b.isAI = false);
         Build.Add<RewiredInputHandler>(player, r =>
@@ -77,6 +117,7 @@ public static partial class GameAssets
             r.EnableControlEvent = EnablePlayerControl;
         });
         Build.Add<GroundStepManager>(player);
+        AddClimbingStates(player, graphics, animator);
         Build.Add<Sprite2DFlipper>(player, f =>
         {
             Field(f, "referenceTransform", player.transform);
@@ -85,6 +126,82 @@ public static partial class GameAssets
         });
         Build.Add<CharacterActorRuntimeSetElement>(player, e => e.set = Players);
         return player;
+    }
+
+    /// <summary>
+    /// The clips the interactables play on the player through PlayAnimation2D (pulling a lever, picking
+    /// an item up, inspecting, leaving a chest): each ends in the event that tells the state it is over,
+    /// then the controller goes back to idle.
+    /// </summary>
+    static void AddInteractionClips(Animator animator)
+    {
+        var controller = animator.runtimeAnimatorController;
+        foreach (var (clip, seconds) in new[] { ("Interact", 1.2f), ("PickUp", 0.8f), ("Inspect", 1f), ("ChestExit", 0.6f) })
+        {
+            MediaStandIn.SetStateLength(controller, clip, seconds);
+            MediaStandIn.AddStateEvent(controller, clip, seconds, a =>
+            {
+                a.Play("Idle");
+                PlayerAnimationFinished.Raise(null, new AnimationEvent());
+            });
+        }
+    }
+
+    /// <summary>
+    /// The ladder, ledge, rope and handle states, and the clips whose end events tell them an enter,
+    /// exit or top-up animation is over. The ledge hang waits for up or down (no auto climb); a ledge is
+    /// solid ground. The rope state's hands animator is a child of its own.
+    /// </summary>
+    static void AddClimbingStates(GameObject player, GameObject graphics, Animator animator)
+    {
+        var controller = animator.runtimeAnimatorController;
+        // Each clip ends in its event, then the controller goes on to the next state (exit time).
+        foreach (var (clip, seconds, next) in new[]
+        {
+            ("EnterBottom", 0.25f, "Ladder"), ("EnterTop", 0.4f, "Ladder"), ("ExitBottom", 0.25f, "Idle"),
+            ("ExitTop", 0.4f, "Idle"), ("TopUp", 1.2f, "Idle"),
+        })
+        {
+            MediaStandIn.SetStateLength(controller, clip, seconds);
+            MediaStandIn.AddStateEvent(controller, clip, seconds, a =>
+            {
+                a.Play(next);
+                PlayerAnimationFinished.Raise(null, new AnimationEvent());
+            });
+        }
+        MediaStandIn.AddTriggerTransition(controller, "TopUp", "TopUp");
+
+        Build.Add<LadderClimbing2D>(player, l =>
+        {
+            l.AnimationFinished = PlayerAnimationFinished;
+            Field(l, "graphicsRotator", graphics.transform);
+        });
+        Build.Add<LedgeHang2D>(player, l =>
+        {
+            Field(l, "layerMask", (LayerMask)LayerMask.GetMask("Ground"));
+            Field(l, "autoClimbUp", false);
+            // The hands a little above the head catch a ledge top up to 0.3 below them; hanging, the
+            // head is just under the top and the body just off the wall.
+            Field(l, "upwardsDetectionOffset", 0.2f);
+            Field(l, "ledgeDetectionDistance", 0.3f);
+            Field(l, "verticalOffset", -1.7f);
+            Field(l, "forwardOffset", -0.45f);
+            l.graphicRoot = graphics.transform;
+            l.topUpAnimationRoot = graphics.transform;
+            l.TopUpFinished = PlayerAnimationFinished;
+            l.GroundStepManager = player.GetComponent<GroundStepManager>();
+        });
+        Build.Add<RopeClimbing2D>(player, r =>
+        {
+            r.ropeAnimator = Build.Child<Animator>(player, "RopeHands");
+            r.graphicsRotator = graphics.transform;
+        });
+        Build.Add<HandleHang2D>(player, h =>
+        {
+            // Hanging by the hands, the feet 1.8 below the handle.
+            Field(h, "grabOffset", new Vector2(0f, -1.8f));
+            Field(h, "graphicAnchor", graphics.transform);
+        });
     }
 
     /// <summary>The life timer ring around the player (paused until the game enables it).</summary>

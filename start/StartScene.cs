@@ -1,14 +1,17 @@
 // The game's start scene (SaveGameManager's GameStartSpawnPoint), as its scene file would hold it: the
-// remote config and analytics managers, the camera with its brain and the area's virtual camera
-// following the players, the scene loader (black overlay, FMOD banks, loading logo), the spawner of the
-// player at the start spawn point, and the level: ground on the "Ground" layer with a step and an end
-// wall, two one-way edges stacked above each other (jump up through them, drop down through them, or
-// walk off the high one for a hard fall) and, past the left end of the ground, the abyss whose
-// InfiniteFall harm kills.
+// remote config and analytics managers, the 16:9 camera with its brain and the area's virtual camera
+// following the players, what the menus rest on (event system, Steam, glyphs, brightness), the dialogue
+// UI, the pause menu with its settings menu, the scene loader (black overlay, FMOD banks, loading logo),
+// the spawners of the player at the start spawn point and at the checkpoint's, and the level: ground on
+// the "Ground" layer with a step and an end wall, two one-way edges stacked above each other (jump up
+// through them, drop down through them, or walk off the high one for a hard fall) and, past the left end
+// of the ground, the abyss whose InfiniteFall harm kills.
 using System.Collections.Generic;
 using Cinemachine;
 using DV.Utils;
 using FMODUnity;
+using PixelCrushers;
+using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -44,12 +47,20 @@ public static partial class Scenes
 
         var camera = Build.Root("Main Camera", new Vector3(0f, 1f, -10f));
         camera.tag = "MainCamera";
-        Build.Add<Camera>(camera, c => c.orthographic = true);
+        var lens = Build.Add<Camera>(camera, c => c.orthographic = true);
         Build.Add<CinemachineBrain>(camera);
+        Build.Add<FixedAspectRatioCamera>(camera, f => f._camera = lens);
         var area = Build.Root("CM Start", new Vector3(0f, 1f, -10f));
         Build.Add<CinemachineVirtualCamera>(area);
         var areaCamera = Build.Add<VirtualCameraHandler>(area, h => h.ActorSets.Add(GameAssets.Players));
 
+        MenuServices();
+        var dialogue = Build.Root("Dialogue Manager");
+        Build.Add<Canvas>(dialogue);
+        Build.Add<CanvasGroup>(dialogue);
+        Build.Add<StandardDialogueUI>(dialogue);
+        Build.Child<UIPanel>(dialogue, "Subtitle Panel");
+        PauseMenuRoot();
         SceneLoaderRoot();
 
         Build.Add<CharacterActorSpawner>(Build.Root("Spawner"), s =>
@@ -58,6 +69,17 @@ public static partial class Scenes
             s.actor = GameAssets.PlayerPrefab;
             // A new game is saved at its first spawn, so a death before any checkpoint respawns here.
             s.saveWhenSpawnHere = true;
+            s.enableCamera = areaCamera;
+            s.FMODMusicEvent = GameAssets.MusicEvent;
+            s.FMODAmbientEvent = GameAssets.AmbientEvent;
+            s.musicEvent.Event = FMODStandIn.Event("event:/Music/Lighthouse");
+            s.ambientEvent.Event = FMODStandIn.Event("event:/Ambient/Lighthouse");
+        });
+        // Where the player respawns once the checkpoint on the shore has saved.
+        Build.Add<CharacterActorSpawner>(Build.Root("Checkpoint Spawner", new Vector3(-10f, 0f)), s =>
+        {
+            s.spawnPoint = GameAssets.CheckpointSpawn;
+            s.actor = GameAssets.PlayerPrefab;
             s.enableCamera = areaCamera;
             s.FMODMusicEvent = GameAssets.MusicEvent;
             s.FMODAmbientEvent = GameAssets.AmbientEvent;
@@ -78,6 +100,37 @@ public static partial class Scenes
             b.size = new Vector2(40f, 2f);
         });
         Build.Add<Harm2D>(abyss, h => h.harmType = Harm2D.HarmType.InfiniteFall);
+    }
+
+    /// <summary>The pause menu: its buttons (continue, settings, exit to the main menu), the settings menu and the back prompt.</summary>
+    static void PauseMenuRoot()
+    {
+        var canvas = Build.Root("PauseMenu");
+        Build.Add<Canvas>(canvas);
+        var all = Build.Add<CanvasGroup>(canvas);
+        var pause = Panel(canvas, "Pause");
+        var resume = MenuButton(pause, "Continue", "Continue");
+        var settings = MenuButton(pause, "Settings", "Settings");
+        var exit = MenuButton(pause, "Exit", "Exit to menu");
+        var settingsMenu = BuildSettings(canvas);
+        Build.Add<PauseMenuUI>(canvas, p =>
+        {
+            p.AllCanvas = all;
+            p.vanitasImages = new List<Image>();
+            p.vanitasItems = new List<VanitasItem>();
+            p.PauseCanvas = pause.GetComponent<CanvasGroup>();
+            p.continueButton = resume;
+            p.settingsButton = settings;
+            p.exitButton = exit;
+            p.pauseSnapshot = FMODStandIn.Event("snapshot:/Pause");
+            p.gamePaused = GameAssets.GlobalEvents.OnPause;
+            p.settingsMenu = settingsMenu;
+            p.gameUnPaused = GameAssets.GlobalEvents.OnUnPause;
+            p.SceneLoadEvent = GameAssets.SceneLoad;
+            p.MainMenuSpawn = GameAssets.MainMenuSpawn;
+            p.playersSet = GameAssets.Players;
+            p.backPrompt = Prompt(canvas, "BackPrompt", "[0] Back", "UICancel");
+        });
     }
 
     /// <summary>

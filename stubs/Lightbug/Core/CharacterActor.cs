@@ -494,8 +494,9 @@ namespace Lightbug.CharacterControllerPro.Core
             }
             else if (isKinematic)
             {
-                pos += carried + (Vector2)velocity * dt;
-                moved = (Vector2)velocity * dt;
+                // A kinematic actor is not simulated: only its ground carries it, the state moves it by hand.
+                pos += carried;
+                moved = carried;
             }
             else
             {

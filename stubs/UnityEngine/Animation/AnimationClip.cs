@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.AnimationClip, AnimationEvent and RuntimeAnimatorController (the engine
 // is not available here): a clip is a length (nothing is sampled); a controller holds the length of
-// each state and the default state its animators start in (set by the host through MediaStandIn).
+// each state, the default state its animators start in, the events of each state's clip and the
+// triggers that start a state (all set by the host through MediaStandIn).
 using System;
 using System.Collections.Generic;
 
@@ -33,6 +34,10 @@ namespace UnityEngine
     {
         [NonSerialized] internal readonly Dictionary<int, float> stateLengths = new Dictionary<int, float>();
         [NonSerialized] internal string defaultState;
+        /// <summary>The events of each state's clip (by short name hash): time in seconds, what the event does.</summary>
+        [NonSerialized] internal readonly Dictionary<int, List<(float time, Action<Animator> fire)>> stateEvents = new Dictionary<int, List<(float, Action<Animator>)>>();
+        /// <summary>Triggers that start a state from any state (trigger hash to state name).</summary>
+        [NonSerialized] internal readonly Dictionary<int, string> triggerStates = new Dictionary<int, string>();
 
         internal RuntimeAnimatorController() { }
 

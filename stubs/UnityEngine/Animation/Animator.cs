@@ -2,7 +2,8 @@
 // state machine runs and nothing is animated. The animator keeps its parameters (by name hash), the
 // state last played on each layer and that state's time, which advances each frame after Update
 // (scaled time, times `speed`) or by Update(deltaTime). A state lasts 1 s unless the host registers
-// its length on the controller (MediaStandIn.SetStateLength).
+// its length on the controller (MediaStandIn.SetStateLength). The host may also give a state's clip
+// events (fired as the state's time passes them) and triggers that start a state.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -131,13 +132,21 @@ namespace UnityEngine
 
         public int GetInteger(int id) => ints.TryGetValue(id, out int v) ? v : 0;
 
-        /// <summary>Sets the trigger; with no state machine to consume it, it stays set until ResetTrigger.</summary>
+        /// <summary>
+        /// Sets the trigger. A trigger the controller maps to a state is consumed and starts that state;
+        /// any other stays set until ResetTrigger (no state machine consumes it).
+        /// </summary>
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
 
         public void SetTrigger(int id)
         {
             bools[id] = true;
             triggerCounts[id] = (triggerCounts.TryGetValue(id, out int n) ? n : 0) + 1;
+            if (m_Controller != null && m_Controller.triggerStates.TryGetValue(id, out string state))
+            {
+                bools[id] = false;
+                Play(state, 0, 0f);
+            }
         }
 
         public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
@@ -197,10 +206,19 @@ namespace UnityEngine
             };
         }
 
-        /// <summary>Advances the states by deltaTime (times speed) now.</summary>
+        /// <summary>Advances the states by deltaTime (times speed) now; fires the clip events passed (once per play).</summary>
         public void Update(float deltaTime)
         {
-            foreach (var s in layers.Values) s.time += deltaTime * m_Speed;
+            List<Action<Animator>> due = null;
+            foreach (var s in layers.Values)
+            {
+                float from = s.time;
+                s.time += deltaTime * m_Speed;
+                if (m_Controller == null || !m_Controller.stateEvents.TryGetValue(s.shortHash, out var events)) continue;
+                foreach (var (time, fire) in events)
+                    if (from < time && time <= s.time) (due ??= new List<Action<Animator>>()).Add(fire);
+            }
+            if (due != null) foreach (var fire in due) fire(this);
         }
 
         // ---------------------------------------------------------------- lifecycle

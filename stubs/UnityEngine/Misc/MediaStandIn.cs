@@ -1,7 +1,7 @@
 // Host side of the stand-ins for the engine's rendering, animation, audio and video modules (the
 // engine is not available here): what the project's settings and assets would give (sorting layers,
-// animator states and their lengths, clip lengths, mixers with exposed parameters, a video's length),
-// and what a test reads back that the engine only makes audible.
+// animator states with their lengths, clip events and trigger transitions, clip lengths, mixers with
+// exposed parameters, a video's length), and what a test reads back that the engine only makes audible.
 using UnityEngine.Audio;
 using UnityEngine.Video;
 
@@ -19,6 +19,22 @@ namespace UnityEngine
         /// <summary>The length in seconds of a state of the controller (states last 1 s otherwise).</summary>
         public static void SetStateLength(RuntimeAnimatorController controller, string stateName, float seconds)
             => controller.stateLengths[Animator.StringToHash(stateName)] = seconds;
+
+        /// <summary>
+        /// An event of the state's clip: `fire` runs when the state's time passes `seconds` (once each
+        /// time the state is played), as the engine calls an animation event.
+        /// </summary>
+        public static void AddStateEvent(RuntimeAnimatorController controller, string stateName, float seconds, System.Action<Animator> fire)
+        {
+            int hash = Animator.StringToHash(stateName);
+            if (!controller.stateEvents.TryGetValue(hash, out var events))
+                controller.stateEvents[hash] = events = new System.Collections.Generic.List<(float, System.Action<Animator>)>();
+            events.Add((seconds, fire));
+        }
+
+        /// <summary>A transition from any state to `stateName` taken when the trigger is set (which consumes it).</summary>
+        public static void AddTriggerTransition(RuntimeAnimatorController controller, string trigger, string stateName)
+            => controller.triggerStates[Animator.StringToHash(trigger)] = stateName;
 
         /// <summary>How many times SetTrigger was called for that trigger on the animator.</summary>
         public static int TriggerCount(Animator animator, string trigger)

@@ -1,6 +1,7 @@
 // Stand-in for the engine's 2D joints (the engine is not available here): HingeJoint2D,
-// DistanceJoint2D and SliderJoint2D with their motor and limit structs. They only hold their values;
-// the physics stand-in does not solve joints.
+// DistanceJoint2D and SliderJoint2D with their motor and limit structs. They hold their values; the
+// physics stand-in's small position-only solver (JointSolver2D) holds hinges and sliders, not distance
+// joints.
 using System;
 
 namespace UnityEngine
@@ -18,6 +19,14 @@ namespace UnityEngine
             get => m_ConnectedRigidBody;
             set => m_ConnectedRigidBody = value;
         }
+
+        /// <summary>The solver's record: solved once, against that connected body.</summary>
+        [NonSerialized] internal bool solvedOnce;
+        [NonSerialized] internal Rigidbody2D solvedConnected;
+
+        void OnEnable() => JointSolver2D.Add(this);
+
+        void OnDisable() => JointSolver2D.Remove(this);
     }
 
     public abstract class AnchoredJoint2D : Joint2D
@@ -53,6 +62,8 @@ namespace UnityEngine
         [SerializeField] bool m_UseLimits;
         [SerializeField] JointMotor2D m_Motor;
         [SerializeField] bool m_UseMotor;
+        /// <summary>The angle between the bodies when first solved (degrees), which the limits are measured from.</summary>
+        [NonSerialized] internal float referenceAngle;
 
         public JointAngleLimits2D limits
         {
@@ -108,6 +119,8 @@ namespace UnityEngine
     {
         [SerializeField] JointMotor2D m_Motor;
         [SerializeField] bool m_UseMotor;
+        /// <summary>The line's direction (world), from the connected anchor to the anchor when first solved.</summary>
+        [NonSerialized] internal Vector2 axis;
 
         public JointMotor2D motor
         {

@@ -253,7 +253,9 @@ namespace UnityEngine
                 foreach (var p in ended) SendExit(p);
                 var entries = Snapshot();
                 var links = JointLinks();
+                var jointed = JointSolver2D.Before();
                 if (dt > 0f) MoveBodies(entries, links, dt);
+                JointSolver2D.Solve(jointed, dt);
                 UpdatePairs(Snapshot(), links);
             }
             finally

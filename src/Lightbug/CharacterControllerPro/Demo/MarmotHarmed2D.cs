@@ -136,7 +136,7 @@ namespace Lightbug.CharacterControllerPro.Demo
 						// The spike's z rotation decides the facing. Near 0 and near 180 degrees
 						// keep the current facing, 30 to 150 degrees faces right, and anything
 						// else faces left.
-						if (angle >= -30 && angle <= 30)
+						if (angle <= 30 || angle >= 330)
 						{
 							CharacterActor.Forward = CharacterActor.Forward;
 						}

@@ -286,8 +286,7 @@ namespace Lightbug.CharacterControllerPro.Demo
 				// The splash is mirrored to whichever side the hit came from, offset by the body
 				// width.
 				HitSplash.transform.localPosition = new Vector3((flipped ? 1 : -1) * CharacterActor.BodySize.x, before.y, before.z);
-				var options = PoolInstantiator.defaultDetails;
-				options.scale = new Vector3(flipped ? 1 : -1, 1, 1);
+				var options = new PoolInstantiator.InstantiationDetails(Vector3.zero, Vector3.zero, new Vector3(flipped ? 1 : -1, 1, 1), false, 0, 0, false, Color.white, false);
 				HitSplash.Instantiate(options);
 			}
 
