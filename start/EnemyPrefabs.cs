@@ -1,11 +1,14 @@
 // The enemies' prefabs and the assets they share, as the asset database would hand them over: the
 // walker (a character enemy: movement, attack, hit and death states, its health, and the AI brain that
-// patrols, follows the player its detector sees and attacks him), the pool it is spawned from, the
-// event every enemy raises as it dies, and the transition conditions the AI assets hold. The project's
-// layer matrix lets enemies pass through the player and each other (harms and detectors, on their own
-// children, still touch them). Values are placeholders where the real ones lie in data this repository
-// lacks (speeds, times and sizes are plausible numbers, the graphics are blank). Detectors sit on the
-// PlayerOnly layer, which enemies do not touch, so they see the player and not each other.
+// patrols, follows the player its detector sees and attacks him) and the pool it is spawned from; the
+// green bug (patrols and spits, its shell takes the hits); the flyers that chase the player (the
+// two-faced fly, the broken savior); the event every enemy raises as it dies, and the transition
+// conditions the AI assets hold. The builders of the character enemy's parts are public for variants.
+// The project's layer matrix lets enemies pass through the player and each other (harms and
+// detectors, on their own children, still touch them); detectors sit on the PlayerOnly layer, which
+// enemies do not touch, so they see the player and not each other. Values are placeholders where the
+// real ones lie in data this repository lacks (speeds, times and sizes are plausible numbers, the
+// graphics are blank, the animator controllers hold the clips whose events the enemies wait for).
 using System.Collections.Generic;
 using DV.Events;
 using DV.Utils;
@@ -37,6 +40,20 @@ public static partial class GameAssets
     /// <summary>The splash shown where an enemy is hit.</summary>
     public static PrefabPoolReference HitSplashPool;
 
+    /// <summary>What the enemies' sprite renderers show (blank: a renderer with nothing to draw is never visible).</summary>
+    public static Sprite EnemySprite;
+
+    /// <summary>Raised by the flyers' attack clips: the moment the attack strikes, and its end.</summary>
+    public static AnimationGameEvent FlyerAttackMoment, FlyerDoneAttacking;
+
+    /// <summary>The green bug (patrols and spits) with the pool of its spit, and the events of its shoot clip.</summary>
+    public static GameObject GreenBug;
+    public static PrefabPoolReference BugSpitPool;
+    public static AnimationGameEvent BugShootMoment, BugDoneShooting;
+
+    /// <summary>Flying enemies that chase the player: the two-faced fly and the broken savior.</summary>
+    public static GameObject TwoFaceFly, BrokenSaviorFly;
+
     /// <summary>A walking enemy with a machete, and the pool that spawns it.</summary>
     public static GameObject Walker;
     public static PrefabPoolReference WalkerPool;
@@ -63,12 +80,22 @@ public static partial class GameAssets
         NotDetected = Build.Asset<AIActorDetectorCondition>("NotDetected", c => c.condition = AIActorDetectorCondition.ConditionType.NotDetected);
         StateExited = Build.Asset<AIStateCondition>("StateExited", c => c.action = AIStateCondition.Action.Exit);
 
+        EnemySprite = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0f), 1f);
+        FlyerAttackMoment = Build.Asset<AnimationGameEvent>("FlyerAttackMoment");
+        FlyerDoneAttacking = Build.Asset<AnimationGameEvent>("FlyerDoneAttacking");
+
         var splash = EngineStandIn.Prefab("HitSplash");
         Build.Add<SpriteRenderer>(splash);
         HitSplashPool = Build.Asset<PrefabPoolReference>("HitSplashes", p => p.prefab = splash);
 
         Walker = BuildWalker();
         WalkerPool = Build.Asset<PrefabPoolReference>("WalkerPool", p => p.prefab = Walker);
+        BugShootMoment = Build.Asset<AnimationGameEvent>("BugShootMoment");
+        BugDoneShooting = Build.Asset<AnimationGameEvent>("BugDoneShooting");
+        BugSpitPool = Build.Asset<PrefabPoolReference>("BugSpit", p => p.prefab = BuildSpit());
+        GreenBug = BuildGreenBug();
+        TwoFaceFly = BuildTwoFaceFly();
+        BrokenSaviorFly = BuildBrokenSaviorFly();
     }
 
     /// <summary>An AI transition as the inspector holds it.</summary>
@@ -107,7 +134,7 @@ public static partial class GameAssets
         Build.Add<EnemyHealth>(enemy, h => h.health = health);
 
         graphics = Build.Child(enemy, "Graphics");
-        Build.Add<SpriteRenderer>(graphics);
+        Build.Add<SpriteRenderer>(graphics, r => r.sprite = EnemySprite);
         var controller = MediaStandIn.CreateAnimatorController(name, "Walk");
         MediaStandIn.SetStateLength(controller, "Hit", EnemyHitClipLength);
         MediaStandIn.AddStateEvent(controller, "Hit", EnemyHitClipLength, a =>
@@ -218,6 +245,232 @@ public static partial class GameAssets
             b.aiBehaviour = patrol;
         });
         return walker;
+    }
+
+    /// <summary>
+    /// The parts every flying enemy holds: a kinematic body, the detector its hits are seen by (the
+    /// player's slashes; enemies' hits and shots skipped), the graphics (sprite and animator whose
+    /// attack clip raises the attack moment and the attack's end), the contact harm, and the zone (on
+    /// the PlayerOnly layer) in which the player is attacked.
+    /// </summary>
+    static GameObject Flyer(string name, out Rigidbody2D body, out HarmDetector detector, out SpriteRenderer sprite, out Animator animator, out Harm2D harm, out GameObject zone)
+    {
+        var fly = EngineStandIn.Prefab(name);
+        body = Build.Add<Rigidbody2D>(fly, r => r.bodyType = RigidbodyType2D.Kinematic);
+        Build.Add<BoxCollider2D>(fly, b =>
+        {
+            b.isTrigger = true;
+            b.size = new Vector2(1f, 1f);
+        });
+        detector = Build.Add<HarmDetector>(fly, d => d.Skip = new List<Harm2D.HarmType> { Harm2D.HarmType.Hit, Harm2D.HarmType.EnemyProjectile });
+        var graphics = Build.Child(fly, "Graphics");
+        sprite = Build.Add<SpriteRenderer>(graphics, r => r.sprite = EnemySprite);
+        var controller = MediaStandIn.CreateAnimatorController(name, "Fly");
+        MediaStandIn.AddTriggerTransition(controller, "Attack", "Attack");
+        MediaStandIn.AddTriggerTransition(controller, "DashAttack", "Attack");
+        MediaStandIn.SetStateLength(controller, "Attack", 0.6f);
+        void Raise(Animator a, AnimationGameEvent e) => e.Raise(null, EventScope.Local, new AnimationEvent(), a.transform.root.gameObject);
+        MediaStandIn.AddStateEvent(controller, "Attack", 0.3f, a => Raise(a, FlyerAttackMoment));
+        MediaStandIn.AddStateEvent(controller, "Attack", 0.6f, a =>
+        {
+            Raise(a, FlyerDoneAttacking);
+            a.Play("Fly");
+        });
+        animator = Build.Add<Animator>(graphics, a => a.runtimeAnimatorController = controller);
+        var contact = Build.Child(fly, "Harm");
+        Build.Add<BoxCollider2D>(contact, b =>
+        {
+            b.isTrigger = true;
+            b.size = new Vector2(1.2f, 1.2f);
+        });
+        harm = Build.Add<Harm2D>(contact, h =>
+        {
+            h.harmType = Harm2D.HarmType.Hit;
+            h.Harming = false;
+        });
+        zone = Build.Child(fly, "DetectionBox");
+        zone.layer = LayerMask.NameToLayer("PlayerOnly");
+        return fly;
+    }
+
+    static GameObject BuildTwoFaceFly()
+    {
+        var fly = Flyer("TwoFaceFly", out var body, out var detector, out var sprite, out var animator, out var harm, out var zone);
+        // It attacks the player below it.
+        zone.transform.localPosition = new Vector3(0f, -2f, 0f);
+        var below = Build.Add<BoxCollider2D>(zone, b =>
+        {
+            b.isTrigger = true;
+            b.size = new Vector2(2f, 3f);
+        });
+        var graphics = sprite.gameObject;
+        Build.Add<TwoFaceFly>(fly, f =>
+        {
+            f.body = body;
+            f.sprite = sprite;
+            f.harm = harm;
+            f.harmDetector = detector;
+            f.animator = animator;
+            f.DetectionBox = below;
+            f.DoneAttacking = FlyerDoneAttacking;
+            f.AtackMoment = FlyerAttackMoment;
+            f.shaker = Build.Add<ShakeTransform>(graphics, s => s.enabled = false);
+            f.hitVisualFeedback = Build.Add<HitVisualFeedback>(graphics);
+            f.HitFreeze = HitFreeze;
+            f.Players = Players;
+            f.EnemyDeadEvent = EnemyDead;
+            f.DieTimeBubbles = HitTimeBubbles;
+            f.HitSplash = Build.Child<PoolInstantiator>(fly, "HitSplash", p =>
+            {
+                p.pool = HitSplashPool;
+                p.claimAfter = 0.5f;
+            });
+            f.impulseCurve = AnimationCurve.Linear(0f, 1f, 1f, 0f);
+            f.impulseDuration = 0.5f;
+            f.impulseMaxVelocity = 6f;
+        });
+        return fly;
+    }
+
+    /// <summary>The broken savior: its head attack grows a harming ball; hit, it recoils and dashes.</summary>
+    static GameObject BuildBrokenSaviorFly()
+    {
+        var fly = Flyer("BrokenSaviorFly", out var body, out var detector, out var sprite, out var animator, out var harm, out var zone);
+        var graphics = sprite.gameObject;
+        var ball = Build.Child(fly, "Ball");
+        var ballCollider = Build.Add<CircleCollider2D>(ball, c => c.isTrigger = true);
+        Build.Add<Harm2D>(ball, h => h.harmType = Harm2D.HarmType.Hit);
+        var impulse = AnimationCurve.Linear(0f, 1f, 1f, 0f);
+        Build.Add<BrokenSaviorFly>(fly, f =>
+        {
+            f.body = body;
+            f.sprite = sprite;
+            f.harm = harm;
+            f.harmDetector = detector;
+            f.animator = animator;
+            f.DoneAttacking = FlyerDoneAttacking;
+            f.AtackMoment = FlyerAttackMoment;
+            f.shaker = Build.Add<ShakeTransform>(graphics, s => s.enabled = false);
+            f.hitVisualFeedback = Build.Add<HitVisualFeedback>(graphics);
+            f.HitFreeze = HitFreeze;
+            f.Players = Players;
+            f.EnemyDeadEvent = EnemyDead;
+            f.DieTimeBubbles = HitTimeBubbles;
+            f.bellHarmOrigin = fly.transform;
+            f.spriteFlipper = Build.Add<Sprite2DFlipper>(graphics, s =>
+            {
+                Field(s, "referenceTransform", fly.transform);
+                Field(s, "controlledGraphics", new[] { sprite });
+            });
+            // Its head attack starts when the player is within three units.
+            f.DetectionBox = Build.Add<CircleCollider2D>(zone, c =>
+            {
+                c.isTrigger = true;
+                c.radius = 3f;
+            });
+            f.ballCollider = ballCollider;
+            f.ballBase = Build.Add<SpriteRenderer>(ball, r => r.sprite = EnemySprite);
+            f.ballSizeCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            f.HeadAttackTime = 3f;
+            f.HeadAttackMaxSize = 3f;
+            f.harmedImpulse = new BrokenSaviorFly.Impulse { Duration = 0.4f, MaxVelocity = 6f, Curve = impulse };
+            f.dashImpulse = new BrokenSaviorFly.Impulse { Duration = 0.4f, MaxVelocity = 10f, Curve = impulse };
+        });
+        return fly;
+    }
+
+    /// <summary>The bug's spit: a kinematic projectile flying along its up, harming the player.</summary>
+    static GameObject BuildSpit()
+    {
+        var spit = EngineStandIn.Prefab("BugSpit");
+        var body = Build.Add<Rigidbody2D>(spit, r => r.bodyType = RigidbodyType2D.Kinematic);
+        Build.Add<CircleCollider2D>(spit, c =>
+        {
+            c.isTrigger = true;
+            c.radius = 0.2f;
+        });
+        var harm = Build.Add<Harm2D>(spit, h => h.harmType = Harm2D.HarmType.EnemyProjectile);
+        Build.Add<SpriteRenderer>(spit, r => r.sprite = EnemySprite);
+        Build.Add<Projectile>(spit, p =>
+        {
+            p.body = body;
+            p.harm = harm;
+            p.speed = 8f;
+            p.timeAlive = 2f;
+        });
+        return spit;
+    }
+
+    /// <summary>
+    /// The green bug: it walks a span four units wide on the ground below it, every few seconds stops
+    /// and spits up and ahead (its shoot clip raises the moment and the end); its shell takes the
+    /// player's hits, three of which kill it.
+    /// </summary>
+    static GameObject BuildGreenBug()
+    {
+        var bug = EngineStandIn.Prefab("GreenBug");
+        bug.layer = EnemyLayer;
+        var body = Build.Add<Rigidbody2D>(bug, r => r.bodyType = RigidbodyType2D.Kinematic);
+        var graphics = Build.Child(bug, "Graphics");
+        Build.Add<SpriteRenderer>(graphics, r => r.sprite = EnemySprite);
+        var controller = MediaStandIn.CreateAnimatorController("GreenBug", "Walk");
+        MediaStandIn.AddTriggerTransition(controller, "Shoot", "Shoot");
+        MediaStandIn.SetStateLength(controller, "Shoot", 0.8f);
+        MediaStandIn.AddStateEvent(controller, "Shoot", 0.4f, a => BugShootMoment.Raise(null, EventScope.Local, new AnimationEvent(), a.transform.root.gameObject));
+        MediaStandIn.AddStateEvent(controller, "Shoot", 0.8f, a =>
+        {
+            BugDoneShooting.Raise(null, EventScope.Local, new AnimationEvent(), a.transform.root.gameObject);
+            a.Play("Walk");
+        });
+        var animator = Build.Add<Animator>(graphics, a => a.runtimeAnimatorController = controller);
+        var mouth = Build.Child(bug, "Shooter");
+        var origin = Build.Child(mouth, "Mouth", new Vector3(0.5f, 0.5f, 0f));
+        origin.transform.localRotation = Quaternion.Euler(0f, 0f, -45f);
+        var shooter = Build.Add<ProjectileShooter>(mouth, s =>
+        {
+            s.ProjectilePool = BugSpitPool;
+            s.Origins = new List<Transform> { origin.transform };
+        });
+        var green = Build.Add<GreenBug>(bug, g =>
+        {
+            g.body = body;
+            g.animator = animator;
+            g.shooter = shooter;
+            g.shootParticles = Build.Child<ParticleSystem>(bug, "ShootParticles");
+            g.movementPlayer = Build.Add<FMODMovementPlayer>(bug, m => m.trackBody = body);
+            g.DoneShooting = BugDoneShooting;
+            g.ShootMoment = BugShootMoment;
+            g.OnDeadEvent = EnemyDead;
+            g.patrolTime = 2f;
+            g.waitBeforeFirstShoot = 1f;
+            g.startDirection = global::GreenBug.Direction.right;
+        });
+        var shell = Build.Child(bug, "Shell");
+        Build.Add<BoxCollider2D>(shell, b =>
+        {
+            b.isTrigger = true;
+            b.size = new Vector2(1.2f, 1f);
+            b.offset = new Vector2(0f, 0.5f);
+        });
+        var detector = Build.Add<HarmDetector>(shell, d =>
+        {
+            d.Skip = new List<Harm2D.HarmType> { Harm2D.HarmType.Hit, Harm2D.HarmType.EnemyProjectile };
+            d.HitSplash = Build.Child<PoolInstantiator>(shell, "HitSplash", p =>
+            {
+                p.pool = HitSplashPool;
+                p.claimAfter = 0.5f;
+            });
+        });
+        var obstacle = Build.Add<MultiHitObstacle>(shell, m =>
+        {
+            m.health = 3f;
+            m.harmDetector = detector;
+            m.HitFreeze = HitFreeze;
+            m.hitVisualFeedback = Build.Add<HitVisualFeedback>(graphics);
+            m.DieTimeBubbles = HitTimeBubbles;
+        });
+        EngineStandIn.AddPersistentListener(obstacle.OnDead, green, nameof(global::GreenBug.Die));
+        return bug;
     }
 
     static object Get(Object target, string name)

@@ -110,7 +110,9 @@ public static partial class GameAssets
         });
         AddInteractionClips(animator);
         Build.Add<CharacterStateController>(player, c => c.currentState = normal);
-        Build.Add<CharacterBrain>(player, b => b.isAI = false);
+        var brain = Build.Add<CharacterBrain>(player, b => b.isAI = false);
+        // Fixed actions (FixedAIAction triggers) take the player's brain over while a scene walks him.
+        Build.Add<AIFixedActionBehaviour>(player, f => f.characterBrain = brain);
         Build.Add<RewiredInputHandler>(player, r =>
         {
             r.DisableControlEvent = DisablePlayerControl;

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using DV.Events;
 using DV.Utils;
@@ -102,6 +103,135 @@ public class EnemyTests
         Assert.Equal(-8f, walker.transform.position.x, 2);
         // Spawned unmirrored, though the hit splashes were mirrored meanwhile.
         Assert.Equal(Vector3.one, walker.transform.localScale);
+        TestData.AssertNoErrors();
+    }
+
+    /// <summary>The Savior jumps and slashes while the enemy is within reach above, else waits a moment.</summary>
+    static void SlashAbove(CharacterActor savior, Transform enemy)
+    {
+        if (Mathf.Abs(enemy.position.x - savior.Position.x) < 2.5f)
+        {
+            GameHost.Act("Jump 8");
+            GameHost.Act("Attack 3");
+            GameHost.Act("wait 20");
+        }
+        else GameHost.Act("wait 10");
+    }
+
+    [Fact]
+    public void J26_the_two_faced_fly_chases_the_savior_strikes_from_above_recoils_from_slashes_and_dies()
+    {
+        var savior = EnterAsSavior();
+        var dead = DeadEnemies();
+        var fly = Object.Instantiate(GameAssets.TwoFaceFly, new Vector3(-8f, 3f), Quaternion.identity).GetComponent<TwoFaceFly>();
+        var attacked = 0;
+        fly.harm.OnHarm.AddListener(() => attacked++);
+
+        // It flies to the Savior and strikes him from above.
+        StepUntil(() => MediaStandIn.TriggerCount(fly.animator, "Attack") > 0, 300, "the fly attacks");
+        Assert.InRange(fly.transform.position.x, savior.Position.x - 1.5f, savior.Position.x + 1.5f);
+        StepUntil(() => attacked > 0, 60, "its strike hits the Savior");
+
+        // Slashed, it recoils away from him; at no health it dies, once.
+        float health = fly.health;
+        for (int i = 0; i < 40 && fly.health == health; i++) SlashAbove(savior, fly.transform);
+        Assert.True(fly.health < health);
+        Assert.True(fly.transform.position.x < savior.Position.x - 1f, "knocked back away from the Savior");
+        for (int i = 0; i < 60 && fly.health > 0f; i++) SlashAbove(savior, fly.transform);
+        GameHost.Act("wait 60");
+        Assert.Equal(new List<GameObject> { fly.gameObject }, dead);
+        Assert.False(fly.harmDetector.active);
+
+        // Its hit splashes were mirrored, the spawns of an instantiator without details are not.
+        Build.Scene(() => Spawner(GameAssets.WalkerPool, new Vector3(-12f, 0f)))();
+        Assert.Equal(Vector3.one, Object.FindObjectOfType<EnemyHealth>().transform.localScale);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
+    public void J26_a_kill_bell_ringing_near_the_broken_savior_kills_it_for_good()
+    {
+        var savior = EnterAsSavior();
+        var dead = DeadEnemies();
+        var fly = Object.Instantiate(GameAssets.BrokenSaviorFly, new Vector3(-5f, 1.5f), Quaternion.identity).GetComponent<BrokenSaviorFly>();
+        EnemyBell bell = null;
+        Build.Scene(() => bell = Build.Add<EnemyBell>(Build.Root("KillBell", new Vector3(-8f, 3f)), b =>
+        {
+            b.KillBell = true;
+            b.EffectReach = 8f;
+            b.ringTime = 20f;
+            b.startRingEvent = Build.Asset<GameObjectGameEvent>("StartRing");
+            b.stopRingEvent = Build.Asset<GameObjectGameEvent>("StopRing");
+        }))();
+
+        // Near the Savior it grows its harming ball; then the bell rings.
+        StepUntil(() => MediaStandIn.TriggerCount(fly.animator, "Attack") > 0, 300, "the broken savior attacks with its head");
+        bell.StartRinging();
+        GameHost.Act("wait 2");
+        Assert.Equal(new List<GameObject> { fly.gameObject }, dead);
+        Assert.False(fly.ballCollider.enabled);
+
+        // Slashes no longer reach it: it stays where it died and dies no second time.
+        var at = fly.transform.position;
+        for (int i = 0; i < 40 && Mathf.Abs(at.x - savior.Position.x) > 1.5f; i++) GameHost.Act($"Horizontal {(at.x > savior.Position.x ? 1 : -1)} 2");
+        for (int i = 0; i < 4; i++)
+        {
+            GameHost.Act("Attack 3");
+            GameHost.Act("wait 20");
+        }
+        Assert.Equal(at, fly.transform.position);
+        Assert.Single(dead);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
+    public void J26_the_green_bug_walks_its_span_stops_to_spit_and_dies_of_three_hits_on_its_shell()
+    {
+        var savior = EnterAsSavior();
+        var dead = DeadEnemies();
+        var bug = Object.Instantiate(GameAssets.GreenBug, new Vector3(-7f, 0.5f), Quaternion.identity);
+        var shell = bug.GetComponentInChildren<MultiHitObstacle>();
+        Assert.Equal(0f, bug.transform.position.y, 3);
+
+        // It walks right to the end of its span (two units), turns, and stops to spit.
+        float max = -7f;
+        for (int i = 0; i < 240 && Object.FindObjectOfType<Projectile>() == null; i++)
+        {
+            EngineStandIn.Step(1);
+            max = Mathf.Max(max, bug.transform.position.x);
+        }
+        Assert.NotNull(Object.FindObjectOfType<Projectile>());
+        Assert.InRange(max, -5.2f, -4.6f);
+        Assert.True(bug.transform.position.x < max - 0.5f, "it turned back");
+
+        // Each slash on its shell counts; the third kills it, once.
+        var healths = new List<float>();
+        for (int i = 0; i < 40 && shell.health > 0f; i++)
+        {
+            float x = bug.transform.position.x;
+            for (int step = 0; step < 30 && Mathf.Abs(x - savior.Position.x) > 1.5f; step++)
+            {
+                GameHost.Act($"Horizontal {(x > savior.Position.x ? 1 : -1)} 2");
+                x = bug.transform.position.x;
+            }
+            GameHost.Act($"Horizontal {(x > savior.Position.x ? 0.2 : -0.2)} 1");
+            GameHost.Act("Attack 3");
+            GameHost.Act("wait 20");
+            if (healths.Count == 0 || healths[^1] != shell.health) healths.Add(shell.health);
+            if (shell.health == 2f && Object.FindObjectOfType<EnemyHealth>() == null)
+            {
+                // The first hit, from the right, mirrored its splash; the spawns of an instantiator
+                // without details are not.
+                Build.Scene(() => Spawner(GameAssets.WalkerPool, new Vector3(5.5f, 1f)))();
+                Assert.Equal(Vector3.one, Object.FindObjectOfType<EnemyHealth>().transform.localScale);
+            }
+        }
+        Assert.Equal(new List<float> { 2f, 1f, 0f }, healths.Where(h => h < 3f));
+        Assert.Equal(new List<GameObject> { bug }, dead);
+        Assert.False(shell.harmDetector.active);
+        var at = bug.transform.position;
+        GameHost.Act("wait 60");
+        Assert.Equal(at.x, bug.transform.position.x, 2);
         TestData.AssertNoErrors();
     }
 }

@@ -123,4 +123,66 @@ public class WaveTests
         Assert.InRange(key.transform.position.x, -7f, -4f);
         TestData.AssertNoErrors();
     }
+
+    [Fact]
+    public void J27_a_pool_instantiator_spawns_with_offset_scale_velocity_and_colour_and_takes_them_back()
+    {
+        PlayerMovementTests.EnterStartScene();
+        var spark = EngineStandIn.Prefab("Spark");
+        Build.Add<SpriteRenderer>(spark, r => r.sprite = GameAssets.EnemySprite);
+        Build.Add<Rigidbody2D>(spark, r => r.gravityScale = 0f);
+        var sparks = Build.Asset<DV.Utils.PrefabPoolReference>("Sparks", p => p.prefab = spark);
+        PoolInstantiator burst = null, launcher = null;
+        Build.Scene(() =>
+        {
+            // Two sparks a burst: one a unit right, doubled, shot straight up, red; one a unit left as it is.
+            burst = Build.Add<PoolInstantiator>(Build.Root("Burst", new Vector3(-6f, 2f)), p =>
+            {
+                p.pool = sparks;
+                p.amount = 2;
+                p.claimAfter = 0.5f;
+                p.instantiationDetails = new[]
+                {
+                    new PoolInstantiator.InstantiationDetails(new Vector3(1f, 0f), Vector3.zero, new Vector3(2f, 2f, 1f), true, 90f, 3f, true, Color.red, false),
+                    new PoolInstantiator.InstantiationDetails(new Vector3(-1f, 0f), Vector3.zero, Vector3.zero, false, 0f, 0f, false, Color.white, false),
+                };
+            });
+            // A walker thrown up and back: it keeps the launch and patrols the way it was thrown.
+            launcher = Build.Add<PoolInstantiator>(Build.Root("Launcher", new Vector3(-9f, 0.5f)), p =>
+            {
+                p.pool = GameAssets.WalkerPool;
+                p.instantiationDetails = new[] { new PoolInstantiator.InstantiationDetails(Vector3.zero, Vector3.zero, Vector3.one, true, 135f, 5f, false, Color.white, false) };
+            });
+        })();
+
+        burst.Instantiate();
+        var spawned = Object.FindObjectsOfType<SpriteRenderer>().Where(r => r.name == "Spark").OrderByDescending(r => r.transform.position.x).ToList();
+        Assert.Equal(2, spawned.Count);
+        Assert.Equal(new Vector3(-5f, 2f), spawned[0].transform.position);
+        Assert.Equal(new Vector3(2f, 2f, 1f), spawned[0].transform.localScale);
+        Assert.Equal(Color.red, spawned[0].color);
+        Assert.Equal(0f, spawned[0].GetComponent<Rigidbody2D>().velocity.x, 3);
+        Assert.Equal(3f, spawned[0].GetComponent<Rigidbody2D>().velocity.y, 3);
+        Assert.Equal(new Vector3(-7f, 2f), spawned[1].transform.position);
+        Assert.Equal(Vector3.one, spawned[1].transform.localScale);
+        Assert.Equal(Color.white, spawned[1].color);
+        Assert.Equal(Vector2.zero, spawned[1].GetComponent<Rigidbody2D>().velocity);
+        GameHost.Act("wait 32");
+        Assert.All(spawned, r => Assert.False(r.gameObject.activeSelf));
+        burst.Instantiate();
+        Assert.All(spawned, r => Assert.True(r.gameObject.activeSelf));
+
+        launcher.Instantiate();
+        var walker = Object.FindObjectOfType<AIPatrolBehaviour>();
+        var actor = walker.GetComponent<CharacterActor>();
+        Assert.Equal(AIPatrolBehaviour.Direction.left, walker.startDirection);
+        GameHost.Act("wait 3");
+        Assert.False(actor.IsGrounded);
+        Assert.True(actor.Position.x < -9f && actor.Position.y > 0.5f, $"thrown to {actor.Position}");
+        StepUntil(() => actor.IsGrounded, 120, "the walker lands");
+        float landed = actor.Position.x;
+        GameHost.Act("wait 20");
+        Assert.True(actor.Position.x < landed, "it walks on the way it was thrown");
+        TestData.AssertNoErrors();
+    }
 }
