@@ -415,7 +415,7 @@ public class MainMenu : MonoBehaviour {
         // therefore only fires in slot and level selection.
         if (currentState == State.SlotSelection && player.GetButtonLongPressDown("UIDelete")) {
             deleteSelectedSlot();
-            backSoundFMOD.PlayOneShot();
+            deleteSoundFMOD.PlayOneShot();
             GlobalEffect.Play();
         } else if (currentState != State.MainMenu && currentState != State.Done && currentState != State.Settings && currentState != State.Exit && player.GetButtonDown("UICancel")) {
             goBack();

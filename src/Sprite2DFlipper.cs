@@ -172,8 +172,8 @@ public class Sprite2DFlipper : MonoBehaviour
     {
         Vector3 movementDirection = referenceTransform.position - lastPosition;
 
-        // When nothing moves, the last facing is kept.
-        if (movementDirection == Vector3.zero)
+        // When nothing moves sideways (standing, or a jump or fall in place), the last facing is kept.
+        if (movementDirection.x == 0f)
             return;
 
         // lastPosition is updated only on movement.

@@ -75,6 +75,7 @@ public class TrailerControl : MonoBehaviour
         firstTimePlayed = false;
         OnVideoStart.Invoke();
         soundPlayer.Play(videoAudio);
+        StartCoroutine(ShowSkipVideo());
     }
 
     [NaughtyAttributes.Button]

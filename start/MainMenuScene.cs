@@ -1,10 +1,11 @@
 // The main menu scene, as its scene file would hold it: the event system, the camera, Steam, the glyphs,
 // the brightness volume, rumble (answering the settings' vibration event), the dialogue language, the
 // scene loader with its black overlay, and the menu canvas with the game's MainMenu and SettingsMenu and
-// the panels, buttons, selectors and prompts they reference. Each panel's NavigationSetup chains its
+// the panels, buttons, selectors, prompts and sounds they reference. Each panel's NavigationSetup chains its
 // buttons for up/down; texts are placeholders.
 using System.Collections.Generic;
 using DV.Events;
+using FMODUnity;
 using Rewired.UI.ControlMapper;
 using TMPro;
 using UnityEngine;
@@ -76,6 +77,8 @@ public static partial class Scenes
             m.backPrompt = Prompt(canvas, "BackPrompt", "[0] Back", "UICancel");
             m.deletePrompt = Prompt(canvas, "DeletePrompt", "Hold [0] Delete", "UIDelete");
             m.creditsSpawn = GameAssets.CreditsSpawn;
+            m.backSoundFMOD = FMODStandIn.Event("event:/UI/Back");
+            m.deleteSoundFMOD = FMODStandIn.Event("event:/UI/Delete");
             m.GlobalEffect = Build.Child<ParticleSystem>(canvas, "GlobalEffect");
             m.SaveGameSlot = GameAssets.Text("slot");
             m.SaveGameNewFile = GameAssets.Text("newfile");

@@ -1,4 +1,5 @@
 using System.Linq;
+using FMODUnity;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -57,6 +58,7 @@ public class MainMenuTests
         Acts("Submit", "wait 1", "Down", "Delete 70");
         Assert.Equal("Slot 2 | New game", SlotLabel(2));
         Assert.False(SaveGameManager.Instance.getSlot(1).isValid());
+        Assert.Equal(1, FMODStandIn.Last("event:/UI/Delete")?.StartCount);
         TestData.AssertNoErrors();
     }
 

@@ -51,6 +51,11 @@ public class PlayerMovementTests
         var sprite = player.GetComponentInChildren<SpriteRenderer>();
         GameHost.Act("Horizontal -1 10");
         Assert.True(sprite.flipX);
+        // A jump in place keeps the facing.
+        GameHost.Act("wait 20");
+        GameHost.Act("Jump 20");
+        GameHost.Act("wait 60");
+        Assert.True(sprite.flipX);
 
         float x = player.Position.x;
         GameHost.Act("Horizontal 1 30");
