@@ -140,6 +140,7 @@ public class BigBell : MonoBehaviour
     }
     void onHarmed(Harm2D harm, HarmDetector detector)
 	{
+		Harm(harm);
 		// An infinite fall turns the bell into a falling physics body and hides it 3 s later.
 		if (harm.harmType == Harm2D.HarmType.InfiniteFall)
 		{
@@ -151,8 +152,5 @@ public class BigBell : MonoBehaviour
             playerDetector.TriggerOnEnter = false;
             StartCoroutine(DeactivateAftarFall());
         }
-		// Runs for a fall too, and its StopAllCoroutines cancels the DeactivateAftarFall just
-		// started.
-		Harm(harm);
     }
 }

@@ -110,10 +110,13 @@ public static partial class GameAssets
         });
         AddInteractionClips(animator);
         Build.Add<CharacterStateController>(player, c => c.currentState = normal);
-        var brain = Build.Add<CharacterBrain>(player, b => b.isAI = false);
+        // The brain sits on a child of the actor (the game reaches the actor as the brain's parent:
+        // BrainControlledCatHead, AutoRailPlatform).
+        var mind = Build.Child(player, "Brain");
+        var brain = Build.Add<CharacterBrain>(mind, b => b.isAI = false);
         // Fixed actions (FixedAIAction triggers) take the player's brain over while a scene walks him.
-        Build.Add<AIFixedActionBehaviour>(player, f => f.characterBrain = brain);
-        Build.Add<RewiredInputHandler>(player, r =>
+        Build.Add<AIFixedActionBehaviour>(mind, f => f.characterBrain = brain);
+        Build.Add<RewiredInputHandler>(mind, r =>
         {
             r.DisableControlEvent = DisablePlayerControl;
             r.EnableControlEvent = EnablePlayerControl;

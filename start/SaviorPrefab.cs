@@ -115,6 +115,8 @@ public static partial class GameAssets
             h.harmType = Harm2D.HarmType.PlayerHit;
             h.Harming = false;
             h.TimeDestination = timer;
+            // Where the slash comes from, for what it hits (e.g. an enemy that leaps at its source).
+            h.harmingTransform = savior.transform;
         });
         var horizontal = Harm("HorizontalHarm", new Vector3(1.1f, 0.8f), new Vector2(1.4f, 1.2f));
         var areal = Harm("ArealHarm", new Vector3(0.5f, 0.8f), new Vector2(2.4f, 2.4f));

@@ -79,7 +79,7 @@ public class CheckpointTests
         Assert.False(player, "the dead player went with the scene");
         Assert.Same(GameAssets.CheckpointSpawn, SaveGameManager.Instance.CurrentSave.currentSpawnPoint);
         Assert.Equal(new Vector3(-10f, 0f), respawned.Position);
-        Assert.True(respawned.GetComponent<RewiredInputHandler>().enabled);
+        Assert.True(respawned.GetComponentInChildren<RewiredInputHandler>().enabled);
         TestData.AssertNoErrors();
     }
 }

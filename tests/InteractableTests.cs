@@ -222,7 +222,7 @@ public class InteractableTests
         var player = PlayerMovementTests.EnterStartScene();
         ChestInteractable chest = null;
         Build.Scene(() => chest = Chest(1.5f))();
-        var input = player.GetComponent<RewiredInputHandler>();
+        var input = player.GetComponentInChildren<RewiredInputHandler>();
 
         GameHost.Act("Horizontal 1 15");
         for (int attempt = 0; attempt < 2; attempt++)

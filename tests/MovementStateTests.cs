@@ -385,6 +385,7 @@ public class MovementStateTests
                 s.controlledTransform = blade;
                 s.collider = trigger;
                 s.spring = new SpringControl.Spring { dampening = 6f, tension = 2f };
+                s.springRandomness = 0f;
             });
         })();
 

@@ -34,7 +34,7 @@ public class SceneLoadingTests
 
         var player = GameAssets.Players.getOne();
         Assert.Equal(Object.FindObjectOfType<CharacterActorSpawner>().transform.position, player.Position);
-        var handler = player.GetComponent<RewiredInputHandler>();
+        var handler = player.GetComponentInChildren<RewiredInputHandler>();
         Assert.False(handler.enabled);
 
         GameHost.Act("wait 90");
@@ -57,7 +57,7 @@ public class SceneLoadingTests
         Assert.False(player, "the dead player went with the scene");
         Assert.Same(GameAssets.StartSpawn, SaveGameManager.Instance.CurrentSave.currentSpawnPoint);
         Assert.Equal(Vector3.zero, respawned.Position);
-        Assert.True(respawned.GetComponent<RewiredInputHandler>().enabled);
+        Assert.True(respawned.GetComponentInChildren<RewiredInputHandler>().enabled);
         TestData.AssertNoErrors();
     }
 

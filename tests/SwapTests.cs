@@ -317,7 +317,7 @@ public class SwapTests
         Assert.True(DialogueManager.isConversationActive);
         DialogueManager.StopConversation();
         GameHost.Act("wait 10");
-        Assert.True(deer.GetComponent<RewiredInputHandler>().enabled);
+        Assert.True(deer.GetComponentInChildren<RewiredInputHandler>().enabled);
         GameHost.Act("wait 20");
         Assert.True(deer.Position.x > at.x + 1f, $"x {at.x} -> {deer.Position.x}");
         Assert.Null(wave.transform.Find("Stag(Clone)"));

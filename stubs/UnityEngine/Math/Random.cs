@@ -7,11 +7,8 @@ namespace UnityEngine
     {
         static System.Random generator = new System.Random();
 
-        // Restarts the sequence from a seed, for repeatable runs.
-        public static void InitState(int seed)
-        {
-            generator = new System.Random(seed);
-        }
+        /// <summary>A new run of the engine stand-in starts from the same numbers (EngineStandIn.Reset).</summary>
+        internal static void Reset() => generator = new System.Random(0);
 
         // In [0, 1], both ends included, as in Unity.
         public static float value => generator.Next(0, 16777217) / 16777216f;
