@@ -535,37 +535,13 @@ public class MovementStateTests
     [Fact]
     public void J19_a_dash_pressed_in_the_saviors_attack_cuts_it_into_a_dash()
     {
-        var boy = PlayerMovementTests.EnterStartScene();
-        // A converter at x 2 that swaps whoever walks into it for the Savior.
-        Build.Scene(() =>
-        {
-            var go = Build.Root("Converter", new Vector3(2f, 1f));
-            Build.Add<BoxCollider2D>(go, b =>
-            {
-                b.isTrigger = true;
-                b.size = new Vector2(1f, 2f);
-            });
-            Build.Add<PlayerSwapper>(go, w =>
-            {
-                w.swapTrigger = PlayerSwapper.SwapTrigger.OnEnter;
-                w.alternativePrefab = GameAssets.SaviorPrefab;
-                w.TransformedToSavior = GameAssets.TransformedToSavior;
-                w.TransformedToAntar = GameAssets.TransformedToAntar;
-                w.TimerChangeEvent = GameAssets.TimerChange;
-                w.FMODMusicEvent = GameAssets.MusicEvent;
-                w.FMODAmbientEvent = GameAssets.AmbientEvent;
-            });
-        })();
-        GameHost.Act("Horizontal 1 20");
-        GameHost.Act("wait 60");
-        var savior = GameAssets.Players.getOne();
-        Assert.NotSame(boy, savior);
+        var savior = EnemyTests.EnterAsSavior();
 
         GameHost.Act("Attack");
         Assert.IsType<Attack2D>(State(savior));
         GameHost.Act("Dash");
         StepUntil<Dash2D>(savior, 5);
-        Assert.Equal(16f, savior.Velocity.x);
+        Assert.Equal(-16f, savior.Velocity.x);
         StepUntil<NormalMovement2D>(savior, 20);
         TestData.AssertNoErrors();
     }

@@ -1,6 +1,6 @@
 // Stand-in for Cinemachine 2.x (namespace Cinemachine), not available here: the core registry of
 // virtual cameras and brains. The live camera of a brain is the highest-priority enabled one (ties:
-// the most recently enabled); CinemachineStandIn holds what tests read (impulses generated).
+// the most recently enabled).
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -102,38 +102,5 @@ namespace Cinemachine
             cameras.RemoveAll(c => !c);
             return cameras.Where(c => c.isActiveAndEnabled).ToList();
         }
-    }
-
-    /// <summary>Host side of the Cinemachine stand-in: what the cameras did, for tests to read.</summary>
-    public static class CinemachineStandIn
-    {
-        static readonly List<ImpulseSignal> impulses = new List<ImpulseSignal>();
-        static bool hooked;
-
-        /// <summary>Every impulse generated since the start (or the last ClearImpulses / engine reset).</summary>
-        public static IReadOnlyList<ImpulseSignal> Impulses => impulses;
-
-        public static void ClearImpulses() => impulses.Clear();
-
-        internal static void Record(ImpulseSignal signal)
-        {
-            if (!hooked)
-            {
-                hooked = true;
-                EngineStandIn.ResetHooks += ClearImpulses;
-            }
-            impulses.Add(signal);
-        }
-    }
-
-    /// <summary>One generated impulse: who made it, where, how strong, when, and whether an enabled listener heard it.</summary>
-    public sealed class ImpulseSignal
-    {
-        public CinemachineImpulseSource source;
-        public Vector3 position;
-        public Vector3 velocity;
-        public float duration;
-        public float time;
-        public bool heard;
     }
 }

@@ -18,16 +18,6 @@ namespace Cinemachine
 
         public Target[] m_Targets = Array.Empty<Target>();
 
-        public bool IsEmpty
-        {
-            get
-            {
-                foreach (var t in m_Targets)
-                    if (t.target && t.weight > 0f) return false;
-                return true;
-            }
-        }
-
         public void AddMember(Transform t, float weight, float radius)
         {
             int n = m_Targets.Length;

@@ -1,6 +1,7 @@
 // Stand-in for DOTween (DG.Tweening), not available here: its sub-namespaces that src files import.
 // DG.Tweening.Core holds the getter/setter delegates of DOTween.To; src uses nothing from the others,
-// so each holds one internal placeholder that lets its `using` compile.
+// so each innermost one holds an internal placeholder that lets its `using` compile (DG.Tweening.Plugins
+// exists through the two inside it).
 namespace DG.Tweening.Core
 {
     /// <summary>Reads the current value of what DOTween.To tweens.</summary>
@@ -8,11 +9,6 @@ namespace DG.Tweening.Core
 
     /// <summary>Writes a new value of what DOTween.To tweens.</summary>
     public delegate void DOSetter<T>(T pNewValue);
-}
-
-namespace DG.Tweening.Plugins
-{
-    internal static class NamespacePlaceholder { }
 }
 
 namespace DG.Tweening.Plugins.Options

@@ -28,14 +28,16 @@ namespace PixelCrushers.DialogueSystem
         void Close();
     }
 
-    /// <summary>The dialogue UI component; open while a conversation is active. Nothing is drawn.</summary>
+    /// <summary>The dialogue UI component, opened and closed with each conversation. Nothing is drawn.</summary>
     public class StandardDialogueUI : MonoBehaviour, IDialogueUI
     {
-        public bool isOpen { get; private set; }
+        public virtual void Open()
+        {
+        }
 
-        public virtual void Open() => isOpen = true;
-
-        public virtual void Close() => isOpen = false;
+        public virtual void Close()
+        {
+        }
     }
 
     public static class DialogueManager
@@ -83,10 +85,6 @@ namespace PixelCrushers.DialogueSystem
         }
 
         public static void SetLanguage(string language) => DialogueSystemStandIn.Language = language;
-
-        public static void StartConversation(string title) => StartConversation(title, null, null);
-
-        public static void StartConversation(string title, Transform actor) => StartConversation(title, actor, null);
 
         /// <summary>
         /// Starts the conversation: opens the UI, tells the participants (OnConversationStart) and runs

@@ -22,18 +22,11 @@ namespace PixelCrushers.DialogueSystem
 
             public Result(object value) => this.value = value;
 
-            public bool isNil => value == null;
-            public bool isString => value is string;
-            public bool isBool => value is bool;
-            public bool isNumber => value is double;
-
             public string AsString => ToLuaString(value);
 
             public bool AsBool => value is bool b ? b
                 : value is string s ? string.Equals(s, "true", StringComparison.OrdinalIgnoreCase)
                 : value is double d && d != 0;
-
-            public float AsFloat => (float)AsNumber;
 
             public int AsInt => (int)AsNumber;
 
@@ -67,9 +60,6 @@ namespace PixelCrushers.DialogueSystem
         {
             if (functionName != null) functions.Remove(functionName);
         }
-
-        /// <summary>True when a function of that name is registered.</summary>
-        public static bool IsRegistered(string functionName) => functionName != null && functions.ContainsKey(functionName);
 
         /// <summary>Runs the code; its result is the value of a `return`, or nil. Errors are logged and give nil.</summary>
         public static Result Run(string luaCode)

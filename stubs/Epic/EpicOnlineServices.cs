@@ -1,7 +1,7 @@
 // Stand-in for Epic Online Services and the PlayEveryWare EOS plugin (namespaces
-// PlayEveryWare.EpicOnlineServices, Epic.OnlineServices.Connect, Epic.OnlineServices.Achievements), not
-// available here. src only declares an empty manager implementing the plugin's two interfaces
-// (src/EpicAchievementManager.cs) and imports the namespaces; nothing calls into Epic.
+// PlayEveryWare.EpicOnlineServices and Epic.OnlineServices.Achievements), not available here. src only
+// declares an empty manager implementing the plugin's two interfaces (src/EpicAchievementManager.cs)
+// and imports the namespaces; nothing calls into Epic.
 namespace PlayEveryWare.EpicOnlineServices
 {
     /// <summary>Marks a sub-manager of the EOS manager.</summary>
@@ -14,14 +14,6 @@ namespace PlayEveryWare.EpicOnlineServices
     /// implements it with an empty body and nothing here logs in (see shared/MENDS.md).
     /// </summary>
     public interface IEOSOnConnectLogin
-    {
-    }
-}
-
-namespace Epic.OnlineServices.Connect
-{
-    /// <summary>What a Connect login reports (no login happens here).</summary>
-    public struct LoginCallbackInfo
     {
     }
 }

@@ -1,5 +1,5 @@
 // The host side of the FMOD for Unity stand-in (FMOD is not available here): the table of event
-// instances behind EventInstance handles, global parameters, bus volumes and bank sample data, and
+// instances behind EventInstance handles, bus volumes and bank sample data, and
 // the few host calls a test or start program needs to read them. Nothing is heard.
 using System;
 using System.Collections.Generic;
@@ -19,7 +19,6 @@ namespace FMODUnity
         {
             internal readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
             internal readonly Dictionary<string, string> labels = new Dictionary<string, string>();
-            internal readonly Dictionary<EVENT_PROPERTY, float> properties = new Dictionary<EVENT_PROPERTY, float>();
 
             public IntPtr Handle { get; internal set; }
             public GUID Guid { get; internal set; }
@@ -30,21 +29,13 @@ namespace FMODUnity
             public int StartCount { get; internal set; }
             /// <summary>Marked for release: destroyed once stopped.</summary>
             public bool Released { get; internal set; }
-            /// <summary>Destroyed: the handle is no longer valid.</summary>
-            public bool Destroyed { get; internal set; }
             public float Volume { get; internal set; } = 1f;
-            public bool Has3DAttributes { get; internal set; }
             public ATTRIBUTES_3D Attributes { get; internal set; }
-            /// <summary>Frame (Time.frameCount) at which the instance was created.</summary>
-            public int CreatedFrame { get; internal set; }
 
             public bool IsPlaying => State == PLAYBACK_STATE.PLAYING || State == PLAYBACK_STATE.STOPPING;
             public Vector3 Position => new Vector3(Attributes.position.x, Attributes.position.y, Attributes.position.z);
             /// <summary>Numeric parameters set by name.</summary>
             public IReadOnlyDictionary<string, float> Parameters => parameters;
-            /// <summary>Parameters set by label.</summary>
-            public IReadOnlyDictionary<string, string> Labels => labels;
-            public IReadOnlyDictionary<EVENT_PROPERTY, float> Properties => properties;
 
             internal void Start()
             {
@@ -71,11 +62,8 @@ namespace FMODUnity
                 if (State == PLAYBACK_STATE.STOPPED) Destroy();
             }
 
-            void Destroy()
-            {
-                Destroyed = true;
-                live.Remove(Handle);
-            }
+            /// <summary>Destroyed: the handle is no longer valid.</summary>
+            void Destroy() => live.Remove(Handle);
 
             public override string ToString()
                 => $"{Path ?? Guid.ToString()} {State} starts={StartCount} volume={Volume} pos={Position}"
@@ -87,10 +75,8 @@ namespace FMODUnity
         static readonly List<InstanceRecord> instances = new List<InstanceRecord>();
         static readonly Dictionary<IntPtr, InstanceRecord> live = new Dictionary<IntPtr, InstanceRecord>();
         static readonly Dictionary<GUID, string> paths = new Dictionary<GUID, string>();
-        internal static readonly Dictionary<string, float> globalParameters = new Dictionary<string, float>();
         internal static readonly Dictionary<string, float> busVolumes = new Dictionary<string, float>();
         internal static readonly Dictionary<string, LOADING_STATE> sampleData = new Dictionary<string, LOADING_STATE>();
-        internal static readonly HashSet<string> missingBanks = new HashSet<string>();
         static long nextHandle = 1;
 
         static FMODStandIn()
@@ -118,12 +104,6 @@ namespace FMODUnity
         /// <summary>The newest instance of the event with this path, or null.</summary>
         public static InstanceRecord Last(string path) => instances.LastOrDefault(i => i.Path == path);
 
-        /// <summary>The newest instance of the event with this GUID, or null.</summary>
-        public static InstanceRecord Last(GUID guid) => instances.LastOrDefault(i => i.Guid == guid);
-
-        /// <summary>Global parameters set on the Studio system.</summary>
-        public static IReadOnlyDictionary<string, float> GlobalParameters => globalParameters;
-
         /// <summary>The volume of a bus ("bus:/Music" ...); 1 until the game sets it.</summary>
         public static float GetBusVolume(string path) => busVolumes.TryGetValue(path, out float v) ? v : 1f;
 
@@ -131,18 +111,13 @@ namespace FMODUnity
         public static LOADING_STATE GetSampleDataState(string bank)
             => sampleData.TryGetValue(bank, out var s) ? s : LOADING_STATE.UNLOADED;
 
-        /// <summary>Makes a bank missing from the build: RuntimeManager.GetBank throws BankLoadException for it.</summary>
-        public static void SetBankMissing(string bank) => missingBanks.Add(bank);
-
         /// <summary>Forgets every instance, parameter, bus volume and bank state (EngineStandIn.Reset does this too).</summary>
         public static void Clear()
         {
             instances.Clear();
             live.Clear();
-            globalParameters.Clear();
             busVolumes.Clear();
             sampleData.Clear();
-            missingBanks.Clear();
         }
 
         // ---------------------------------------------------------------- the device
@@ -156,7 +131,6 @@ namespace FMODUnity
                 Handle = new IntPtr(nextHandle++),
                 Guid = guid,
                 Path = path,
-                CreatedFrame = Time.frameCount,
             };
             instances.Add(record);
             live[record.Handle] = record;

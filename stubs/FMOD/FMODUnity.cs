@@ -36,11 +36,10 @@ namespace FMODUnity
             return new Bus { path = path };
         }
 
-        /// <summary>A bank of the project; one marked missing by the host throws BankLoadException.</summary>
+        /// <summary>A bank of the project (every named bank is there); no name throws BankLoadException.</summary>
         public static Bank GetBank(string bankName)
         {
-            if (string.IsNullOrEmpty(bankName) || FMODStandIn.missingBanks.Contains(bankName))
-                throw new BankLoadException(bankName, "bank not found");
+            if (string.IsNullOrEmpty(bankName)) throw new BankLoadException(bankName, "bank not found");
             return new Bank { name = bankName };
         }
 

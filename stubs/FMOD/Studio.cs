@@ -1,8 +1,8 @@
 // Stand-in for the FMOD Studio API (namespace FMOD.Studio) of FMOD for Unity, not available here: an
 // EventInstance is a handle into the table of instances kept by FMODUnity.FMODStandIn, so copies of
-// the struct refer to the same instance, which keeps its playback state, parameters, volume,
-// properties and 3D attributes; buses keep their volume, banks their sample data state, the
-// system its global parameters. Nothing is heard.
+// the struct refer to the same instance, which keeps its playback state, parameters, volume and 3D
+// attributes; buses keep their volume, banks their sample data state. Nothing is heard, so what
+// nothing reads back (event properties, global parameters) is not kept.
 using System;
 using FMODUnity;
 
@@ -16,11 +16,9 @@ namespace FMOD.Studio
 
     public enum PLAYBACK_STATE
     {
-        PLAYING,
-        SUSTAINING,
-        STOPPED,
-        STARTING,
-        STOPPING,
+        PLAYING = 0,
+        STOPPED = 2,
+        STOPPING = 4,
     }
 
     public enum EVENT_PROPERTY
@@ -31,19 +29,15 @@ namespace FMOD.Studio
 
     public enum LOADING_STATE
     {
-        UNLOADING,
-        UNLOADED,
-        LOADING,
-        LOADED,
-        ERROR,
+        UNLOADED = 1,
+        LOADING = 2,
+        LOADED = 3,
     }
 
-    /// <summary>The id of an event parameter (kept as data; the stand-in sets parameters by name).</summary>
+    /// <summary>The id of an event parameter; src only keeps one in a field (the stand-in sets parameters by name).</summary>
     [Serializable]
     public struct PARAMETER_ID
     {
-        public uint data1;
-        public uint data2;
     }
 
     /// <summary>A playing (or playable) copy of an event. default(EventInstance) is not valid.</summary>
@@ -85,7 +79,6 @@ namespace FMOD.Studio
             var r = Live;
             if (r == null) return RESULT.ERR_INVALID_HANDLE;
             r.Attributes = attributes;
-            r.Has3DAttributes = true;
             return RESULT.OK;
         }
 
@@ -119,22 +112,15 @@ namespace FMOD.Studio
 
         public RESULT setProperty(EVENT_PROPERTY index, float value)
         {
-            var r = Live;
-            if (r == null) return RESULT.ERR_INVALID_HANDLE;
-            r.properties[index] = value;
-            return RESULT.OK;
+            return Live == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
         }
     }
 
-    /// <summary>The Studio system: global parameters.</summary>
+    /// <summary>The Studio system: global parameters (not kept: nothing reads them back).</summary>
     public struct System
     {
         public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
-        {
-            if (string.IsNullOrEmpty(name)) return RESULT.ERR_INVALID_PARAM;
-            FMODStandIn.globalParameters[name] = value;
-            return RESULT.OK;
-        }
+            => string.IsNullOrEmpty(name) ? RESULT.ERR_INVALID_PARAM : RESULT.OK;
     }
 
     /// <summary>A mixer bus named by its path ("bus:/", "bus:/Music" ...), keeping its volume.</summary>

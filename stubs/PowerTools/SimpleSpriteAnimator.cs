@@ -23,11 +23,6 @@ namespace PowerTools
 
         public bool IsPlaying => playing && clip != null;
 
-        /// <summary>Seconds into the clip.</summary>
-        public float ClipTime => time;
-
-        public float NormalizedTime => clip != null && clip.length > 0f ? time / clip.length : 0f;
-
         public void PlayDefaultAnim() => PlayClip(defaultAnim);
 
         /// <summary>Plays the default clip after the delay (scaled seconds, counted while enabled).</summary>

@@ -17,7 +17,6 @@ namespace Rewired.UI.ControlMapper
         [SerializeField] LanguageDataBase _language;
         [SerializeField] int _mapCategoryId;
 
-        internal ButtonInfo lastActivatedButton;
         internal bool polling;
         internal readonly List<string[]> rows = new List<string[]>();
 
@@ -64,7 +63,6 @@ namespace Rewired.UI.ControlMapper
 
         public void OnButtonActivated(ButtonInfo buttonInfo)
         {
-            lastActivatedButton = buttonInfo;
             if (buttonInfo != null && buttonInfo.identifier == "MapCategorySelected")
             {
                 _mapCategoryId = buttonInfo.intData;

@@ -14,7 +14,6 @@ namespace Rewired
         Keyboard,
         Mouse,
         Joystick,
-        Custom,
     }
 
     public enum AxisRange
@@ -32,11 +31,10 @@ namespace Rewired
 
     public enum ModifierKey
     {
-        None,
-        Control,
-        Alt,
-        Shift,
-        Command,
+        Control = 1,
+        Alt = 2,
+        Shift = 3,
+        Command = 4,
     }
 
     [Flags]
@@ -147,19 +145,16 @@ namespace Rewired
         internal readonly string categoryName, layoutName;
         internal readonly List<ActionElementMap> elementMaps = new List<ActionElementMap>();
 
-        internal ControllerMap(Player player, Controller controller, int categoryId, string categoryName, string layoutName)
+        internal ControllerMap(Player player, Controller controller, string categoryName, string layoutName)
         {
             this.player = player;
             this.controller = controller;
-            this.categoryId = categoryId;
             this.categoryName = categoryName;
             this.layoutName = layoutName;
         }
 
         public Controller controller { get; }
         public ControllerType controllerType => controller.type;
-        public int categoryId { get; }
-        public int layoutId => 0;
 
         /// <summary>Enabled state kept by the player per category and layout (see Player.ControllerHelper.MapHelper).</summary>
         public bool enabled => player.IsMapEnabled(categoryName, layoutName);
@@ -176,8 +171,6 @@ namespace Rewired
         public string elementIdentifierName { get; internal set; }
         public AxisRange axisRange { get; internal set; }
         public Pole axisContribution { get; internal set; }
-        public KeyCode keyCode { get; internal set; }
-        public ModifierKeyFlags modifierKeyFlags { get; internal set; }
 
         /// <summary>
         /// The action's name as this binding drives it: for an axis action, the positive or negative

@@ -15,16 +15,14 @@ namespace Rewired
         internal const float ButtonThreshold = 0.5f;
         /// <summary>Unscaled seconds a button is held before GetButtonLongPressDown.</summary>
         internal const float LongPressSeconds = 1f;
-        /// <summary>Unscaled seconds between two presses for GetButtonDoublePressDown.</summary>
-        internal const float DoublePressSeconds = 0.3f;
 
         internal sealed class ActionState
         {
             public float value;        // set by the host
             public float sampled;      // value seen this frame
             public bool held;
-            public int downFrame = -1, upFrame = -1, longPressFrame = -1, doublePressFrame = -1;
-            public float pressTime, lastPressTime = float.NegativeInfinity;
+            public int downFrame = -1, longPressFrame = -1;
+            public float pressTime;
             public bool longPressFired;
         }
 
@@ -51,22 +49,14 @@ namespace Rewired
         // ---------------------------------------------------------------- input
 
         public bool GetButton(string actionName) => Read(actionName, s => s.held);
-        public bool GetButton(int actionId) => Read(actionId, s => s.held);
 
         public bool GetButtonDown(string actionName) => Read(actionName, s => s.downFrame == Time.frameCount);
-        public bool GetButtonDown(int actionId) => Read(actionId, s => s.downFrame == Time.frameCount);
-
-        public bool GetButtonUp(string actionName) => Read(actionName, s => s.upFrame == Time.frameCount);
-        public bool GetButtonUp(int actionId) => Read(actionId, s => s.upFrame == Time.frameCount);
 
         /// <summary>True while the action's value is below minus the threshold (the negative side of an axis).</summary>
         public bool GetNegativeButton(string actionName) => Read(actionName, s => s.sampled < -ButtonThreshold);
 
         /// <summary>True on the frame the button has been held for LongPressSeconds.</summary>
         public bool GetButtonLongPressDown(string actionName) => Read(actionName, s => s.longPressFrame == Time.frameCount);
-
-        /// <summary>True on the frame of a press that follows the previous press within DoublePressSeconds.</summary>
-        public bool GetButtonDoublePressDown(string actionName) => Read(actionName, s => s.doublePressFrame == Time.frameCount);
 
         public float GetAxis(string actionName) => Read(actionName, s => s.sampled);
         public float GetAxis(int actionId) => Read(actionId, s => s.sampled);
@@ -127,13 +117,8 @@ namespace Rewired
                 if (held && !s.held)
                 {
                     s.downFrame = frame;
-                    if (now - s.lastPressTime <= DoublePressSeconds) s.doublePressFrame = frame;
-                    s.lastPressTime = s.pressTime = now;
+                    s.pressTime = now;
                     s.longPressFired = false;
-                }
-                else if (!held && s.held)
-                {
-                    s.upFrame = frame;
                 }
                 if (held && !s.longPressFired && now - s.pressTime >= LongPressSeconds - 1e-4f)
                 {
@@ -162,8 +147,6 @@ namespace Rewired
 
             public Keyboard Keyboard => RewiredStandIn.keyboard;
             public Mouse Mouse => RewiredStandIn.mouse;
-            public bool hasKeyboard => true;
-            public bool hasMouse => true;
             public int joystickCount => player.joysticks.Count;
             public IList<Joystick> Joysticks => player.joysticks.AsReadOnly();
 
@@ -182,9 +165,6 @@ namespace Rewired
                     player.mapEnabled.Clear();
                     player.allMapsEnabled = enabled;
                 }
-
-                /// <summary>Enables or disables the maps of a category (all layouts of the "Default" one).</summary>
-                public void SetMapsEnabled(bool enabled, string categoryName) => SetMapsEnabled(enabled, categoryName, "Default");
 
                 /// <summary>Enables or disables the maps of a category and layout.</summary>
                 public void SetMapsEnabled(bool enabled, string categoryName, string layoutName)

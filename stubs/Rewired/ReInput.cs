@@ -55,7 +55,7 @@ namespace Rewired
 
             /// <summary>The layout with this id for a controller type, or null (each type has "Default", id 0).</summary>
             public InputLayout GetLayout(ControllerType controllerType, int layoutId)
-                => layoutId == 0 ? new InputLayout(0, "Default") : null;
+                => layoutId == 0 ? new InputLayout("Default") : null;
         }
     }
 
@@ -74,7 +74,6 @@ namespace Rewired
         public string descriptiveName { get; internal set; }
         public string positiveDescriptiveName { get; internal set; }
         public string negativeDescriptiveName { get; internal set; }
-        public int categoryId { get; internal set; }
 
         /// <summary>The map category whose maps carry this action: it reads as released while that map is disabled.</summary>
         internal string mapCategory;
@@ -108,27 +107,14 @@ namespace Rewired
 
     public sealed class InputLayout
     {
-        internal InputLayout(int id, string name)
-        {
-            this.id = id;
-            this.name = name;
-        }
+        internal InputLayout(string name) => this.name = name;
 
-        public int id { get; }
         public string name { get; }
     }
 
+    /// <summary>What a controller (dis)connection event passes; src reads nothing of it.</summary>
     public sealed class ControllerStatusChangedEventArgs : EventArgs
     {
-        internal ControllerStatusChangedEventArgs(Controller controller)
-        {
-            controllerId = controller.id;
-            controllerType = controller.type;
-            name = controller.name;
-        }
-
-        public int controllerId { get; }
-        public ControllerType controllerType { get; }
-        public string name { get; }
+        internal ControllerStatusChangedEventArgs() { }
     }
 }

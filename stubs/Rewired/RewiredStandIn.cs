@@ -99,7 +99,6 @@ namespace Rewired
                 descriptiveName = name,
                 positiveDescriptiveName = positiveDescriptiveName ?? "",
                 negativeDescriptiveName = negativeDescriptiveName ?? "",
-                categoryId = 0,
                 mapCategory = mapCategory,
             };
             actionsById[id] = action;
@@ -128,12 +127,6 @@ namespace Rewired
             PlayerNamed(player).State(a.id).value = Mathf.Clamp(value, -1f, 1f);
         }
 
-        /// <summary>Lets go of every action of a player.</summary>
-        public static void ReleaseAll(string player = null)
-        {
-            foreach (var s in PlayerNamed(player).states.Values) s.value = 0f;
-        }
-
         /// <summary>Sets the controller GetLastActiveController returns (ControllerType.Keyboard: the keyboard, Mouse: the mouse).</summary>
         public static void SetLastActiveController(Controller controller, string player = null)
             => PlayerNamed(player).lastActiveController = controller;
@@ -158,14 +151,14 @@ namespace Rewired
         {
             var joystick = new Joystick(nextJoystickId++, name, hardwareTypeGuid, supportsVibration, templateGuids);
             PlayerNamed(player).joysticks.Add(joystick);
-            ReInput.RaiseConnected(new ControllerStatusChangedEventArgs(joystick));
+            ReInput.RaiseConnected(new ControllerStatusChangedEventArgs());
             return joystick;
         }
 
         /// <summary>Unplugs a joystick: ControllerPreDisconnectEvent, removal from its player, its maps and last-active use, ControllerDisconnectedEvent.</summary>
         public static void DisconnectJoystick(Joystick joystick)
         {
-            var args = new ControllerStatusChangedEventArgs(joystick);
+            var args = new ControllerStatusChangedEventArgs();
             ReInput.RaisePreDisconnect(args);
             foreach (var p in players)
             {
@@ -183,13 +176,13 @@ namespace Rewired
         /// </summary>
         public static ActionElementMap Bind(Controller controller, string category, string action, int elementIdentifierId,
             string elementIdentifierName, AxisRange axisRange = AxisRange.Full, Pole axisContribution = Pole.Positive,
-            KeyCode keyCode = KeyCode.None, ModifierKeyFlags modifierKeyFlags = ModifierKeyFlags.None, string player = null)
+            string player = null)
         {
             var p = PlayerNamed(player);
             var a = ReInput.mapping.GetAction(action) ?? throw new ArgumentException($"Rewired stand-in: no action named '{action}'");
-            var categoryId = MapCategory(category).id;
+            MapCategory(category); // a category is known from its first binding on
             var map = p.maps.FirstOrDefault(m => m.controller == controller && m.categoryName == category);
-            if (map == null) p.maps.Add(map = new ControllerMap(p, controller, categoryId, category, "Default"));
+            if (map == null) p.maps.Add(map = new ControllerMap(p, controller, category, "Default"));
             var element = new ActionElementMap
             {
                 controllerMap = map,
@@ -198,8 +191,6 @@ namespace Rewired
                 elementIdentifierName = elementIdentifierName,
                 axisRange = axisRange,
                 axisContribution = axisContribution,
-                keyCode = keyCode,
-                modifierKeyFlags = modifierKeyFlags,
             };
             map.elementMaps.Add(element);
             return element;
@@ -214,9 +205,6 @@ namespace Rewired
 
         /// <summary>Makes an open Control Mapper wait (or stop waiting) for the element to bind.</summary>
         public static void SetPollingForInput(ControlMapper mapper, bool polling) => mapper.polling = polling;
-
-        /// <summary>The button the Control Mapper was last told about through OnButtonActivated.</summary>
-        public static ButtonInfo LastActivatedButton(ControlMapper mapper) => mapper.lastActivatedButton;
 
         /// <summary>The texts an open Control Mapper shows: a header (map category, keyboard, mouse and controller column labels), then per action row its name and its element on each of the three.</summary>
         public static IReadOnlyList<string[]> MapperRows(ControlMapper mapper) => mapper.rows;
@@ -237,7 +225,7 @@ namespace Rewired
         }
 
         static void KeyBinding(Player p, string category, string action, KeyCode key, Pole contribution = Pole.Positive)
-            => Bind(keyboard, category, action, (int)key, Keyboard.GetKeyName(key), AxisRange.Full, contribution, key, ModifierKeyFlags.None, p.name);
+            => Bind(keyboard, category, action, (int)key, Keyboard.GetKeyName(key), AxisRange.Full, contribution, p.name);
 
         static void Sample()
         {

@@ -12,7 +12,6 @@ namespace Steamworks
     public enum EResult
     {
         k_EResultOK = 1,
-        k_EResultFail = 2,
         k_EResultInvalidParam = 8,
     }
 
@@ -200,17 +199,7 @@ namespace Steamworks
         public static bool SetAchievement(string pchName)
         {
             if (pchName == null || !SteamStandIn.definitions.ContainsKey(pchName)) return false;
-            if (SteamStandIn.achieved.Add(pchName)) SteamStandIn.unstored.Add(pchName);
-            return true;
-        }
-
-        /// <summary>Stores the stats: UserStatsStored_t, and UserAchievementStored_t per newly set achievement, on the next RunCallbacks.</summary>
-        public static bool StoreStats()
-        {
-            CallbackDispatcher.Post(new UserStatsStored_t { m_nGameID = GameId, m_eResult = EResult.k_EResultOK });
-            foreach (var name in SteamStandIn.unstored)
-                CallbackDispatcher.Post(new UserAchievementStored_t { m_nGameID = GameId, m_rgchAchievementName = name });
-            SteamStandIn.unstored.Clear();
+            SteamStandIn.achieved.Add(pchName);
             return true;
         }
     }
@@ -220,7 +209,6 @@ namespace Steamworks
     {
         internal static readonly Dictionary<string, (string name, string description)> definitions = new Dictionary<string, (string, string)>();
         internal static readonly HashSet<string> achieved = new HashSet<string>();
-        internal static readonly List<string> unstored = new List<string>();
 
         public static uint AppId = 480;
 
@@ -239,11 +227,7 @@ namespace Steamworks
         public static IReadOnlyCollection<string> UnlockedAchievements => achieved;
 
         /// <summary>Clears every unlocked achievement of the account (definitions stay).</summary>
-        public static void ClearAchievements()
-        {
-            achieved.Clear();
-            unstored.Clear();
-        }
+        public static void ClearAchievements() => achieved.Clear();
 
         /// <summary>The overlay opening or closing: GameOverlayActivated_t arrives on the next RunCallbacks.</summary>
         public static void SetOverlayActive(bool active)

@@ -14,18 +14,6 @@ namespace TMPro
             get => m_text;
             set => m_text = value;
         }
-
-        /// <summary>The alpha of color.</summary>
-        public float alpha
-        {
-            get => color.a;
-            set
-            {
-                var c = color;
-                c.a = value;
-                color = c;
-            }
-        }
     }
 
     /// <summary>Text on a UI canvas.</summary>

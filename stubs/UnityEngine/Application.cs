@@ -5,10 +5,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { WindowsPlayer = 2, OSXPlayer = 1, LinuxPlayer = 13, Switch = 32, PS4 = 25, PS5 = 44, XboxOne = 27, GameCoreXboxSeries = 36 }
-
-    public enum SystemLanguage { English = 10, Spanish = 34, French = 14, German = 15, Italian = 21, Portuguese = 28, Japanese = 22, Chinese = 6, Unknown = 43 }
-
     public static class Application
     {
         public static string persistentDataPath
@@ -26,16 +22,8 @@ namespace UnityEngine
 
         public static bool isPlaying => true;
 
-        public static bool isEditor => false;
-
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-
         public static int targetFrameRate { get; set; } = -1;
 
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
-
         public static void Quit() => EngineStandIn.QuitRequested = true;
-
-        public static void Quit(int exitCode) => Quit();
     }
 }

@@ -55,7 +55,7 @@ namespace UnityEngine
                 enabledActive = false;
                 Messages.Send(this, "OnDisable");
             }
-            if (this is MonoBehaviour mb) EngineStandIn.StopCoroutines(mb, null);
+            if (this is MonoBehaviour mb) EngineStandIn.StopCoroutines(mb);
         }
 
         internal void Destroyed()
@@ -63,30 +63,18 @@ namespace UnityEngine
             if (destroyed) return;
             if (awoken) Messages.Send(this, "OnDestroy");
             destroyed = true;
-            if (this is MonoBehaviour mb) { EngineStandIn.StopCoroutines(mb, null); EngineStandIn.CancelInvokes(mb, null); }
+            if (this is MonoBehaviour mb) { EngineStandIn.StopCoroutines(mb); EngineStandIn.CancelInvokes(mb); }
         }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
-
-        public Component GetComponent(string type) => gameObject.GetComponent(type);
-
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
 
-        public bool TryGetComponent(Type type, out Component component) => gameObject.TryGetComponent(type, out component);
-
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-
-        public Component[] GetComponents(Type type) => gameObject.GetComponents(type);
-
-        public void GetComponents<T>(List<T> results) => gameObject.GetComponents(results);
 
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
 
         public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
-
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => gameObject.GetComponentInChildren(type, includeInactive);
 
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
 
@@ -96,18 +84,9 @@ namespace UnityEngine
 
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => gameObject.GetComponentsInChildren(includeInactive, results);
 
-        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-
         public T GetComponentInParent<T>(bool includeInactive) => gameObject.GetComponentInParent<T>(includeInactive);
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
-
         public bool CompareTag(string tag) => gameObject.CompareTag(tag);
-
-        public void SendMessage(string methodName) => gameObject.SendMessage(methodName);
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-            => gameObject.SendMessage(methodName, value, options);
     }
 
     public class Behaviour : Component
@@ -143,8 +122,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
@@ -153,17 +130,7 @@ namespace UnityEngine
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{name}' is inactive!");
                 return null;
             }
-            return EngineStandIn.StartCoroutine(this, routine, null);
-        }
-
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var m = Messages.Find(GetType(), methodName, value == null ? 0 : 1);
-            var routine = (IEnumerator)m.Invoke(this, value == null ? null : new[] { value });
-            if (!gameObject.activeInHierarchy) return null;
-            return EngineStandIn.StartCoroutine(this, routine, methodName);
+            return EngineStandIn.StartCoroutine(this, routine);
         }
 
         public void StopCoroutine(Coroutine routine)
@@ -171,24 +138,8 @@ namespace UnityEngine
             if (routine != null) routine.stopped = true;
         }
 
-        public void StopCoroutine(IEnumerator routine) => EngineStandIn.StopCoroutines(this, c => c.root == routine);
+        public void StopAllCoroutines() => EngineStandIn.StopCoroutines(this);
 
-        public void StopCoroutine(string methodName) => EngineStandIn.StopCoroutines(this, c => c.methodName == methodName);
-
-        public void StopAllCoroutines() => EngineStandIn.StopCoroutines(this, null);
-
-        public void Invoke(string methodName, float time) => EngineStandIn.AddInvoke(this, methodName, time, -1f);
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineStandIn.AddInvoke(this, methodName, time, repeatRate);
-
-        public void CancelInvoke() => EngineStandIn.CancelInvokes(this, null);
-
-        public void CancelInvoke(string methodName) => EngineStandIn.CancelInvokes(this, methodName);
-
-        public bool IsInvoking() => EngineStandIn.IsInvoking(this, null);
-
-        public bool IsInvoking(string methodName) => EngineStandIn.IsInvoking(this, methodName);
-
-        public static void print(object message) => Debug.Log(message);
+        public void Invoke(string methodName, float time) => EngineStandIn.AddInvoke(this, methodName, time);
     }
 }

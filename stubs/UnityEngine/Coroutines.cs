@@ -11,8 +11,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
-        internal string methodName;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitingOn;
         internal float resumeAt;
@@ -84,18 +82,13 @@ namespace UnityEngine
     {
         public bool isDone { get; internal set; }
 
-        public float progress { get; internal set; }
-
         public bool allowSceneActivation { get; set; } = true;
-
-        public int priority { get; set; }
 
         public event Action<AsyncOperation> completed;
 
         internal void Complete()
         {
             isDone = true;
-            progress = 1f;
             completed?.Invoke(this);
         }
     }

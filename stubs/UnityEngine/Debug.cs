@@ -5,22 +5,18 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
 
     public static class Debug
     {
         /// <summary>The log entries since the last read by the host.</summary>
         public static readonly List<(LogType type, string message)> entries = new List<(LogType, string)>();
 
-        public static bool isDebugBuild => true;
-
         static void Add(LogType type, object message) => entries.Add((type, message?.ToString() ?? "Null"));
 
         public static void Log(object message) => Add(LogType.Log, message);
 
         public static void Log(object message, Object context) => Add(LogType.Log, message);
-
-        public static void LogFormat(string format, params object[] args) => Add(LogType.Log, string.Format(format, args));
 
         public static void LogWarning(object message) => Add(LogType.Warning, message);
 
@@ -29,8 +25,6 @@ namespace UnityEngine
         public static void LogError(object message) => Add(LogType.Error, message);
 
         public static void LogError(object message, Object context) => Add(LogType.Error, message);
-
-        public static void LogErrorFormat(string format, params object[] args) => Add(LogType.Error, string.Format(format, args));
 
         public static void LogException(Exception exception) => Add(LogType.Exception, exception);
 

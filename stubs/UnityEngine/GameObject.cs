@@ -39,8 +39,6 @@ namespace UnityEngine
 
         public string tag { get; set; } = "Untagged";
 
-        public bool isStatic { get; set; }
-
         public SceneManagement.Scene scene => new SceneManagement.Scene(transform.root.gameObject.sceneHandle);
 
         public bool activeSelf => activeSelfValue;
@@ -200,21 +198,7 @@ namespace UnityEngine
             return component != null && !(component is Object o && !o);
         }
 
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component;
-        }
-
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
-
-        public Component[] GetComponents(Type type) => components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponents<T>());
-        }
 
         IEnumerable<GameObject> Children(bool includeInactive)
             => Subtree().Where(g => includeInactive || g.activeInHierarchy);
@@ -222,9 +206,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-            => Children(includeInactive).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
 
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
@@ -245,14 +226,10 @@ namespace UnityEngine
                 if (includeInactive || t.gameObject.activeInHierarchy) yield return t.gameObject;
         }
 
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-
         public T GetComponentInParent<T>(bool includeInactive) => GetComponentsInParent<T>(includeInactive).FirstOrDefault();
 
         public T[] GetComponentsInParent<T>(bool includeInactive = false)
             => Ancestors(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
-
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
 
         public void SendMessage(string methodName, object value, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
@@ -283,12 +260,6 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
-        public static GameObject FindGameObjectWithTag(string tag) => all.FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-
-        public static GameObject[] FindGameObjectsWithTag(string tag) => all.Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
     }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }

@@ -24,8 +24,6 @@ namespace UnityEngine
             return found;
         }
 
-        internal static bool Has(Object target, string name) => Find(target.GetType(), name, 0) != null;
-
         /// <summary>Calls the message; true when the target has it.</summary>
         internal static bool Send(Object target, string name, params object[] args)
         {
@@ -46,7 +44,7 @@ namespace UnityEngine
             {
                 var result = m.Invoke(target, args);
                 if (result is IEnumerator routine && target is MonoBehaviour mb && mb.gameObject.activeInHierarchy)
-                    EngineStandIn.StartCoroutine(mb, routine, m.Name);
+                    EngineStandIn.StartCoroutine(mb, routine);
                 return result;
             }
             catch (TargetInvocationException e)

@@ -31,8 +31,6 @@ namespace UnityEngine
 
         public int GetInstanceID() => instanceId;
 
-        internal bool IsAlive => !destroyed;
-
         internal static Object FindById(int id)
             => ById.TryGetValue(id, out var r) && r.TryGetTarget(out var o) && o ? o : null;
 
@@ -67,8 +65,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
             => (T)Clone(original, parent, true, position, rotation);
-
-        public static Object Instantiate(Object original) => Clone(original, null, false, null, null);
 
         static Object Clone(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation)
         {
@@ -120,8 +116,6 @@ namespace UnityEngine
 
         public static void DestroyImmediate(Object obj) => DestroyNow(obj);
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyNow(obj);
-
         internal static void DestroyNow(Object obj)
         {
             if (!obj) return;
@@ -148,14 +142,10 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType<T>(includeInactive).FirstOrDefault();
 
-        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
-
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
 
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
             => FindAll(typeof(T), includeInactive).Cast<T>().ToArray();
-
-        public static Object[] FindObjectsOfType(Type type) => FindAll(type, false).ToArray();
 
         static IEnumerable<Object> FindAll(Type type, bool includeInactive)
         {
@@ -171,5 +161,5 @@ namespace UnityEngine
     }
 
     [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { HideAndDontSave = 61 }
 }

@@ -17,8 +17,6 @@ namespace UnityEngine.SceneManagement
 
         internal Scene(int handle) => id = handle;
 
-        public int handle => id;
-
         internal SceneManager.Info info => SceneManager.scenes.TryGetValue(id, out var i) ? i : null;
 
         public string name => info?.name;
@@ -26,10 +24,6 @@ namespace UnityEngine.SceneManagement
         public string path => info?.path ?? "";
 
         public int buildIndex => info?.buildIndex ?? -1;
-
-        public bool isLoaded => info != null;
-
-        public bool IsValid() => info != null;
 
         public GameObject[] GetRootGameObjects()
         {
@@ -74,20 +68,7 @@ namespace UnityEngine.SceneManagement
 
         public static event Action<Scene, Scene> activeSceneChanged;
 
-        public static int sceneCount => scenes.Count(s => s.Key != DontDestroyOnLoadHandle);
-
         public static Scene GetActiveScene() => new Scene(activeHandle);
-
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded) return false;
-            var old = GetActiveScene();
-            activeHandle = scene.handle;
-            activeSceneChanged?.Invoke(old, scene);
-            return true;
-        }
-
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
 
         public static void LoadScene(string sceneName, LoadSceneMode mode) => pending.Add((sceneName, mode, null, 0));
 
@@ -100,14 +81,6 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            Unload(scene.handle);
-            var op = new AsyncOperation();
-            op.Complete();
-            return op;
-        }
-
         static void ProcessPending()
         {
             foreach (var p in pending.ToList())
@@ -115,7 +88,6 @@ namespace UnityEngine.SceneManagement
                 pending.Remove(p);
                 if (p.op != null && (p.frames > 1 || !p.op.allowSceneActivation))
                 {
-                    p.op.progress = p.op.allowSceneActivation ? 0.5f : 0.9f;
                     pending.Add((p.key, p.mode, p.op, p.frames - 1));
                     continue;
                 }
@@ -145,7 +117,6 @@ namespace UnityEngine.SceneManagement
             var old = GetActiveScene();
             int previous = activeHandle;
             activeHandle = handle;
-            Time.levelLoadTime = Time.time;
             if (builders.TryGetValue(path, out var build)) build();
             if (mode == LoadSceneMode.Additive && scenes.ContainsKey(previous)) activeHandle = previous;
             else activeSceneChanged?.Invoke(old, GetActiveScene());

@@ -23,10 +23,9 @@ namespace UnityEngine
     public struct DisplayInfo
     {
         public string name;
-        public int width, height;
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+    public enum FullScreenMode { FullScreenWindow = 1, Windowed = 3 }
 
     public static class Screen
     {
@@ -48,7 +47,7 @@ namespace UnityEngine
             new Resolution { width = 1920, height = 1080, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } },
         };
 
-        public static DisplayInfo mainWindowDisplayInfo => new DisplayInfo { name = "Stand-in display", width = 1920, height = 1080 };
+        public static DisplayInfo mainWindowDisplayInfo => new DisplayInfo { name = "Stand-in display" };
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
@@ -56,9 +55,6 @@ namespace UnityEngine
             PlayerPrefs.SetInt(HeightKey, height);
             fullScreen = fullscreen;
         }
-
-        public static void SetResolution(int width, int height, FullScreenMode mode, RefreshRate rate)
-            => SetResolution(width, height, mode != FullScreenMode.Windowed);
     }
 
     public static class QualitySettings
@@ -68,8 +64,6 @@ namespace UnityEngine
         public static int qualityLevel { get; private set; }
 
         public static void SetQualityLevel(int index) => qualityLevel = index;
-
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) => qualityLevel = index;
     }
 
     public static class Cursor

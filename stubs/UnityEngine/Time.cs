@@ -10,16 +10,12 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static float timeSinceLevelLoad => time - levelLoadTime;
         public static float fixedTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
-        public static bool inFixedTimeStep => inFixedStep;
         public static float deltaTime => inFixedStep ? fixedDeltaTime : scaledDelta;
         public static float unscaledDeltaTime => inFixedStep ? fixedDeltaTime : unscaledDelta;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        internal static float levelLoadTime;
 
         internal static void BeginFrame(float frame)
         {
@@ -42,7 +38,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            time = unscaledTime = realtimeSinceStartup = fixedTime = levelLoadTime = 0f;
+            time = unscaledTime = realtimeSinceStartup = fixedTime = 0f;
             scaledDelta = unscaledDelta = 0f;
             timeScale = 1f;
             fixedDeltaTime = 0.02f;

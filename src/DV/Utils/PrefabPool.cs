@@ -25,11 +25,6 @@ namespace DV.Utils
         }
 
         /// <summary>
-        /// The prefab whose instances this pool hands out.
-        /// </summary>
-        public GameObject Prefab => prefab;
-
-        /// <summary>
         /// The pool of a prefab, made the first time it is asked for.
         /// </summary>
         public static PrefabPool ForPrefab(GameObject prefab)

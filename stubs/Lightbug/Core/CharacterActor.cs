@@ -347,7 +347,6 @@ namespace Lightbug.CharacterControllerPro.Core
             {
                 capsule.size = bodySize;
                 capsule.offset = offset;
-                capsule.direction = CapsuleDirection2D.Vertical;
             }
             else if (bodyCollider is BoxCollider2D box)
             {

@@ -18,8 +18,6 @@ namespace Lightbug.CharacterControllerPro.Core
 
         public float Mass => mass;
 
-        public Vector2 BodySize => bodySize;
-
         /// <summary>The body collider's wrapper (set up by the actor).</summary>
         public ColliderComponent ColliderComponent { get; internal set; }
 

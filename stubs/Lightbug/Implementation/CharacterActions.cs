@@ -23,14 +23,8 @@ namespace Lightbug.CharacterControllerPro.Implementation
         /// <summary>Pressed since the previous physics step.</summary>
         public bool Started => started;
 
-        /// <summary>Released since the previous physics step.</summary>
-        public bool Canceled => canceled;
-
         /// <summary>Seconds since the last press (infinite before the first).</summary>
         public float StartedElapsedTime => hasStarted ? startedElapsed : float.PositiveInfinity;
-
-        /// <summary>Seconds since the last release (infinite before the first).</summary>
-        public float CanceledElapsedTime => hasCanceled ? canceledElapsed : float.PositiveInfinity;
 
         /// <summary>One physics step: the new value and the edges seen since the last step.</summary>
         internal void Step(bool newValue, bool pressed, bool released, float dt)

@@ -52,8 +52,6 @@ namespace Lightbug.CharacterControllerPro.Implementation
 
         public CharacterState CurrentState => current != null ? current : InitialState();
 
-        public CharacterState PreviousState => previous;
-
         /// <summary>The movement input in world space: in 2D the horizontal input along world right.</summary>
         public Vector3 InputMovementReference
         {

@@ -21,12 +21,9 @@ namespace UnityEngine
     [Serializable]
     public sealed class AnimationEvent
     {
-        public string functionName = "";
-        public float time;
         public string stringParameter = "";
         public int intParameter;
         public float floatParameter;
-        public Object objectReferenceParameter;
     }
 
     /// <summary>An animator's state machine, reduced to state lengths and a default state.</summary>

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Animator and AnimatorStateInfo (the engine is not available here): no
-// state machine runs and nothing is animated. The animator keeps its parameters (by name hash), the
-// state last played on each layer and that state's time, which advances each frame after Update
-// (scaled time, times `speed`) or by Update(deltaTime). A state lasts 1 s unless the host registers
+// state machine runs and nothing is animated. The animator keeps its bool and trigger parameters (by
+// name hash; float parameters are not kept, nothing reads them back), the state last played on each
+// layer and that state's time, which advances each frame after Update (scaled time, times its speed)
+// or by Update(deltaTime). A state lasts 1 s unless the host registers
 // its length on the controller (MediaStandIn.SetStateLength). The host may also give a state's clip
 // events (fired as the state's time passes them) and triggers that start a state.
 using System;
@@ -13,7 +14,7 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal int m_ShortNameHash, m_FullPathHash;
-        internal float m_NormalizedTime, m_Length, m_Speed;
+        internal float m_NormalizedTime;
 
         /// <summary>Whether this is the state of that name (short name or "Layer.name" path).</summary>
         public bool IsName(string name)
@@ -22,17 +23,8 @@ namespace UnityEngine
             return h != 0 && (h == m_ShortNameHash || h == m_FullPathHash);
         }
 
-        public int shortNameHash => m_ShortNameHash;
-
-        public int fullPathHash => m_FullPathHash;
-
         /// <summary>Time in the state over its length; the integer part counts the loops done.</summary>
         public float normalizedTime => m_NormalizedTime;
-
-        /// <summary>Length of the state in seconds.</summary>
-        public float length => m_Length;
-
-        public float speed => m_Speed;
     }
 
     public class Animator : Behaviour
@@ -47,14 +39,11 @@ namespace UnityEngine
         [SerializeField] bool m_KeepAnimatorStateOnDisable;
 
         [NonSerialized] readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
-        [NonSerialized] readonly Dictionary<int, float> floats = new Dictionary<int, float>();
-        [NonSerialized] readonly Dictionary<int, int> ints = new Dictionary<int, int>();
         [NonSerialized] internal readonly Dictionary<int, int> triggerCounts = new Dictionary<int, int>();
         [NonSerialized] readonly Dictionary<int, LayerState> layers = new Dictionary<int, LayerState>();
 
         class LayerState
         {
-            public string name;
             public int shortHash, fullHash;
             public float time, length;
         }
@@ -92,13 +81,6 @@ namespace UnityEngine
             set => m_Controller = value;
         }
 
-        /// <summary>Multiplies the time of every state.</summary>
-        public float speed
-        {
-            get => m_Speed;
-            set => m_Speed = value;
-        }
-
         /// <summary>When false, disabling the animator forgets its state and parameters.</summary>
         public bool keepAnimatorStateOnDisable
         {
@@ -118,19 +100,9 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
 
-        public void SetFloat(int id, float value) => floats[id] = value;
-
-        public float GetFloat(string name) => GetFloat(StringToHash(name));
-
-        public float GetFloat(int id) => floats.TryGetValue(id, out float v) ? v : 0f;
-
-        public void SetInteger(string name, int value) => SetInteger(StringToHash(name), value);
-
-        public void SetInteger(int id, int value) => ints[id] = value;
-
-        public int GetInteger(string name) => GetInteger(StringToHash(name));
-
-        public int GetInteger(int id) => ints.TryGetValue(id, out int v) ? v : 0;
+        public void SetFloat(int id, float value)
+        {
+        }
 
         /// <summary>
         /// Sets the trigger. A trigger the controller maps to a state is consumed and starts that state;
@@ -182,7 +154,6 @@ namespace UnityEngine
             float length = m_Controller != null ? m_Controller.LengthOf(shortHash) : 1f;
             layers[layer] = new LayerState
             {
-                name = name,
                 shortHash = shortHash,
                 fullHash = fullHash,
                 length = length,
@@ -195,14 +166,12 @@ namespace UnityEngine
         /// <summary>The state playing on the layer and how far it is.</summary>
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            if (!layers.TryGetValue(layerIndex, out var s)) return new AnimatorStateInfo { m_Speed = 1f };
+            if (!layers.TryGetValue(layerIndex, out var s)) return new AnimatorStateInfo();
             return new AnimatorStateInfo
             {
                 m_ShortNameHash = s.shortHash,
                 m_FullPathHash = s.fullHash,
-                m_Length = s.length,
                 m_NormalizedTime = s.length > 0f ? s.time / s.length : 0f,
-                m_Speed = 1f,
             };
         }
 
@@ -242,8 +211,6 @@ namespace UnityEngine
             if (m_KeepAnimatorStateOnDisable) return;
             layers.Clear();
             bools.Clear();
-            floats.Clear();
-            ints.Clear();
         }
 
         void OnDestroy() => running.Remove(this);

@@ -31,14 +31,6 @@ namespace UnityEngine.Audio
             value = 0f;
             return false;
         }
-
-        /// <summary>Returns the parameter to its default value.</summary>
-        public bool ClearFloat(string name)
-        {
-            if (name == null || !defaults.ContainsKey(name)) return false;
-            values.Remove(name);
-            return true;
-        }
     }
 
     public class AudioMixerGroup : Object

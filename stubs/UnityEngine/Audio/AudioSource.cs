@@ -29,13 +29,10 @@ namespace UnityEngine
         [SerializeField] float m_Volume = 1f;
         [SerializeField] float m_Pitch = 1f;
         [SerializeField] bool m_Loop;
-        [SerializeField] bool m_Mute;
         [SerializeField] bool m_PlayOnAwake = true;
 
         [NonSerialized] bool playing, paused, seeked;
         [NonSerialized] float position;
-        [NonSerialized] internal int oneShots;
-        [NonSerialized] internal AudioClip lastOneShot;
 
         public AudioClip clip
         {
@@ -67,12 +64,6 @@ namespace UnityEngine
             set => m_Loop = value;
         }
 
-        public bool mute
-        {
-            get => m_Mute;
-            set => m_Mute = value;
-        }
-
         /// <summary>Whether the source starts its clip when it is enabled.</summary>
         public bool playOnAwake
         {
@@ -82,17 +73,6 @@ namespace UnityEngine
 
         /// <summary>Playing (not paused, not stopped, not past the end).</summary>
         public bool isPlaying => playing && !paused && isActiveAndEnabled;
-
-        /// <summary>Playback position in seconds.</summary>
-        public float time
-        {
-            get => position;
-            set
-            {
-                position = m_Clip == null ? 0f : Mathf.Clamp(value, 0f, m_Clip.length);
-                seeked = true;
-            }
-        }
 
         /// <summary>Playback position in samples.</summary>
         public int timeSamples
@@ -124,18 +104,6 @@ namespace UnityEngine
             paused = false;
             seeked = false;
             position = 0f;
-        }
-
-        public void Pause() => paused = true;
-
-        /// <summary>Plays a clip over whatever plays; counted, not tracked.</summary>
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            if (clip == null || !isActiveAndEnabled) return;
-            oneShots++;
-            lastOneShot = clip;
         }
 
         void OnEnable()

@@ -5,11 +5,8 @@ namespace UnityEngine.EventSystems
     /// <summary>What the event system passes to a handler.</summary>
     public class BaseEventData
     {
-        readonly EventSystem m_EventSystem;
-
         public BaseEventData(EventSystem eventSystem)
         {
-            m_EventSystem = eventSystem;
         }
     }
 
@@ -31,7 +28,6 @@ namespace UnityEngine.EventSystems
         Left,
         Up,
         Right,
-        Down,
-        None
+        Down
     }
 }

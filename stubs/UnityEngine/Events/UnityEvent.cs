@@ -19,10 +19,6 @@ namespace UnityEngine.Events
         [NonSerialized] internal readonly List<(Object target, MethodInfo method, object[] args)> persistent = new List<(Object, MethodInfo, object[])>();
         [NonSerialized] protected readonly List<Delegate> listeners = new List<Delegate>();
 
-        public int GetPersistentEventCount() => persistent.Count;
-
-        public void RemoveAllListeners() => listeners.Clear();
-
         internal void CopyPersistentFrom(UnityEventBase other, Dictionary<Object, Object> map)
         {
             foreach (var (target, method, args) in other.persistent)
@@ -59,20 +55,6 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-
         public void Invoke(T0 arg0) => Call(new object[] { arg0 });
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) => listeners.Add(call);
-
-        public void RemoveListener(UnityAction<T0, T1> call) => listeners.Remove(call);
-
-        public void Invoke(T0 arg0, T1 arg1) => Call(new object[] { arg0, arg1 });
     }
 }

@@ -42,12 +42,6 @@ namespace UnityEngine.Localization
             set => m_Identifier = value;
         }
 
-        public string LocaleName
-        {
-            get => m_LocaleName;
-            set => m_LocaleName = value;
-        }
-
         internal static Locale Create(string code, string localeName)
         {
             var locale = CreateInstance<Locale>();
@@ -64,11 +58,8 @@ namespace UnityEngine.Localization
     [AttributeUsage(AttributeTargets.Class)]
     public class DisplayNameAttribute : Attribute
     {
-        public string Name { get; }
-
         public DisplayNameAttribute(string name)
         {
-            Name = name;
         }
     }
 }

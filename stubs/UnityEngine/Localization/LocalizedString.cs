@@ -27,18 +27,6 @@ namespace UnityEngine.Localization
             m_TableEntryReference = entryReference;
         }
 
-        public TableReference TableReference
-        {
-            get => m_TableReference;
-            set => m_TableReference = value;
-        }
-
-        public TableEntryReference TableEntryReference
-        {
-            get => m_TableEntryReference;
-            set => m_TableEntryReference = value;
-        }
-
         /// <summary>True when the table or the entry is not set.</summary>
         public bool IsEmpty => m_TableReference.IsEmpty || m_TableEntryReference.IsEmpty;
 

@@ -99,10 +99,6 @@ namespace UnityEngine.Localization.Settings
     {
         public bool IsDone { get; internal set; }
 
-        public LocalizationSettings Result => LocalizationSettings.Instance;
-
-        public LocalizationSettings WaitForCompletion() => Result;
-
         object IEnumerator.Current => null;
 
         bool IEnumerator.MoveNext() => !IsDone;

@@ -55,16 +55,6 @@ namespace UnityEngine
             return -1;
         }
 
-        // An empty string for an unnamed or invalid layer.
-        public static string LayerToName(int layer)
-        {
-            if (layer < 0 || layer >= names.Length)
-            {
-                return "";
-            }
-            return names[layer] ?? "";
-        }
-
         public static int GetMask(params string[] layerNames)
         {
             if (layerNames == null)

@@ -22,14 +22,6 @@ namespace UnityEngine
 
         public static Matrix4x4 zero => new Matrix4x4();
 
-        public static Matrix4x4 identity => new Matrix4x4
-        {
-            m00 = 1f,
-            m11 = 1f,
-            m22 = 1f,
-            m33 = 1f
-        };
-
         // Column-major index, as in Unity: index = row + column * 4.
         public float this[int index]
         {
@@ -88,15 +80,6 @@ namespace UnityEngine
         }
 
         public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x;
-            this[1, index] = column.y;
-            this[2, index] = column.z;
-            this[3, index] = column.w;
-        }
 
         // Translation * Rotation * Scale.
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
@@ -167,14 +150,6 @@ namespace UnityEngine
                 m00 * point.x + m01 * point.y + m02 * point.z + m03,
                 m10 * point.x + m11 * point.y + m12 * point.z + m13,
                 m20 * point.x + m21 * point.y + m22 * point.z + m23);
-        }
-
-        public Vector3 MultiplyVector(Vector3 vector)
-        {
-            return new Vector3(
-                m00 * vector.x + m01 * vector.y + m02 * vector.z,
-                m10 * vector.x + m11 * vector.y + m12 * vector.z,
-                m20 * vector.x + m21 * vector.y + m22 * vector.z);
         }
 
         public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)

@@ -29,30 +29,6 @@ namespace UnityEngine
         {
         }
 
-        public static Rect zero => new Rect(0f, 0f, 0f, 0f);
-
-        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
-
-        public Vector2 position
-        {
-            get => new Vector2(x, y);
-            set
-            {
-                x = value.x;
-                y = value.y;
-            }
-        }
-
-        public Vector2 size
-        {
-            get => new Vector2(width, height);
-            set
-            {
-                width = value.x;
-                height = value.y;
-            }
-        }
-
         public Vector2 center
         {
             get => new Vector2(x + width / 2f, y + height / 2f);
@@ -62,67 +38,6 @@ namespace UnityEngine
                 y = value.y - height / 2f;
             }
         }
-
-        public Vector2 min
-        {
-            get => new Vector2(xMin, yMin);
-            set
-            {
-                xMin = value.x;
-                yMin = value.y;
-            }
-        }
-
-        public Vector2 max
-        {
-            get => new Vector2(xMax, yMax);
-            set
-            {
-                xMax = value.x;
-                yMax = value.y;
-            }
-        }
-
-        // Setting a minimum keeps the opposite edge where it is.
-        public float xMin
-        {
-            get => x;
-            set
-            {
-                float oldMax = xMax;
-                x = value;
-                width = oldMax - x;
-            }
-        }
-
-        public float yMin
-        {
-            get => y;
-            set
-            {
-                float oldMax = yMax;
-                y = value;
-                height = oldMax - y;
-            }
-        }
-
-        public float xMax
-        {
-            get => x + width;
-            set => width = value - x;
-        }
-
-        public float yMax
-        {
-            get => y + height;
-            set => height = value - y;
-        }
-
-        // The maximum edges are excluded, as in Unity.
-        public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        public bool Contains(Vector3 point) => Contains((Vector2)point);
-
-        public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
 
         public static bool operator ==(Rect lhs, Rect rhs) => lhs.Equals(rhs);
         public static bool operator !=(Rect lhs, Rect rhs) => !lhs.Equals(rhs);

@@ -18,8 +18,6 @@ namespace UnityEngine
 
         public static implicit operator PropertyName(string name) => new PropertyName(name);
 
-        public static bool IsNullOrEmpty(PropertyName prop) => prop.id == 0;
-
         public bool Equals(PropertyName other) => id == other.id;
 
         public override bool Equals(object other) => other is PropertyName p && Equals(p);
@@ -39,8 +37,6 @@ namespace UnityEngine
         Object GetReferenceValue(PropertyName id, out bool idValid);
 
         void SetReferenceValue(PropertyName id, Object value);
-
-        void ClearReferenceValue(PropertyName id);
     }
 
     [Serializable]

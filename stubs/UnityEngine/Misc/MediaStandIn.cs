@@ -9,9 +9,6 @@ namespace UnityEngine
 {
     public static class MediaStandIn
     {
-        /// <summary>Adds a sorting layer after the existing ones (as in the project's tag manager); returns its id.</summary>
-        public static int AddSortingLayer(string name) => SortingLayer.Add(name);
-
         /// <summary>An animator controller whose animators start in `defaultState` (if given).</summary>
         public static RuntimeAnimatorController CreateAnimatorController(string name, string defaultState = null)
             => new RuntimeAnimatorController { name = name, defaultState = defaultState };
@@ -40,9 +37,6 @@ namespace UnityEngine
         public static int TriggerCount(Animator animator, string trigger)
             => animator.triggerCounts.TryGetValue(Animator.StringToHash(trigger), out int n) ? n : 0;
 
-        /// <summary>Sets an animation clip's length in seconds.</summary>
-        public static void SetClipLength(AnimationClip clip, float seconds) => clip.m_Length = seconds;
-
         /// <summary>An audio clip of that length.</summary>
         public static AudioClip CreateAudioClip(string name, float seconds, int frequency = 44100)
             => new AudioClip { name = name, m_Frequency = frequency, m_Samples = Mathf.RoundToInt(seconds * frequency) };
@@ -55,12 +49,6 @@ namespace UnityEngine
 
         public static AudioMixerGroup CreateMixerGroup(AudioMixer mixer, string name)
             => new AudioMixerGroup { name = name, mixer = mixer };
-
-        /// <summary>How many clips the source played with PlayOneShot.</summary>
-        public static int OneShotCount(AudioSource source) => source.oneShots;
-
-        /// <summary>The clip last played with PlayOneShot.</summary>
-        public static AudioClip LastOneShot(AudioSource source) => source.lastOneShot;
 
         /// <summary>Length in seconds of the video the player plays (5 s otherwise).</summary>
         public static void SetVideoLength(VideoPlayer player, double seconds) => player.videoLength = seconds;

@@ -52,12 +52,6 @@ namespace UnityEngine
 
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
 
-            public float constant
-            {
-                get => m_ConstantMax;
-                set => m_ConstantMax = value;
-            }
-
             /// <summary>The value at a normalized time of the system's cycle (two constants give their middle).</summary>
             internal float Evaluate(float normalizedTime)
             {
@@ -131,12 +125,6 @@ namespace UnityEngine
 
             internal EmissionModule(ParticleSystem system) => this.system = system;
 
-            public bool enabled
-            {
-                get => system.m_EmissionEnabled;
-                set => system.m_EmissionEnabled = value;
-            }
-
             /// <summary>Particles emitted per second while the system emits.</summary>
             public MinMaxCurve rateOverTime
             {
@@ -199,14 +187,7 @@ namespace UnityEngine
 
         public bool isPlaying => state == State.Playing;
 
-        public bool isPaused => state == State.Paused;
-
-        /// <summary>Stopped and with no particle left.</summary>
-        public bool isStopped => state == State.Stopped && particles.Count == 0;
-
         public bool isEmitting => state == State.Playing && emitting;
-
-        public int particleCount => particles.Count;
 
         IEnumerable<ParticleSystem> Systems(bool withChildren)
             => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };

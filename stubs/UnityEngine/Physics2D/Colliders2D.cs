@@ -55,7 +55,7 @@ namespace UnityEngine
         }
     }
 
-    public enum CapsuleDirection2D { Vertical = 0, Horizontal = 1 }
+    public enum CapsuleDirection2D { Vertical = 0 }
 
     public abstract class Collider2D : Behaviour
     {
@@ -182,12 +182,6 @@ namespace UnityEngine
             set => m_Size = value;
         }
 
-        public float edgeRadius
-        {
-            get => m_EdgeRadius;
-            set => m_EdgeRadius = value;
-        }
-
         internal override void AddShapes(List<Shape2D> shapes)
         {
             var s = WorldBox(offset, m_Size);
@@ -218,18 +212,11 @@ namespace UnityEngine
     public class CapsuleCollider2D : Collider2D
     {
         [SerializeField] Vector2 m_Size = new Vector2(0.5f, 1f);
-        [SerializeField] CapsuleDirection2D m_Direction;
 
         public Vector2 size
         {
             get => m_Size;
             set => m_Size = value;
-        }
-
-        public CapsuleDirection2D direction
-        {
-            get => m_Direction;
-            set => m_Direction = value;
         }
 
         internal override void AddShapes(List<Shape2D> shapes) => shapes.Add(WorldBox(offset, m_Size));
@@ -276,13 +263,6 @@ namespace UnityEngine
             return (Vector2[])m_Paths[index].points.Clone();
         }
 
-        public void SetPath(int index, Vector2[] points)
-        {
-            if (index < 0) throw new ArgumentOutOfRangeException(nameof(index));
-            if (index >= m_Paths.Count) pathCount = index + 1;
-            m_Paths[index].points = (Vector2[])(points ?? Array.Empty<Vector2>()).Clone();
-        }
-
         internal override void AddShapes(List<Shape2D> shapes)
         {
             var world = new List<Vector2>();
@@ -305,16 +285,6 @@ namespace UnityEngine
         {
             get => (Vector2[])m_Points.Clone();
             set => m_Points = (Vector2[])(value ?? Array.Empty<Vector2>()).Clone();
-        }
-
-        public int pointCount => m_Points.Length;
-
-        public int edgeCount => Math.Max(0, m_Points.Length - 1);
-
-        public float edgeRadius
-        {
-            get => m_EdgeRadius;
-            set => m_EdgeRadius = value;
         }
 
         internal override void AddShapes(List<Shape2D> shapes)

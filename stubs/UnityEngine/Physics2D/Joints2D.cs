@@ -60,8 +60,6 @@ namespace UnityEngine
     {
         [SerializeField] JointAngleLimits2D m_AngleLimits = new JointAngleLimits2D { min = 0f, max = 359f };
         [SerializeField] bool m_UseLimits;
-        [SerializeField] JointMotor2D m_Motor;
-        [SerializeField] bool m_UseMotor;
         /// <summary>The angle between the bodies when first solved (degrees), which the limits are measured from.</summary>
         [NonSerialized] internal float referenceAngle;
 
@@ -76,25 +74,12 @@ namespace UnityEngine
             get => m_UseLimits;
             set => m_UseLimits = value;
         }
-
-        public JointMotor2D motor
-        {
-            get => m_Motor;
-            set => m_Motor = value;
-        }
-
-        public bool useMotor
-        {
-            get => m_UseMotor;
-            set => m_UseMotor = value;
-        }
     }
 
     public sealed class DistanceJoint2D : AnchoredJoint2D
     {
         [SerializeField] float m_Distance = 1f;
         [SerializeField] bool m_AutoConfigureDistance = true;
-        [SerializeField] bool m_MaxDistanceOnly;
 
         public float distance
         {
@@ -106,12 +91,6 @@ namespace UnityEngine
         {
             get => m_AutoConfigureDistance;
             set => m_AutoConfigureDistance = value;
-        }
-
-        public bool maxDistanceOnly
-        {
-            get => m_MaxDistanceOnly;
-            set => m_MaxDistanceOnly = value;
         }
     }
 

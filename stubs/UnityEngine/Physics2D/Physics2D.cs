@@ -1,9 +1,8 @@
 // Stand-in for UnityEngine.Physics2D (the engine is not available here): the settings (gravity,
-// simulation mode, queries hitting triggers, the layer collision matrix), Simulate, and the queries
-// (ray, line, box, circle and capsule casts; point, box, circle, area and capsule overlaps) in their
-// single-result, All, NonAlloc and ContactFilter2D forms. Every shape is its axis-aligned box (circles
-// stay round for overlaps; box angles are taken to the nearest quarter turn). Cast results are sorted
-// by distance; a cast starting inside a collider hits it at distance 0 with normal -direction.
+// simulation mode, queries hitting triggers, the layer collision matrix) and the queries the game makes
+// (ray, box and circle casts; box overlaps). Every shape is its axis-aligned box (box angles are taken
+// to the nearest quarter turn). Cast results are sorted by distance; a cast starting inside a collider
+// hits it at distance 0 with normal -direction.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,19 +38,9 @@ namespace UnityEngine
             queriesStartInColliders = true;
         }
 
-        /// <summary>Runs one physics step of `step` seconds; only in SimulationMode2D.Script, as the engine does.</summary>
-        public static bool Simulate(float step)
-        {
-            if (simulationMode != SimulationMode2D.Script) return false;
-            PhysicsWorld2D.Step(step);
-            return true;
-        }
-
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) => PhysicsWorld2D.IgnoreLayerCollision(layer1, layer2, ignore);
 
         public static bool GetIgnoreLayerCollision(int layer1, int layer2) => PhysicsWorld2D.GetIgnoreLayerCollision(layer1, layer2);
-
-        public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore = true) => PhysicsWorld2D.IgnoreCollision(collider1, collider2, ignore);
 
         public static bool GetIgnoreCollision(Collider2D collider1, Collider2D collider2) => PhysicsWorld2D.GetIgnoreCollision(collider1, collider2);
 
@@ -137,20 +126,19 @@ namespace UnityEngine
                         bestPoint = p;
                     }
                 if (!found || !filter.KeepsNormal(bestNormal)) continue;
-                float fraction = float.IsInfinity(distance) || distance <= 0f ? 0f : best / distance;
-                hits.Add(new RaycastHit2D(c, origin + dir * best, bestPoint, bestNormal, best, fraction));
+                hits.Add(new RaycastHit2D(c, bestPoint, bestNormal, best));
             }
             return hits.OrderBy(h => h.distance).ToList();
         }
 
-        static List<Collider2D> Overlap(Shape2D query, Filter filter, bool point)
+        static List<Collider2D> Overlap(Shape2D query, Filter filter)
         {
             var found = new List<Collider2D>();
             foreach (var (c, shapes) in PhysicsWorld2D.LiveShapes())
             {
                 if (!filter.Keeps(c)) continue;
                 foreach (var s in shapes)
-                    if (point ? s.Contains(query.center) : PhysicsWorld2D.Separation(query, s) < -PhysicsWorld2D.Eps)
+                    if (PhysicsWorld2D.Separation(query, s) < -PhysicsWorld2D.Eps)
                     {
                         found.Add(c);
                         break;
@@ -159,12 +147,6 @@ namespace UnityEngine
             return found;
         }
 
-        static Shape2D BoxQuery(Vector2 center, Vector2 size, float angle) => Shape2D.Box(center, Turned(size, angle) * 0.5f);
-
-        static Shape2D PointQuery(Vector2 point) => Shape2D.Box(point, Vector2.zero);
-
-        static Shape2D AreaQuery(Vector2 a, Vector2 b) => Shape2D.Box((a + b) * 0.5f, new Vector2(Mathf.Abs(a.x - b.x), Mathf.Abs(a.y - b.y)) * 0.5f);
-
         static int Fill<T>(List<T> found, T[] results)
         {
             int n = Math.Min(found.Count, results.Length);
@@ -172,23 +154,13 @@ namespace UnityEngine
             return n;
         }
 
-        static int Fill<T>(List<T> found, List<T> results)
-        {
-            results.Clear();
-            results.AddRange(found);
-            return found.Count;
-        }
-
-        // ---------------------------------------------------------------- rays and lines
+        // ---------------------------------------------------------------- rays
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
             float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
             => Cast(origin, Vector2.zero, direction, distance, Filter.Of(layerMask, minDepth, maxDepth)).FirstOrDefault();
 
         public static int Raycast(Vector2 origin, Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results, float distance = float.PositiveInfinity)
-            => Fill(Cast(origin, Vector2.zero, direction, distance, Filter.Of(contactFilter)), results);
-
-        public static int Raycast(Vector2 origin, Vector2 direction, ContactFilter2D contactFilter, List<RaycastHit2D> results, float distance = float.PositiveInfinity)
             => Fill(Cast(origin, Vector2.zero, direction, distance, Filter.Of(contactFilter)), results);
 
         public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
@@ -199,193 +171,20 @@ namespace UnityEngine
             int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
             => Fill(Cast(origin, Vector2.zero, direction, distance, Filter.Of(layerMask, minDepth, maxDepth)), results);
 
-        public static RaycastHit2D Linecast(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Cast(start, Vector2.zero, end - start, (end - start).magnitude, Filter.Of(layerMask, minDepth, maxDepth)).FirstOrDefault();
-
-        public static int Linecast(Vector2 start, Vector2 end, ContactFilter2D contactFilter, RaycastHit2D[] results)
-            => Fill(Cast(start, Vector2.zero, end - start, (end - start).magnitude, Filter.Of(contactFilter)), results);
-
-        public static int Linecast(Vector2 start, Vector2 end, ContactFilter2D contactFilter, List<RaycastHit2D> results)
-            => Fill(Cast(start, Vector2.zero, end - start, (end - start).magnitude, Filter.Of(contactFilter)), results);
-
-        public static RaycastHit2D[] LinecastAll(Vector2 start, Vector2 end, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Cast(start, Vector2.zero, end - start, (end - start).magnitude, Filter.Of(layerMask, minDepth, maxDepth)).ToArray();
-
-        public static int LinecastNonAlloc(Vector2 start, Vector2 end, RaycastHit2D[] results, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Fill(Cast(start, Vector2.zero, end - start, (end - start).magnitude, Filter.Of(layerMask, minDepth, maxDepth)), results);
-
-        // ---------------------------------------------------------------- box casts
-
-        public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(layerMask, minDepth, maxDepth)).FirstOrDefault();
-
-        public static int BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results,
-            float distance = float.PositiveInfinity)
-            => Fill(Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(contactFilter)), results);
-
-        public static int BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, ContactFilter2D contactFilter, List<RaycastHit2D> results,
-            float distance = float.PositiveInfinity)
-            => Fill(Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(contactFilter)), results);
+        // ---------------------------------------------------------------- box and circle casts (as boxes)
 
         public static RaycastHit2D[] BoxCastAll(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
             => Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(layerMask, minDepth, maxDepth)).ToArray();
 
-        public static int BoxCastNonAlloc(Vector2 origin, Vector2 size, float angle, Vector2 direction, RaycastHit2D[] results,
-            float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Fill(Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(layerMask, minDepth, maxDepth)), results);
-
-        // ---------------------------------------------------------------- circle casts (as boxes)
-
         public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
             => Cast(origin, new Vector2(radius, radius), direction, distance, Filter.Of(layerMask, minDepth, maxDepth)).FirstOrDefault();
 
-        public static int CircleCast(Vector2 origin, float radius, Vector2 direction, ContactFilter2D contactFilter, RaycastHit2D[] results,
-            float distance = float.PositiveInfinity)
-            => Fill(Cast(origin, new Vector2(radius, radius), direction, distance, Filter.Of(contactFilter)), results);
-
-        public static int CircleCast(Vector2 origin, float radius, Vector2 direction, ContactFilter2D contactFilter, List<RaycastHit2D> results,
-            float distance = float.PositiveInfinity)
-            => Fill(Cast(origin, new Vector2(radius, radius), direction, distance, Filter.Of(contactFilter)), results);
-
-        public static RaycastHit2D[] CircleCastAll(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Cast(origin, new Vector2(radius, radius), direction, distance, Filter.Of(layerMask, minDepth, maxDepth)).ToArray();
-
-        public static int CircleCastNonAlloc(Vector2 origin, float radius, Vector2 direction, RaycastHit2D[] results,
-            float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Fill(Cast(origin, new Vector2(radius, radius), direction, distance, Filter.Of(layerMask, minDepth, maxDepth)), results);
-
-        // ---------------------------------------------------------------- capsule casts (as boxes)
-
-        public static RaycastHit2D CapsuleCast(Vector2 origin, Vector2 size, CapsuleDirection2D capsuleDirection, float angle, Vector2 direction,
-            float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(layerMask, minDepth, maxDepth)).FirstOrDefault();
-
-        public static int CapsuleCast(Vector2 origin, Vector2 size, CapsuleDirection2D capsuleDirection, float angle, Vector2 direction,
-            ContactFilter2D contactFilter, RaycastHit2D[] results, float distance = float.PositiveInfinity)
-            => Fill(Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(contactFilter)), results);
-
-        public static int CapsuleCast(Vector2 origin, Vector2 size, CapsuleDirection2D capsuleDirection, float angle, Vector2 direction,
-            ContactFilter2D contactFilter, List<RaycastHit2D> results, float distance = float.PositiveInfinity)
-            => Fill(Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(contactFilter)), results);
-
-        public static RaycastHit2D[] CapsuleCastAll(Vector2 origin, Vector2 size, CapsuleDirection2D capsuleDirection, float angle, Vector2 direction,
-            float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(layerMask, minDepth, maxDepth)).ToArray();
-
-        public static int CapsuleCastNonAlloc(Vector2 origin, Vector2 size, CapsuleDirection2D capsuleDirection, float angle, Vector2 direction,
-            RaycastHit2D[] results, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Fill(Cast(origin, Turned(size, angle) * 0.5f, direction, distance, Filter.Of(layerMask, minDepth, maxDepth)), results);
-
-        // ---------------------------------------------------------------- point overlaps
-
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Overlap(PointQuery(point), Filter.Of(layerMask, minDepth, maxDepth), true).FirstOrDefault();
-
-        public static int OverlapPoint(Vector2 point, ContactFilter2D contactFilter, Collider2D[] results)
-            => Fill(Overlap(PointQuery(point), Filter.Of(contactFilter), true), results);
-
-        public static int OverlapPoint(Vector2 point, ContactFilter2D contactFilter, List<Collider2D> results)
-            => Fill(Overlap(PointQuery(point), Filter.Of(contactFilter), true), results);
-
-        public static Collider2D[] OverlapPointAll(Vector2 point, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Overlap(PointQuery(point), Filter.Of(layerMask, minDepth, maxDepth), true).ToArray();
-
-        public static int OverlapPointNonAlloc(Vector2 point, Collider2D[] results, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Fill(Overlap(PointQuery(point), Filter.Of(layerMask, minDepth, maxDepth), true), results);
-
-        // ---------------------------------------------------------------- circle overlaps
-
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Overlap(Shape2D.Circle(point, radius), Filter.Of(layerMask, minDepth, maxDepth), false).FirstOrDefault();
-
-        public static int OverlapCircle(Vector2 point, float radius, ContactFilter2D contactFilter, Collider2D[] results)
-            => Fill(Overlap(Shape2D.Circle(point, radius), Filter.Of(contactFilter), false), results);
-
-        public static int OverlapCircle(Vector2 point, float radius, ContactFilter2D contactFilter, List<Collider2D> results)
-            => Fill(Overlap(Shape2D.Circle(point, radius), Filter.Of(contactFilter), false), results);
-
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Overlap(Shape2D.Circle(point, radius), Filter.Of(layerMask, minDepth, maxDepth), false).ToArray();
-
-        public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Fill(Overlap(Shape2D.Circle(point, radius), Filter.Of(layerMask, minDepth, maxDepth), false), results);
-
         // ---------------------------------------------------------------- box overlaps
-
-        public static Collider2D OverlapBox(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Overlap(BoxQuery(point, size, angle), Filter.Of(layerMask, minDepth, maxDepth), false).FirstOrDefault();
-
-        public static int OverlapBox(Vector2 point, Vector2 size, float angle, ContactFilter2D contactFilter, Collider2D[] results)
-            => Fill(Overlap(BoxQuery(point, size, angle), Filter.Of(contactFilter), false), results);
-
-        public static int OverlapBox(Vector2 point, Vector2 size, float angle, ContactFilter2D contactFilter, List<Collider2D> results)
-            => Fill(Overlap(BoxQuery(point, size, angle), Filter.Of(contactFilter), false), results);
 
         public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers,
             float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Overlap(BoxQuery(point, size, angle), Filter.Of(layerMask, minDepth, maxDepth), false).ToArray();
-
-        public static int OverlapBoxNonAlloc(Vector2 point, Vector2 size, float angle, Collider2D[] results, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Fill(Overlap(BoxQuery(point, size, angle), Filter.Of(layerMask, minDepth, maxDepth), false), results);
-
-        // ---------------------------------------------------------------- area overlaps
-
-        public static Collider2D OverlapArea(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Overlap(AreaQuery(pointA, pointB), Filter.Of(layerMask, minDepth, maxDepth), false).FirstOrDefault();
-
-        public static int OverlapArea(Vector2 pointA, Vector2 pointB, ContactFilter2D contactFilter, Collider2D[] results)
-            => Fill(Overlap(AreaQuery(pointA, pointB), Filter.Of(contactFilter), false), results);
-
-        public static int OverlapArea(Vector2 pointA, Vector2 pointB, ContactFilter2D contactFilter, List<Collider2D> results)
-            => Fill(Overlap(AreaQuery(pointA, pointB), Filter.Of(contactFilter), false), results);
-
-        public static Collider2D[] OverlapAreaAll(Vector2 pointA, Vector2 pointB, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Overlap(AreaQuery(pointA, pointB), Filter.Of(layerMask, minDepth, maxDepth), false).ToArray();
-
-        public static int OverlapAreaNonAlloc(Vector2 pointA, Vector2 pointB, Collider2D[] results, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Fill(Overlap(AreaQuery(pointA, pointB), Filter.Of(layerMask, minDepth, maxDepth), false), results);
-
-        // ---------------------------------------------------------------- capsule overlaps (as boxes)
-
-        public static Collider2D OverlapCapsule(Vector2 point, Vector2 size, CapsuleDirection2D direction, float angle, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Overlap(BoxQuery(point, size, angle), Filter.Of(layerMask, minDepth, maxDepth), false).FirstOrDefault();
-
-        public static int OverlapCapsule(Vector2 point, Vector2 size, CapsuleDirection2D direction, float angle, ContactFilter2D contactFilter, Collider2D[] results)
-            => Fill(Overlap(BoxQuery(point, size, angle), Filter.Of(contactFilter), false), results);
-
-        public static int OverlapCapsule(Vector2 point, Vector2 size, CapsuleDirection2D direction, float angle, ContactFilter2D contactFilter, List<Collider2D> results)
-            => Fill(Overlap(BoxQuery(point, size, angle), Filter.Of(contactFilter), false), results);
-
-        public static Collider2D[] OverlapCapsuleAll(Vector2 point, Vector2 size, CapsuleDirection2D direction, float angle, int layerMask = DefaultRaycastLayers,
-            float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Overlap(BoxQuery(point, size, angle), Filter.Of(layerMask, minDepth, maxDepth), false).ToArray();
-
-        public static int OverlapCapsuleNonAlloc(Vector2 point, Vector2 size, CapsuleDirection2D direction, float angle, Collider2D[] results,
-            int layerMask = DefaultRaycastLayers, float minDepth = float.NegativeInfinity, float maxDepth = float.PositiveInfinity)
-            => Fill(Overlap(BoxQuery(point, size, angle), Filter.Of(layerMask, minDepth, maxDepth), false), results);
+            => Overlap(Shape2D.Box(point, Turned(size, angle) * 0.5f), Filter.Of(layerMask, minDepth, maxDepth)).ToArray();
     }
 }

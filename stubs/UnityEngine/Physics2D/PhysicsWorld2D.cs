@@ -38,7 +38,6 @@ namespace UnityEngine
             /// <summary>Which sides got the enter message (and so are owed an exit).</summary>
             public bool enteredA, enteredB;
             public Vector2 point, normal, relativeVelocity;
-            public float separation;
 
             public (Collider2D, Collider2D) Key => (a, b);
         }
@@ -195,12 +194,6 @@ namespace UnityEngine
 
         static (Collider2D, Collider2D) Ordered(Collider2D a, Collider2D b)
             => a.GetInstanceID() < b.GetInstanceID() ? (a, b) : (b, a);
-
-        internal static void IgnoreCollision(Collider2D a, Collider2D b, bool ignore)
-        {
-            if (ignore) ignoredPairs.Add(Ordered(a, b));
-            else ignoredPairs.Remove(Ordered(a, b));
-        }
 
         internal static bool GetIgnoreCollision(Collider2D a, Collider2D b) => ignoredPairs.Contains(Ordered(a, b));
 
@@ -519,7 +512,7 @@ namespace UnityEngine
                     if (!trigger)
                     {
                         if (swap) (sa, sb) = (sb, sa);
-                        Contact(sa, sb, out p.point, out p.normal, out p.separation);
+                        Contact(sa, sb, out p.point, out p.normal);
                         Vector2 va = p.rbA != null ? p.rbA.stepVelocity : Vector2.zero;
                         Vector2 vb = p.rbB != null ? p.rbB.stepVelocity : Vector2.zero;
                         p.relativeVelocity = vb - va;
@@ -554,9 +547,9 @@ namespace UnityEngine
                 // A pair ended by an earlier message (a collider disabled or destroyed) is skipped; one ended
                 // by its own first side's message still reaches the second side, and both get the exit later.
                 if (!Current(p)) continue;
-                SendSide(p.a, p.rbA, p.enteredA ? stay : enter, Argument(p, true, true));
+                SendSide(p.a, p.rbA, p.enteredA ? stay : enter, Argument(p, true));
                 p.enteredA = true;
-                SendSide(p.b, p.rbB, p.enteredB ? stay : enter, Argument(p, false, true));
+                SendSide(p.b, p.rbB, p.enteredB ? stay : enter, Argument(p, false));
                 p.enteredB = true;
             }
         }
@@ -570,18 +563,18 @@ namespace UnityEngine
             if (p.enteredA)
             {
                 p.enteredA = false;
-                SendSide(p.a, p.rbA, message, Argument(p, true, false));
+                SendSide(p.a, p.rbA, message, Argument(p, true));
             }
             if (p.enteredB)
             {
                 p.enteredB = false;
-                SendSide(p.b, p.rbB, message, Argument(p, false, false));
+                SendSide(p.b, p.rbB, message, Argument(p, false));
             }
         }
 
         /// <summary>The other collider for trigger messages, a Collision2D seen from this side for collisions.</summary>
-        static object Argument(Pair p, bool fromA, bool withContacts)
-            => p.trigger ? (object)(fromA ? p.b : p.a) : MakeCollision(p, fromA, withContacts);
+        static object Argument(Pair p, bool fromA)
+            => p.trigger ? (object)(fromA ? p.b : p.a) : MakeCollision(p, fromA);
 
         /// <summary>To every script on the collider's object, and on its body's object when that is another one.</summary>
         static void SendSide(Collider2D self, Rigidbody2D body, string message, object arg)
@@ -601,23 +594,15 @@ namespace UnityEngine
         static ContactPoint2D Side(Pair p, bool fromA) => new ContactPoint2D
         {
             collider = fromA ? p.b : p.a,
-            otherCollider = fromA ? p.a : p.b,
-            rigidbody = fromA ? p.rbB : p.rbA,
-            otherRigidbody = fromA ? p.rbA : p.rbB,
             point = p.point,
             normal = fromA ? p.normal : Negated(p.normal),
             relativeVelocity = fromA ? p.relativeVelocity : Negated(p.relativeVelocity),
-            separation = p.separation,
         };
 
-        static Collision2D MakeCollision(Pair p, bool fromA, bool withContacts) => new Collision2D
+        static Collision2D MakeCollision(Pair p, bool fromA) => new Collision2D
         {
             collider = fromA ? p.b : p.a,
-            otherCollider = fromA ? p.a : p.b,
-            rigidbody = fromA ? p.rbB : p.rbA,
-            otherRigidbody = fromA ? p.rbA : p.rbB,
             relativeVelocity = fromA ? p.relativeVelocity : Negated(p.relativeVelocity),
-            contactsValue = withContacts ? new[] { Side(p, fromA) } : Array.Empty<ContactPoint2D>(),
         };
 
         /// <summary>-v without negative zeros.</summary>
@@ -653,22 +638,14 @@ namespace UnityEngine
         }
 
         /// <summary>Contact of two boxes on the axis of least overlap; the normal points from b to a.</summary>
-        static void Contact(Shape2D a, Shape2D b, out Vector2 point, out Vector2 normal, out float separation)
+        static void Contact(Shape2D a, Shape2D b, out Vector2 point, out Vector2 normal)
         {
             float loX = Math.Max(a.min.x, b.min.x), hiX = Math.Min(a.max.x, b.max.x);
             float loY = Math.Max(a.min.y, b.min.y), hiY = Math.Min(a.max.y, b.max.y);
-            float ox = hiX - loX, oy = hiY - loY;
             point = new Vector2((loX + hiX) * 0.5f, (loY + hiY) * 0.5f);
-            if (ox < oy)
-            {
-                normal = new Vector2(a.center.x >= b.center.x ? 1f : -1f, 0f);
-                separation = -ox;
-            }
-            else
-            {
-                normal = new Vector2(0f, a.center.y >= b.center.y ? 1f : -1f);
-                separation = -oy;
-            }
+            normal = hiX - loX < hiY - loY
+                ? new Vector2(a.center.x >= b.center.x ? 1f : -1f, 0f)
+                : new Vector2(0f, a.center.y >= b.center.y ? 1f : -1f);
         }
 
         /// <summary>The live colliders with their shapes, in the order they joined the world.</summary>

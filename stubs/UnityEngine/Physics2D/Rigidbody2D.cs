@@ -10,19 +10,16 @@ namespace UnityEngine
 {
     public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
 
-    public enum RigidbodyInterpolation2D { None = 0, Interpolate = 1, Extrapolate = 2 }
+    public enum RigidbodyInterpolation2D { Interpolate = 1 }
 
-    public enum RigidbodySleepMode2D { NeverSleep = 0, StartAwake = 1, StartAsleep = 2 }
+    public enum RigidbodySleepMode2D { NeverSleep = 0, StartAwake = 1 }
 
     [Flags]
     public enum RigidbodyConstraints2D
     {
-        None = 0,
         FreezePositionX = 1,
         FreezePositionY = 2,
         FreezeRotation = 4,
-        FreezePosition = 3,
-        FreezeAll = 7,
     }
 
     public enum ForceMode2D { Force = 0, Impulse = 1 }
@@ -185,9 +182,6 @@ namespace UnityEngine
 
         /// <summary>Moves the body there at the next physics step.</summary>
         public void MovePosition(Vector2 position) => pendingPosition = position;
-
-        /// <summary>Turns the body to the angle (degrees) at the next physics step.</summary>
-        public void MoveRotation(float angle) => pendingRotation = angle;
 
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
         {

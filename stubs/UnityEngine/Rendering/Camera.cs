@@ -18,7 +18,6 @@ namespace UnityEngine
         [SerializeField] float m_NearClipPlane = 0.3f;
         [SerializeField] float m_FarClipPlane = 1000f;
         [SerializeField] Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
-        [SerializeField] Color m_BackgroundColor = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         [SerializeField] int m_CullingMask = -1;
         [SerializeField] float m_Depth;
         [NonSerialized] float aspectOverride = -1f;
@@ -49,29 +48,11 @@ namespace UnityEngine
             set => m_Orthographic = value;
         }
 
-        public float orthographicSize
-        {
-            get => m_OrthographicSize;
-            set => m_OrthographicSize = value;
-        }
-
         /// <summary>Vertical field of view in degrees.</summary>
         public float fieldOfView
         {
             get => m_FieldOfView;
             set => m_FieldOfView = value;
-        }
-
-        public float nearClipPlane
-        {
-            get => m_NearClipPlane;
-            set => m_NearClipPlane = value;
-        }
-
-        public float farClipPlane
-        {
-            get => m_FarClipPlane;
-            set => m_FarClipPlane = value;
         }
 
         /// <summary>Normalized viewport rect on the screen.</summary>
@@ -100,14 +81,6 @@ namespace UnityEngine
             set => aspectOverride = value;
         }
 
-        public void ResetAspect() => aspectOverride = -1f;
-
-        public Color backgroundColor
-        {
-            get => m_BackgroundColor;
-            set => m_BackgroundColor = value;
-        }
-
         public int cullingMask
         {
             get => m_CullingMask;
@@ -125,48 +98,12 @@ namespace UnityEngine
         /// <summary>A world point in the camera's space: x right, y up, z the distance ahead (scale ignored).</summary>
         Vector3 ToCameraSpace(Vector3 world) => Quaternion.Inverse(transform.rotation) * (world - transform.position);
 
-        Vector3 FromCameraSpace(Vector3 local) => transform.position + transform.rotation * local;
-
         /// <summary>Half the view's height and width at a distance ahead of the camera.</summary>
         void HalfExtents(float distance, out float halfWidth, out float halfHeight)
         {
             halfHeight = m_Orthographic ? m_OrthographicSize : distance * Mathf.Tan(m_FieldOfView * 0.5f * Mathf.Deg2Rad);
             halfWidth = halfHeight * aspect;
         }
-
-        /// <summary>Viewport space is (0,0) bottom-left to (1,1) top-right of the camera rect; z is the world distance ahead.</summary>
-        public Vector3 WorldToViewportPoint(Vector3 position)
-        {
-            Vector3 local = ToCameraSpace(position);
-            HalfExtents(local.z, out float hw, out float hh);
-            float x = hw == 0f ? 0.5f : (local.x / hw + 1f) * 0.5f;
-            float y = hh == 0f ? 0.5f : (local.y / hh + 1f) * 0.5f;
-            return new Vector3(x, y, local.z);
-        }
-
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            HalfExtents(position.z, out float hw, out float hh);
-            var local = new Vector3((position.x * 2f - 1f) * hw, (position.y * 2f - 1f) * hh, position.z);
-            return FromCameraSpace(local);
-        }
-
-        internal Vector3 ViewportToScreenPoint(Vector3 position)
-        {
-            Rect p = pixelRect;
-            return new Vector3(p.x + position.x * p.width, p.y + position.y * p.height, position.z);
-        }
-
-        internal Vector3 ScreenToViewportPoint(Vector3 position)
-        {
-            Rect p = pixelRect;
-            return new Vector3(p.width == 0f ? 0f : (position.x - p.x) / p.width, p.height == 0f ? 0f : (position.y - p.y) / p.height, position.z);
-        }
-
-        /// <summary>Screen space is in pixels from the bottom-left of the screen; z is the world distance ahead.</summary>
-        public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
-
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
 
         /// <summary>Whether any part of a world box lies inside the view between the clip planes.</summary>
         internal bool Sees(Bounds b)

@@ -41,10 +41,6 @@ namespace UnityEngine
         internal readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
         internal readonly Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
 
-        internal bool IsEmpty => floats.Count == 0 && vectors.Count == 0 && colors.Count == 0 && textures.Count == 0;
-
-        internal bool Has(int id) => floats.ContainsKey(id) || vectors.ContainsKey(id) || colors.ContainsKey(id) || textures.ContainsKey(id);
-
         internal void Clear()
         {
             floats.Clear();
@@ -62,15 +58,6 @@ namespace UnityEngine
             foreach (var p in other.textures) textures[p.Key] = p.Value;
         }
 
-        internal float GetFloat(int id) => floats.TryGetValue(id, out var v) ? v : 0f;
-
-        internal Color GetColor(int id)
-        {
-            if (colors.TryGetValue(id, out var c)) return c;
-            if (vectors.TryGetValue(id, out var v)) return new Color(v.x, v.y, v.z, v.w);
-            return new Color(0f, 0f, 0f, 0f);
-        }
-
         internal Vector4 GetVector(int id)
         {
             if (vectors.TryGetValue(id, out var v)) return v;
@@ -83,8 +70,6 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        static readonly int ColorId = Shader.PropertyToID("_Color");
-
         [NonSerialized] internal readonly PropertyValues values = new PropertyValues();
 
         public Material(Shader shader)
@@ -103,48 +88,7 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
 
-        /// <summary>The "_Color" property; white until set.</summary>
-        public Color color
-        {
-            get => HasProperty(ColorId) ? GetColor(ColorId) : Color.white;
-            set => SetColor(ColorId, value);
-        }
-
-        public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
-
-        public bool HasProperty(int nameID) => values.Has(nameID);
-
-        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-
-        public void SetFloat(int nameID, float value) => values.floats[nameID] = value;
-
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-
-        public float GetFloat(int nameID) => values.GetFloat(nameID);
-
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-
         public void SetColor(int nameID, Color value) => values.colors[nameID] = value;
-
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-
-        public Color GetColor(int nameID) => values.GetColor(nameID);
-
-        public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
-
-        public void SetVector(int nameID, Vector4 value) => values.vectors[nameID] = value;
-
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-
-        public Vector4 GetVector(int nameID) => values.GetVector(nameID);
-
-        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
-
-        public void SetTexture(int nameID, Texture value) => values.textures[nameID] = value;
-
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
-
-        public Texture GetTexture(int nameID) => values.GetTexture(nameID);
     }
 
     /// <summary>Per-renderer values laid over its material.</summary>
@@ -152,39 +96,15 @@ namespace UnityEngine
     {
         internal readonly PropertyValues values = new PropertyValues();
 
-        public bool isEmpty => values.IsEmpty;
-
         public void Clear() => values.Clear();
-
-        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
-
-        public void SetFloat(int nameID, float value) => values.floats[nameID] = value;
-
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-
-        public float GetFloat(int nameID) => values.GetFloat(nameID);
-
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
 
         public void SetColor(int nameID, Color value) => values.colors[nameID] = value;
 
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-
-        public Color GetColor(int nameID) => values.GetColor(nameID);
-
-        public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
-
         public void SetVector(int nameID, Vector4 value) => values.vectors[nameID] = value;
-
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
 
         public Vector4 GetVector(int nameID) => values.GetVector(nameID);
 
-        public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
-
         public void SetTexture(int nameID, Texture value) => values.textures[nameID] = value;
-
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
 
         public Texture GetTexture(int nameID) => values.GetTexture(nameID);
     }

@@ -1,7 +1,7 @@
 // Stand-in for the render pipeline types of UnityEngine.Rendering and UnityEngine.Rendering.Universal
 // (URP; not available here): nothing is drawn. Volumes hold profiles whose components keep their
 // parameter values; RenderPipelineManager.beginCameraRendering is raised for each enabled camera
-// every frame (see RenderLoop); Light2D keeps its intensity and colour.
+// every frame (see RenderLoop); Light2D keeps its intensity.
 using System;
 using System.Collections.Generic;
 
@@ -12,33 +12,15 @@ namespace UnityEngine.Rendering
     public class VolumeParameter<T>
     {
         [SerializeField] protected T m_Value;
-        [SerializeField] bool m_OverrideState;
 
         protected VolumeParameter() { }
 
-        public VolumeParameter(T value, bool overrideState = false)
-        {
-            m_Value = value;
-            m_OverrideState = overrideState;
-        }
+        public VolumeParameter(T value, bool overrideState = false) => m_Value = value;
 
         public virtual T value
         {
             get => m_Value;
             set => m_Value = value;
-        }
-
-        public bool overrideState
-        {
-            get => m_OverrideState;
-            set => m_OverrideState = value;
-        }
-
-        /// <summary>Turns the override on and sets the value.</summary>
-        public void Override(T x)
-        {
-            overrideState = true;
-            value = x;
         }
     }
 
@@ -78,7 +60,6 @@ namespace UnityEngine.Rendering
     public class Volume : Behaviour
     {
         [SerializeField] VolumeProfile m_SharedProfile;
-        [SerializeField] float m_Weight = 1f;
         [NonSerialized] VolumeProfile instanceProfile;
 
         /// <summary>The profile asset, shared with other volumes.</summary>
@@ -112,12 +93,6 @@ namespace UnityEngine.Rendering
             }
             set => instanceProfile = value;
         }
-
-        public float weight
-        {
-            get => m_Weight;
-            set => m_Weight = Mathf.Clamp01(value);
-        }
     }
 
     public sealed class DebugManager
@@ -130,11 +105,7 @@ namespace UnityEngine.Rendering
         public bool enableRuntimeUI { get; set; } = true;
     }
 
-    public enum VertexAttribute
-    {
-        Position = 0, Normal, Tangent, Color, TexCoord0, TexCoord1, TexCoord2, TexCoord3,
-        TexCoord4, TexCoord5, TexCoord6, TexCoord7, BlendWeight, BlendIndices
-    }
+    public enum VertexAttribute { Position = 0, TexCoord0 = 4 }
 
     /// <summary>What a camera's rendering is recorded into; nothing here.</summary>
     public struct ScriptableRenderContext
@@ -164,18 +135,11 @@ namespace UnityEngine.Rendering.Universal
     public sealed class Light2D : Behaviour
     {
         [SerializeField] float m_Intensity = 1f;
-        [SerializeField] Color m_Color = Color.white;
 
         public float intensity
         {
             get => m_Intensity;
             set => m_Intensity = value;
-        }
-
-        public Color color
-        {
-            get => m_Color;
-            set => m_Color = value;
         }
     }
 

@@ -15,7 +15,6 @@ namespace UnityEngine
         [SerializeField] int m_SortingLayerID;
         [SerializeField] int m_SortingOrder;
 
-        [NonSerialized] readonly HashSet<Material> ownInstances = new HashSet<Material>();
         [NonSerialized] readonly MaterialPropertyBlock block = new MaterialPropertyBlock();
         [NonSerialized] bool hasBlock;
         [NonSerialized] Bounds? customBounds, customLocalBounds;
@@ -47,48 +46,6 @@ namespace UnityEngine
                 if (m_Materials.Length == 0) m_Materials = new Material[1];
                 m_Materials[0] = value;
             }
-        }
-
-        public Material[] sharedMaterials
-        {
-            get => (Material[])m_Materials.Clone();
-            set => m_Materials = value == null ? Array.Empty<Material>() : (Material[])value.Clone();
-        }
-
-        /// <summary>This renderer's own copy of its first material, made on first access.</summary>
-        public Material material
-        {
-            get => m_Materials.Length > 0 ? Instance(0) : null;
-            set
-            {
-                sharedMaterial = value;
-                if (value != null) ownInstances.Add(value);
-            }
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                var result = new Material[m_Materials.Length];
-                for (int i = 0; i < result.Length; i++) result[i] = Instance(i);
-                return result;
-            }
-            set
-            {
-                sharedMaterials = value;
-                foreach (var m in m_Materials) if (m != null) ownInstances.Add(m);
-            }
-        }
-
-        Material Instance(int index)
-        {
-            Material m = m_Materials[index];
-            if (m == null || ownInstances.Contains(m)) return m;
-            var copy = new Material(m) { name = m.name + " (Instance)" };
-            m_Materials[index] = copy;
-            ownInstances.Add(copy);
-            return copy;
         }
 
         // ---------------------------------------------------------------- property block
@@ -173,11 +130,9 @@ namespace UnityEngine
 
         /// <summary>Goes back to computed world bounds.</summary>
         public void ResetBounds() => customBounds = null;
-
-        public void ResetLocalBounds() => customLocalBounds = null;
     }
 
-    public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
+    public enum SpriteDrawMode { Simple = 0 }
 
     public class SpriteRenderer : Renderer
     {
@@ -218,12 +173,6 @@ namespace UnityEngine
         {
             get => m_FlipY;
             set => m_FlipY = value;
-        }
-
-        public SpriteDrawMode drawMode
-        {
-            get => m_DrawMode;
-            set => m_DrawMode = value;
         }
 
         /// <summary>The drawn size in sliced and tiled modes.</summary>
@@ -389,11 +338,6 @@ namespace UnityEngine
 
         public int id => m_Id;
 
-        public string name => IDToName(m_Id);
-
-        /// <summary>Its place in the sorting order of layers.</summary>
-        public int value => GetLayerValueFromID(m_Id);
-
         public static SortingLayer[] layers
         {
             get
@@ -415,24 +359,6 @@ namespace UnityEngine
         {
             foreach (var l in all) if (l.id == id) return l.name;
             return "<unknown layer>";
-        }
-
-        public static int GetLayerValueFromID(int id)
-        {
-            for (int i = 0; i < all.Count; i++) if (all[i].id == id) return i;
-            return 0;
-        }
-
-        internal static bool IsValid(int id) => all.Exists(l => l.id == id);
-
-        internal static int Add(string name)
-        {
-            int existing = all.FindIndex(l => l.name == name);
-            if (existing >= 0) return all[existing].id;
-            int id = all.Count;
-            while (IsValid(id)) id++;
-            all.Add((name, id));
-            return id;
         }
     }
 }

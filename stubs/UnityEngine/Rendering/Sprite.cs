@@ -1,8 +1,5 @@
 // Stand-in for UnityEngine.Sprite (the engine is not available here): a rect of a texture with a
 // pivot and a pixels-per-unit scale, from which its size in world units (bounds) is computed.
-using System;
-using System.Collections.Generic;
-
 namespace UnityEngine
 {
     public sealed class Sprite : Object
@@ -11,10 +8,6 @@ namespace UnityEngine
         [SerializeField] Rect m_Rect;
         [SerializeField] Vector2 m_Pivot;
         [SerializeField] float m_PixelsPerUnit = 100f;
-
-        /// <summary>Mesh data set through SpriteDataAccessExtensions, by channel.</summary>
-        [NonSerialized] internal readonly Dictionary<Rendering.VertexAttribute, Array> vertexAttributes = new Dictionary<Rendering.VertexAttribute, Array>();
-        [NonSerialized] internal ushort[] indices = Array.Empty<ushort>();
 
         Sprite() { }
 
@@ -32,14 +25,6 @@ namespace UnityEngine
         }
 
         public Texture2D texture => m_Texture;
-
-        /// <summary>The rect in the texture, in pixels.</summary>
-        public Rect rect => m_Rect;
-
-        /// <summary>The pivot in pixels from the rect's bottom-left.</summary>
-        public Vector2 pivot => m_Pivot;
-
-        public float pixelsPerUnit => m_PixelsPerUnit;
 
         /// <summary>The sprite's box in its own space, in world units, the pivot at the origin.</summary>
         public Bounds bounds

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.U2D (the 2D SpriteShape package and sprite mesh access; not available
 // here): nothing is drawn or tessellated. A SpriteShapeRenderer keeps its colour and the channel
-// buffers handed out by GetChannels; its bounds are its local bounds; a sprite keeps the mesh data
-// set on it.
+// buffers handed out by GetChannels; its bounds are its local bounds. Mesh data set on a sprite is
+// not kept (nothing reads it back).
 using System;
 using Unity.Collections;
 using UnityEngine.Rendering;
@@ -52,8 +52,11 @@ namespace UnityEngine.U2D
     public static class SpriteDataAccessExtensions
     {
         public static void SetVertexAttribute<T>(this Sprite sprite, VertexAttribute channel, NativeArray<T> src) where T : struct
-            => sprite.vertexAttributes[channel] = src.ToArray();
+        {
+        }
 
-        public static void SetIndices(this Sprite sprite, NativeArray<ushort> src) => sprite.indices = src.ToArray();
+        public static void SetIndices(this Sprite sprite, NativeArray<ushort> src)
+        {
+        }
     }
 }

@@ -64,9 +64,6 @@ namespace UnityEngine.Playables
 
         public PlayState state => m_State;
 
-        /// <summary>The length of the timeline, in seconds (set by the host: TimelineStandIn.SetDuration; 10 at start).</summary>
-        public double duration => durationValue;
-
         public double time
         {
             get => m_Time;
@@ -176,7 +173,5 @@ namespace UnityEngine.Playables
             idValid = references.TryGetValue(id, out var value);
             return value;
         }
-
-        public void ClearReferenceValue(PropertyName id) => references.Remove(id);
     }
 }

@@ -27,11 +27,8 @@ namespace UnityEngine.Timeline
     [AttributeUsage(AttributeTargets.Class)]
     public class TrackBindingTypeAttribute : Attribute
     {
-        public readonly Type type;
-
         public TrackBindingTypeAttribute(Type type)
         {
-            this.type = type;
         }
     }
 
@@ -39,11 +36,8 @@ namespace UnityEngine.Timeline
     [AttributeUsage(AttributeTargets.Class)]
     public class CustomStyleAttribute : Attribute
     {
-        public readonly string ussStyle;
-
         public CustomStyleAttribute(string ussStyle)
         {
-            this.ussStyle = ussStyle;
         }
     }
 }

@@ -32,20 +32,6 @@ namespace UnityEngine.UI
             set => m_SpriteState = value;
         }
 
-        /// <summary>Turning it off while selected clears the selection, as the engine does.</summary>
-        public bool interactable
-        {
-            get => m_Interactable;
-            set
-            {
-                if (m_Interactable == value) return;
-                m_Interactable = value;
-                var es = EventSystem.current;
-                if (!value && es != null && es.currentSelectedGameObject == gameObject && !es.alreadySelecting)
-                    es.SetSelectedGameObject(null);
-            }
-        }
-
         /// <summary>Its own flag, and no enabled CanvasGroup above it (up to one ignoring its parents) blocks interaction.</summary>
         public virtual bool IsInteractable()
         {

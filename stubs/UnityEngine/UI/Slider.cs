@@ -59,12 +59,6 @@ namespace UnityEngine.UI
             set => Set(value, true);
         }
 
-        public SliderEvent onValueChanged
-        {
-            get => m_OnValueChanged;
-            set => m_OnValueChanged = value;
-        }
-
         void Set(float input, bool sendCallback)
         {
             float clamped = Mathf.Clamp(input, m_MinValue, m_MaxValue);

@@ -29,18 +29,7 @@ namespace UnityEngine.Video
         [NonSerialized] double position;
         [NonSerialized] Texture frameTexture;
 
-        public bool isLooping
-        {
-            get => m_Looping;
-            set => m_Looping = value;
-        }
-
-        public bool isPrepared => prepared;
-
         public bool isPlaying => playing && !paused;
-
-        /// <summary>Length of the video in seconds.</summary>
-        public double length => videoLength;
 
         /// <summary>Playback position in seconds.</summary>
         public double time
@@ -68,11 +57,6 @@ namespace UnityEngine.Video
             Prepare();
             playRequested = true;
             requestFrame = Time.frameCount;
-        }
-
-        public void Pause()
-        {
-            if (playing) paused = true;
         }
 
         /// <summary>Stops playback, back to the start, and releases the prepared video.</summary>
