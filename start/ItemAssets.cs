@@ -34,6 +34,7 @@ public static partial class GameAssets
             v.dependantItems = new List<CollectableItem> { Page };
             v.worldSprite = v.uiSprite = blank;
             v.suicideSpawnPoint = StartSpawn;
+            v.loc_description = Text("Vanitas/Start/Description");
         });
         CheckpointSpawn = Spawn("spawn.checkpoint", StartScene, "Lighthouse Shore");
 

@@ -17,30 +17,34 @@ public class EnemyTests
     internal static CharacterActor EnterAsSavior()
     {
         var boy = PlayerMovementTests.EnterStartScene();
-        Build.Scene(() =>
-        {
-            var go = Build.Root("Converter", new Vector3(-2f, 1f));
-            Build.Add<BoxCollider2D>(go, b =>
-            {
-                b.isTrigger = true;
-                b.size = new Vector2(1f, 2f);
-            });
-            Build.Add<PlayerSwapper>(go, w =>
-            {
-                w.swapTrigger = PlayerSwapper.SwapTrigger.OnEnter;
-                w.alternativePrefab = GameAssets.SaviorPrefab;
-                w.TransformedToSavior = GameAssets.TransformedToSavior;
-                w.TransformedToAntar = GameAssets.TransformedToAntar;
-                w.TimerChangeEvent = GameAssets.TimerChange;
-                w.FMODMusicEvent = GameAssets.MusicEvent;
-                w.FMODAmbientEvent = GameAssets.AmbientEvent;
-            });
-        })();
+        Build.Scene(() => Converter(new Vector3(-2f, 1f)))();
         GameHost.Act("Horizontal -1 20");
         GameHost.Act("wait 60");
         var savior = GameAssets.Players.getOne();
         Assert.NotSame(boy, savior);
         return savior;
+    }
+
+    /// <summary>A converter (in a scene builder) that swaps whoever walks into it for the Savior.</summary>
+    internal static GameObject Converter(Vector3 at)
+    {
+        var go = Build.Root("Converter", at);
+        Build.Add<BoxCollider2D>(go, b =>
+        {
+            b.isTrigger = true;
+            b.size = new Vector2(1f, 2f);
+        });
+        Build.Add<PlayerSwapper>(go, w =>
+        {
+            w.swapTrigger = PlayerSwapper.SwapTrigger.OnEnter;
+            w.alternativePrefab = GameAssets.SaviorPrefab;
+            w.TransformedToSavior = GameAssets.TransformedToSavior;
+            w.TransformedToAntar = GameAssets.TransformedToAntar;
+            w.TimerChangeEvent = GameAssets.TimerChange;
+            w.FMODMusicEvent = GameAssets.MusicEvent;
+            w.FMODAmbientEvent = GameAssets.AmbientEvent;
+        });
+        return go;
     }
 
     /// <summary>The enemies whose EnemyDead the game raised, in order.</summary>

@@ -19,6 +19,7 @@ namespace FMODUnity
         {
             internal readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
             internal readonly Dictionary<string, string> labels = new Dictionary<string, string>();
+            internal readonly Dictionary<EVENT_PROPERTY, float> properties = new Dictionary<EVENT_PROPERTY, float>();
 
             public IntPtr Handle { get; internal set; }
             public GUID Guid { get; internal set; }
@@ -36,6 +37,8 @@ namespace FMODUnity
             public Vector3 Position => new Vector3(Attributes.position.x, Attributes.position.y, Attributes.position.z);
             /// <summary>Numeric parameters set by name.</summary>
             public IReadOnlyDictionary<string, float> Parameters => parameters;
+            /// <summary>Event properties set on the instance (its distance range).</summary>
+            public IReadOnlyDictionary<EVENT_PROPERTY, float> Properties => properties;
 
             internal void Start()
             {

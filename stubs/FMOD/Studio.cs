@@ -1,8 +1,8 @@
 // Stand-in for the FMOD Studio API (namespace FMOD.Studio) of FMOD for Unity, not available here: an
 // EventInstance is a handle into the table of instances kept by FMODUnity.FMODStandIn, so copies of
-// the struct refer to the same instance, which keeps its playback state, parameters, volume and 3D
-// attributes; buses keep their volume, banks their sample data state. Nothing is heard, so what
-// nothing reads back (event properties, global parameters) is not kept.
+// the struct refer to the same instance, which keeps its playback state, parameters, properties
+// (its distance range), volume and 3D attributes; buses keep their volume, banks their sample data
+// state. Nothing is heard, so what nothing reads back (global parameters) is not kept.
 using System;
 using FMODUnity;
 
@@ -112,7 +112,10 @@ namespace FMOD.Studio
 
         public RESULT setProperty(EVENT_PROPERTY index, float value)
         {
-            return Live == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+            var r = Live;
+            if (r == null) return RESULT.ERR_INVALID_HANDLE;
+            r.properties[index] = value;
+            return RESULT.OK;
         }
     }
 

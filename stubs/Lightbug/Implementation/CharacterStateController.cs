@@ -152,7 +152,8 @@ namespace Lightbug.CharacterControllerPro.Implementation
                 queue.Clear();
                 foreach (var next in pending)
                 {
-                    if (next == null || next == current || !next.enabled) continue;
+                    // A state may enqueue itself to re-enter (PlayAnimation2D's next clip, Float2D's next area).
+                    if (next == null || !next.enabled) continue;
                     if (!next.CheckEnterTransition(current)) continue;
                     Transition(next, dt);
                     break;

@@ -1,8 +1,9 @@
 // Stand-in for the engine's Playables (UnityEngine.Playables), not available here: PlayableDirector plays
 // a timeline whose length the host sets: its time advances with the game's scaled time while playing,
-// the markers the host placed (TimelineStandIn.AddMarker) notify the INotificationReceiver components
-// of their bound object when the time passes them, and at the end it stops (raising stopped), holds or
-// loops as extrapolationMode says. Nothing else of the timeline (tracks, clips, animation) is played.
+// the markers the host placed (TimelineStandIn.AddMarker, on their own or on tracks given with
+// TimelineStandIn.AddTrack) notify the INotificationReceiver components of their bound object when the
+// time passes them, and at the end it stops (raising stopped), holds or loops as extrapolationMode says.
+// Nothing else of the timeline (clips, animation) is played.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Timeline;
@@ -56,6 +57,7 @@ namespace UnityEngine.Playables
         PlayState m_State = PlayState.Paused;
         internal double durationValue = 10.0;
         internal readonly List<(Marker marker, Object boundTo)> markers = new List<(Marker, Object)>();
+        internal readonly List<(TrackAsset track, Object binding)> tracks = new List<(TrackAsset, Object)>();
         readonly HashSet<Marker> notified = new HashSet<Marker>();
         readonly Dictionary<PropertyName, Object> references = new Dictionary<PropertyName, Object>();
 
@@ -72,7 +74,7 @@ namespace UnityEngine.Playables
                 // A jump passes over the markers before the new time without sending them.
                 m_Time = value;
                 notified.Clear();
-                foreach (var (marker, _) in markers)
+                foreach (var (marker, _) in AllMarkers())
                     if (marker != null && marker.time < value) notified.Add(marker);
             }
         }
@@ -144,12 +146,11 @@ namespace UnityEngine.Playables
         /// <summary>Sends each marker the time has reached (once per pass) to the receivers of its bound object.</summary>
         void Notify()
         {
-            foreach (var (marker, boundTo) in markers.ToArray())
+            foreach (var (marker, target) in AllMarkers())
             {
                 if (marker == null || marker.time > m_Time + 1e-9 || notified.Contains(marker)) continue;
                 notified.Add(marker);
                 if (!(marker is INotification notification)) continue;
-                GameObject target = boundTo is GameObject go ? go : boundTo is Component c ? c.gameObject : gameObject;
                 if (target == null) continue;
                 foreach (var receiver in target.GetComponents<INotificationReceiver>())
                 {
@@ -164,6 +165,21 @@ namespace UnityEngine.Playables
                 }
                 if (m_State != PlayState.Playing) break;
             }
+        }
+
+        /// <summary>
+        /// Each marker with the object it notifies: a marker placed alone, its bound object (none: the
+        /// director's); a marker on a track, the track's binding (a track without one notifies nothing).
+        /// </summary>
+        List<(Marker marker, GameObject target)> AllMarkers()
+        {
+            var all = new List<(Marker, GameObject)>();
+            foreach (var (marker, boundTo) in markers)
+                all.Add((marker, boundTo is GameObject go ? go : boundTo is Component c ? c.gameObject : gameObject));
+            foreach (var (track, binding) in tracks)
+                foreach (var marker in track.markers)
+                    all.Add((marker, binding is GameObject go ? go : binding is Component c ? c.gameObject : null));
+            return all;
         }
 
         public void SetReferenceValue(PropertyName id, Object value) => references[id] = value;

@@ -1,6 +1,7 @@
 // Stand-in for the engine's Timeline package (UnityEngine.Timeline), not available here: markers (assets
-// placed at a time on a track), track assets and their attributes. Markers are played by
-// PlayableDirector from the list the host gives it (TimelineStandIn.AddMarker).
+// placed at a time on a track), track assets holding their markers, and their attributes (the binding
+// type a track resolves its bound object to). Markers are played by PlayableDirector from the markers
+// and tracks the host gives it (TimelineStandIn.AddMarker, AddTrack).
 using System;
 
 namespace UnityEngine.Timeline
@@ -21,14 +22,19 @@ namespace UnityEngine.Timeline
     /// <summary>A track of a timeline (an asset).</summary>
     public abstract class TrackAsset : ScriptableObject
     {
+        /// <summary>The markers placed on the track.</summary>
+        internal readonly System.Collections.Generic.List<Marker> markers = new System.Collections.Generic.List<Marker>();
     }
 
     /// <summary>The type of object a track binds to.</summary>
     [AttributeUsage(AttributeTargets.Class)]
     public class TrackBindingTypeAttribute : Attribute
     {
+        internal readonly Type type;
+
         public TrackBindingTypeAttribute(Type type)
         {
+            this.type = type;
         }
     }
 
