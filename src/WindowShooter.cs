@@ -31,9 +31,9 @@ public class WindowShooter : MonoBehaviour
         }
         else
         {
-            // The reference moves forward at shootsSpeed, so shots also come with time when
+            // The reference falls behind at shootsSpeed, so shots also come with time when
             // standing still; at 14 and distance 14, about one per second at rest.
-            lastShootReference += shootsSpeed * Time.deltaTime;
+            lastShootReference -= shootsSpeed * Time.deltaTime;
         }
     }
 }

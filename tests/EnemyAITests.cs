@@ -307,4 +307,97 @@ public class EnemyAITests
         Assert.Equal(1, engaged);
         TestData.AssertNoErrors();
     }
+
+    /// <summary>
+    /// A leaper: the walker's body and states with a brain that goes home, jump-attacks the player
+    /// it sees, then leaps at him while it sees him (its stomp harming while in the air) and goes
+    /// home when it no longer does; a hit on it (its RecieveHit2D's harm event) cancels a leap.
+    /// </summary>
+    static GameObject Leaper(Transform home)
+    {
+        var prefab = GameAssets.BuildWalker("Leaper");
+        var sight = prefab.transform.Find("Sight").GetComponent<AIActorDetector>();
+        var stomp = Build.Child(prefab, "Stomp");
+        Build.Add<BoxCollider2D>(stomp, b =>
+        {
+            b.isTrigger = true;
+            b.offset = new Vector2(0f, 0.2f);
+            b.size = new Vector2(1f, 0.4f);
+        });
+        var hit = Build.Asset<Harm2DGameEvent>("LeaperHit");
+        Field(prefab.GetComponent<Lightbug.CharacterControllerPro.Demo.RecieveHit2D>(), "harmEvent", hit);
+        var goHome = Build.Add<AIGoToBehaviour>(prefab, g => g.destination = home);
+        var leap = Build.Add<AIJumpBehaviour>(prefab, j =>
+        {
+            j.actorDetector = sight;
+            j.enableInTheAir = new System.Collections.Generic.List<Component> { Build.Add<Harm2D>(stomp, h => h.Harming = false) };
+            j.harmEvent = hit;
+            j.gotToOnFinished = goHome;
+        });
+        var jumpAttack = Build.Add<AIJumpAttackBehaviour>(prefab, a =>
+        {
+            a.actorDetectorEnter = sight;
+            a.actorDetectorExit = sight;
+            a.JumpProbability = 1f;
+        });
+        goHome.Transitions = new System.Collections.Generic.List<AIBehaviourTransition> { GameAssets.Transition(sight, GameAssets.Detected, jumpAttack) };
+        // Once its jump attack time is over, it leaps as soon as the swing it is in has ended.
+        jumpAttack.Transitions = new System.Collections.Generic.List<AIBehaviourTransition>
+        {
+            GameAssets.Transition(prefab.GetComponent<BasicAttack2D>(), GameAssets.StateExited, leap, jumpAttack.JumpAttackTime),
+        };
+        prefab.GetComponent<CharacterBrain>().aiBehaviour = goHome;
+        return prefab;
+    }
+
+    [Fact]
+    public void J25_the_leaper_goes_home_jump_attacks_the_player_it_sees_then_leaps_at_him_and_stomps_him()
+    {
+        var player = PlayerMovementTests.EnterStartScene();
+        Transform home = null;
+        Build.Scene(() => home = Point(new Vector3(11f, 0f)))();
+        var leaper = UnityEngine.Object.Instantiate(Leaper(home), new Vector3(10f, 0f), Quaternion.identity);
+        var actor = leaper.GetComponent<CharacterActor>();
+        var stomp = leaper.transform.Find("Stomp").GetComponent<Harm2D>();
+
+        // It walks home and stops within the go-to tolerance (0.2) of it.
+        GameHost.Act("wait 90");
+        Assert.IsType<AIGoToBehaviour>(Brain(leaper));
+        Assert.InRange(actor.Position.x, 10.8f, 11f);
+        Assert.Equal(0f, actor.Velocity.x);
+
+        // The player crosses the step and comes down in its sight: it jumps (held one physics step),
+        // the attack pressed next cuts the jump short, and it swings.
+        GameHost.Act("Horizontal 1 40");
+        JumpToward(player, 1f);
+        RewiredStandIn.SetAxis("move_h", 1f);
+        StepUntil(() => player.Position.x > 7f && player.IsGrounded, 60, "the player comes down off the step");
+        RewiredStandIn.SetAxis("move_h", 0f);
+        StepUntil(() => Brain(leaper) is AIJumpAttackBehaviour, 30, "the leaper sees him");
+        float seen = Time.time, from = actor.Position.x;
+        StepUntil(() => State(leaper) is BasicAttack2D, 5, "the leaper attacks");
+        Assert.False(actor.IsGrounded);
+        Assert.InRange(actor.Position.y, 0.1f, 0.3f);
+
+        // Its jump attack time over and the swing ended, it leaps at him (the jump's apex height, 2):
+        // its stomp harms while it is in the air, strikes him as it comes down, and stops once it
+        // has landed (on the step) for more than a second.
+        StepUntil(() => Brain(leaper) is AIJumpBehaviour, 150, "the leaper leaps");
+        Assert.InRange(Time.time - seen, 2f, 2.1f);
+        Assert.True(actor.Position.x < from - 0.2f, $"it came on at x {actor.Position.x}");
+        float highest = 0f;
+        bool harmingInAir = false, struck = false;
+        StepUntil(() =>
+        {
+            highest = Mathf.Max(highest, actor.Position.y);
+            harmingInAir |= stomp.Harming && !actor.IsGrounded;
+            struck |= player.CharacterStateController.CurrentState is Harmed2D;
+            return highest > 1f && !stomp.Harming;
+        }, 120, "the leaper lands");
+        Assert.InRange(highest, 2f, 2.15f);
+        Assert.True(harmingInAir);
+        Assert.True(struck);
+        Assert.Equal("Step", actor.GroundObject.name);
+        TestData.AssertNoErrors();
+    }
 }

@@ -476,4 +476,151 @@ public class ItemInteractionTests
         Assert.Single(FMODStandIn.Instances, i => i.Path == Moving.Path);
         TestData.AssertNoErrors();
     }
+
+    // ------------------------------------------------------------------ the keyhole's door
+
+    static readonly EventReference LampOn = FMODStandIn.Event("event:/Door/LampOn"), LampOff = FMODStandIn.Event("event:/Door/LampOff");
+
+    static GameObject Area(string name, float x, float width)
+    {
+        var go = Build.Root(name, new Vector3(x, 0f));
+        Build.Add<BoxCollider2D>(go, b => { b.isTrigger = true; b.size = new Vector2(width, 2f); b.offset = new Vector2(0f, 1f); });
+        return go;
+    }
+
+    /// <summary>A lamp of the door (left lit by the scene).</summary>
+    static LightBulb Lamp(GameObject door, float y) => Build.Child<LightBulb>(door, "Lamp", l =>
+    {
+        l.backSprite = Build.Add<SpriteRenderer>(l.gameObject);
+        (l.onColor, l.offColor, l.turnOn, l.turnOff) = (Color.yellow, Color.black, LampOn, LampOff);
+    });
+
+    /// <summary>A sprite's toolkit (tiled 1x4, scrolling x at speedX) and the controller its events call.</summary>
+    static (DV.SpriteToolkit.SpriteToolkit, SpriteToolkitController) Scrolling(GameObject parent, float speedX)
+    {
+        var toolkit = Build.Child<DV.SpriteToolkit.SpriteToolkit>(parent, "Sprite", t => t.setOffsetAndTilingValues(new DV.SpriteToolkit.OffsetAndTiling
+        {
+            Tiling = new Vector2(1f, 4f),
+            OffsetSpeed = new DV.SpriteToolkit.OffsetSpeed { x = new DV.SpriteToolkit.AxisSpeed { Scale = speedX } },
+        }));
+        return (toolkit, Build.Add<SpriteToolkitController>(toolkit.gameObject, c => c.toolkit = toolkit));
+    }
+
+    static DoorAnimation.LightWait Switch(LightBulb lamp, float delay, bool on) => new DoorAnimation.LightWait { light = lamp, delay = delay, turnOn = on };
+
+    static (int, int) Sounds() => (System.Linq.Enumerable.Count(FMODStandIn.Instances, i => i.Path == LampOn.Path), System.Linq.Enumerable.Count(FMODStandIn.Instances, i => i.Path == LampOff.Path));
+
+    static WorldItemEvents Lock(GameObject go) => Build.Add<WorldItemEvents>(go, e =>
+    {
+        e.item = GameAssets.Key;
+        e.sourceFilter = go;
+        e.itemUsedEvent = GameAssets.SaveGameManager.UsedWorldItemEvent;
+        e.itemAddedEvent = GameAssets.SaveGameManager.AddedWorldItemEvent;
+    });
+
+    [Fact]
+    public void J29_the_key_picked_up_opens_the_keyhole_door_whose_lamps_and_chain_follow_it_open_and_shut()
+    {
+        var player = PlayerMovementTests.EnterStartScene();
+        Door door = null;
+        WorldItemEvents keyhole = null, elsewhere = null;
+        LightBulb lower = null, upper = null;
+        DV.SpriteToolkit.SpriteToolkit chain = null, glow = null;
+        Build.Scene(() =>
+        {
+            var sprite = Build.Child<SpriteRenderer>(Area("Key", 1.5f, 1f), "Sprite");
+            Build.Add<ItemInteractable>(sprite.transform.parent.gameObject, i =>
+            {
+                (i.item, i.itemRenderer) = (GameAssets.Key, sprite);
+                i.itemTween = Build.Add<DOTweenAnimation>(sprite.gameObject, t =>
+                {
+                    (t.target, t.animationType, t.endValueV3) = (sprite.transform, DOTweenAnimation.AnimationType.LocalMove, new Vector3(0f, 0.2f));
+                    (t.loops, t.autoPlay) = (-1, false);
+                });
+                i.InteractAnimation = new PlayAnimation2D.AnimationRequest { Name = "PickUp", ExitOnFinished = true };
+            });
+
+            // The door at x -4: lamps lit in turn while it opens, dark in turn while it closes; its chain scrolls while it moves.
+            var doorGo = Build.Root("Door", new Vector3(-4f, 0f));
+            var body = Build.Child(doorGo, "Body");
+            body.layer = LayerMask.NameToLayer("Ground");
+            Build.Add<BoxCollider2D>(body, b => (b.size, b.offset) = (new Vector2(0.5f, 4f), new Vector2(0f, 2f)));
+            door = Build.Add<Door>(doorGo, d => d.doorBody = Build.Add<Rigidbody2D>(body, r => r.bodyType = RigidbodyType2D.Kinematic));
+            var proxy = Build.Add<DoorProxy>(doorGo, p => p.doors.Add(door));
+            (lower, upper) = (Lamp(doorGo, 1f), Lamp(doorGo, 3f));
+            Build.Add<DoorAnimation>(doorGo, a =>
+            {
+                a.door = door;
+                a.lightAnimationOpen = new List<DoorAnimation.LightWait> { Switch(lower, 0f, true), Switch(upper, 0.5f, true) };
+                a.lightAnimationClose = new List<DoorAnimation.LightWait> { Switch(upper, 0f, false), Switch(lower, 0.5f, false) };
+            });
+            (chain, var chainControl) = Scrolling(doorGo, 0.1f);
+            EngineStandIn.AddPersistentListener(door.onOppeningStart, chainControl, "SetOffsetSpeedScaleY", 0.5f);
+            EngineStandIn.AddPersistentListener(door.onOpen, chainControl, "SetOffsetSpeedScaleY", 0f);
+            EngineStandIn.AddPersistentListener(door.onClosingStart, chainControl, "SetOffsetSpeedScaleY", -0.5f);
+            EngineStandIn.AddPersistentListener(door.onClosed, chainControl, "SetOffsetSpeedScaleY", 0f);
+
+            // The keyhole at x -2 takes the key instead of its dialogue; its glow shimmers while the key is carried.
+            var hole = Area("Keyhole", -2f, 1.5f);
+            var inspect = Build.Add<InspectInteractable>(hole, i => (i.instantInteraction, i.type) = (true, InspectInteractable.Type.ScriptControlled));
+            var conversation = Build.Add<DialogueSystemTrigger>(hole);
+            var trigger = Build.Add<DialogueTrigger>(hole, t => (t.trigger, t.players) = (conversation, GameAssets.Players));
+            keyhole = Lock(hole);
+            keyhole.disableOnUse = Build.Add<InteractableDialogue>(hole, d =>
+                (d.Inspect, d.dialogueTrigger, d.skipDialogueWithItem, d.ItemEvents) = (inspect, trigger, true, keyhole));
+            EngineStandIn.AddPersistentListener(keyhole.OnUsed, proxy, nameof(DoorProxy.Open));
+            (glow, var glowControl) = Scrolling(hole, 0f);
+            EngineStandIn.AddPersistentListener(keyhole.OnAdded, glowControl, "SetOffsetSpeedScaleX", 0.5f);
+            elsewhere = Lock(Build.Root("OtherLock", new Vector3(9f, 0f)));
+
+            // Past the door, the way closes it behind the player.
+            var detector = Build.Add<TriggerDetector>(Area("Behind", -5.5f, 0.5f), d =>
+                (d.TriggerOnEnter, d.FilterByLayer, d.Layer) = (true, true, GameAssets.PlayerLayer));
+            EngineStandIn.AddPersistentListener(detector.OnEnter, proxy, nameof(DoorProxy.Close));
+        })();
+        int addedElsewhere = 0;
+        elsewhere.OnAdded.AddListener(() => addedElsewhere++);
+        GameHost.Act("wait 2");
+        // The lamps the scene left lit go dark with the closed door, silently.
+        Assert.Equal((Color.black, Color.black), (lower.backSprite.color, upper.backSprite.color));
+        Assert.Equal((0, 0), Sounds());
+
+        WalkTo(player, 1.5f);
+        GameHost.Act("Interact");
+        GameHost.Act("wait 60");
+        Assert.Equal(1, addedElsewhere);
+        var shimmer = glow.getOffsetAndTiling();
+        Assert.Equal((0.5f, 0f, new Vector2(1f, 4f)), (shimmer.OffsetSpeed.x.Scale, shimmer.OffsetSpeed.y.Scale, shimmer.Tiling));
+        Assert.InRange(shimmer.Offset.x, 0.2f, 0.3f);
+
+        WalkTo(player, -2f);
+        GameHost.Act("Interact");
+        Assert.Empty(SaveGameManager.Instance.CurrentSave.worldItems);
+        Assert.Equal((0, 1), (keyhole.useTimesLeft, elsewhere.useTimesLeft));
+        Assert.False(keyhole.GetComponent<InspectInteractable>().interactableNow);
+        Assert.Equal(Door.State.Oppening, door.currentState);
+        Assert.Equal((Color.yellow, Color.black), (lower.backSprite.color, upper.backSprite.color));
+        var moving = chain.getOffsetAndTiling();
+        Assert.Equal((0.1f, 0.5f, new Vector2(1f, 4f)), (moving.OffsetSpeed.x.Scale, moving.OffsetSpeed.y.Scale, moving.Tiling));
+        GameHost.Act("wait 30");
+        Assert.Equal(Color.yellow, upper.backSprite.color);
+        Assert.Equal((2, 0), Sounds());
+        GameHost.Act("wait 70");
+        Assert.Equal(Door.State.Open, door.currentState);
+        Assert.Equal(4f, door.doorBody.transform.position.y, 3);
+        var open = chain.getOffsetAndTiling();
+        Assert.Equal((0.1f, 0f), (open.OffsetSpeed.x.Scale, open.OffsetSpeed.y.Scale));
+        Assert.InRange(open.Offset.y, 0.7f, 0.8f);
+
+        WalkTo(player, -5.6f);
+        Assert.Equal(Door.State.Closing, door.currentState);
+        Assert.Equal((Color.yellow, Color.black), (lower.backSprite.color, upper.backSprite.color));
+        Assert.Equal(-0.5f, chain.getOffsetAndTiling().OffsetSpeed.y.Scale);
+        GameHost.Act("wait 100");
+        Assert.Equal(Door.State.Closed, door.currentState);
+        Assert.Equal(0f, door.doorBody.transform.position.y, 3);
+        Assert.Equal((Color.black, (2, 2), 0f), (lower.backSprite.color, Sounds(), chain.getOffsetAndTiling().OffsetSpeed.y.Scale));
+        Assert.True(player.Position.x < -5f, $"through the door to x {player.Position.x}");
+        TestData.AssertNoErrors();
+    }
 }

@@ -394,7 +394,7 @@ public class ShooterEnemyTests
     }
 
     [Fact]
-    public void J26_the_window_shooter_fires_from_a_window_at_once_then_each_time_it_is_carried_past_its_pace_by_its_distance()
+    public void J26_the_window_shooter_fires_from_a_window_at_once_then_once_a_second_at_rest_and_more_often_carried_forward()
     {
         var savior = Savior();
         WindowShooter windows = null;
@@ -412,16 +412,16 @@ public class ShooterEnemyTests
         Assert.Single(shots);
         StepUntil(() => State(savior.gameObject) is Harmed2D, 40, "the shot hits the Savior");
 
-        // Held still it shoots no more (its reference runs ahead at its pace, 14 u/s).
-        GameHost.Act("wait 60");
-        Assert.Single(shots);
-
-        // Carried right at 56 u/s it catches up with its reference, then shoots each time it gets 14
-        // units ahead of it: every 14 / (56 - 14) s, 18.7 units apart.
-        windows.transform.DOMoveX(windows.transform.position.x + 112f, 2f).SetEase(Ease.Linear);
+        // Held still its reference falls behind at its pace (14 u/s): a shot about once a second.
         GameHost.Act("wait 125");
-        Assert.InRange(shots.Count, 4, 5);
-        for (int i = 2; i < shots.Count; i++) Assert.InRange(shots[i] - shots[i - 1], 18f, 19.5f);
+        Assert.Equal(3, shots.Count);
+
+        // Carried right at 56 u/s it gets 14 units ahead of its reference every 14 / (56 + 14) s,
+        // 11.2 units apart (give or take a frame).
+        windows.transform.DOMoveX(windows.transform.position.x + 112f, 2f).SetEase(Ease.Linear);
+        GameHost.Act("wait 120");
+        Assert.InRange(shots.Count, 11, 14);
+        for (int i = 4; i < shots.Count; i++) Assert.InRange(shots[i] - shots[i - 1], 10.2f, 12.2f);
         TestData.AssertNoErrors();
     }
 
