@@ -150,7 +150,7 @@ public class InteractableTests
     }
 
     /// <summary>Holds left or right until the player passes x.</summary>
-    static void WalkTo(CharacterActor player, float x)
+    internal static void WalkTo(CharacterActor player, float x)
     {
         float direction = Mathf.Sign(x - player.Position.x);
         RewiredStandIn.SetAxis("move_h", direction);

@@ -26,16 +26,6 @@ public class ItemInteractionTests
         return condition();
     }
 
-    /// <summary>Holds left or right until the player passes x.</summary>
-    static void WalkTo(CharacterActor player, float x)
-    {
-        float direction = Mathf.Sign(x - player.Position.x);
-        RewiredStandIn.SetAxis("move_h", direction);
-        for (int i = 0; i < 300 && (x - player.Position.x) * direction > 0f; i++) EngineStandIn.Step(1);
-        RewiredStandIn.SetAxis("move_h", 0f);
-        GameHost.Act("wait 10");
-    }
-
     /// <summary>A prompt as the interactables' prefabs hold it, listening for one action.</summary>
     static ActionPrompt Prompt(GameObject parent, string action)
     {
@@ -142,7 +132,7 @@ public class ItemInteractionTests
         puzzle.AllDone.AddListener(() => all++);
         puzzle.NoneWating.AddListener(() => none++);
 
-        WalkTo(player, 1.5f);
+        InteractableTests.WalkTo(player, 1.5f);
         PullDown(player);
         Assert.Equal(3f, Gate(puzzle, 0), 3);
         Assert.Equal(1, some);
@@ -151,7 +141,7 @@ public class ItemInteractionTests
         GameHost.Act("Jump");
         Assert.True(puzzle.Timer.gameObject.activeSelf, "the countdown shows");
         Assert.True(FMODStandIn.Last(TimerSound.Path).IsPlaying);
-        WalkTo(player, -1.5f);
+        InteractableTests.WalkTo(player, -1.5f);
         Assert.True(puzzle.Timer.UIElement.fillAmount < 1f);
         PullDown(player);
         Assert.Equal(1, all);
@@ -174,12 +164,12 @@ public class ItemInteractionTests
         int none = 0;
         puzzle.NoneWating.AddListener(() => none++);
 
-        WalkTo(player, 1.5f);
+        InteractableTests.WalkTo(player, 1.5f);
         PullDown(player);
         GameHost.Act("Jump");
         GameHost.Act("wait 100");
         // Grabbed again before the end: the countdown stops, the gate stays up.
-        WalkTo(player, 1.5f);
+        InteractableTests.WalkTo(player, 1.5f);
         PullDown(player);
         Assert.False(puzzle.Timer.gameObject.activeSelf);
         Assert.False(FMODStandIn.Last(TimerSound.Path).IsPlaying);
@@ -256,11 +246,11 @@ public class ItemInteractionTests
         int missed = 0;
         area.OnNotInteracted.AddListener(() => missed++);
 
-        WalkTo(player, -4f);
+        InteractableTests.WalkTo(player, -4f);
         GameHost.Act("wait 10");
         Assert.Equal(1, missed);
         Assert.Equal("attack", area.prompt.Actions[0]);
-        WalkTo(player, -2f);
+        InteractableTests.WalkTo(player, -2f);
         GameHost.Act("wait 10");
         Assert.Same(player.transform, area.prompt.transform.parent);
         GameHost.Act("Attack");
@@ -300,10 +290,10 @@ public class ItemInteractionTests
         GameHost.Act("wait 1");
         Assert.False(area.prompt.gameObject.activeSelf);
 
-        WalkTo(player, -2f);
+        InteractableTests.WalkTo(player, -2f);
         Assert.True(area.interactableNow);
         Assert.Equal("NormalMovement2D", State(player));
-        WalkTo(player, -4f);
+        InteractableTests.WalkTo(player, -4f);
         GameHost.Act("wait 2");
         Assert.False(area.interactableNow);
         Assert.Equal("PlayAnimation2D", State(player));
@@ -585,7 +575,7 @@ public class ItemInteractionTests
         Assert.Equal((Color.black, Color.black), (lower.backSprite.color, upper.backSprite.color));
         Assert.Equal((0, 0), Sounds());
 
-        WalkTo(player, 1.5f);
+        InteractableTests.WalkTo(player, 1.5f);
         GameHost.Act("Interact");
         GameHost.Act("wait 60");
         Assert.Equal(1, addedElsewhere);
@@ -593,7 +583,7 @@ public class ItemInteractionTests
         Assert.Equal((0.5f, 0f, new Vector2(1f, 4f)), (shimmer.OffsetSpeed.x.Scale, shimmer.OffsetSpeed.y.Scale, shimmer.Tiling));
         Assert.InRange(shimmer.Offset.x, 0.2f, 0.3f);
 
-        WalkTo(player, -2f);
+        InteractableTests.WalkTo(player, -2f);
         GameHost.Act("Interact");
         Assert.Empty(SaveGameManager.Instance.CurrentSave.worldItems);
         Assert.Equal((0, 1), (keyhole.useTimesLeft, elsewhere.useTimesLeft));
@@ -612,7 +602,7 @@ public class ItemInteractionTests
         Assert.Equal((0.1f, 0f), (open.OffsetSpeed.x.Scale, open.OffsetSpeed.y.Scale));
         Assert.InRange(open.Offset.y, 0.7f, 0.8f);
 
-        WalkTo(player, -5.6f);
+        InteractableTests.WalkTo(player, -5.6f);
         Assert.Equal(Door.State.Closing, door.currentState);
         Assert.Equal((Color.yellow, Color.black), (lower.backSprite.color, upper.backSprite.color));
         Assert.Equal(-0.5f, chain.getOffsetAndTiling().OffsetSpeed.y.Scale);
