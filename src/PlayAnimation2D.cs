@@ -238,7 +238,7 @@ public class PlayAnimation2D : CharacterState
         CharacterStateController.Animator.SetFloat(movementParameters.horizontalAxisParameter, 
         CharacterActor.Forward.x > 0 ? CharacterActions.movement.value.x : -CharacterActions.movement.value.x);
         CharacterStateController.Animator.SetFloat(movementParameters.verticalAxisParameter, 
-        CharacterActor.Forward.x > 0 ? -CharacterActions.freemovement.value.y : CharacterActions.movement.value.y);
+        CharacterActions.movement.value.y);
     }
 
     public override void PostUpdateBehaviour(float dt)

@@ -257,6 +257,11 @@ public class ItemInteractionTests
         Assert.False(area.interactableNow);
         Assert.Equal("PlayAnimation2D", State(player));
         Assert.True(Playing(player, "PushForward"));
+        // Down held while a clip plays reaches the animator as it does in NormalMovement2D, either facing.
+        RewiredStandIn.SetAxis("move_v", -1f);
+        EngineStandIn.Step(3);
+        Assert.Equal(-1f, MediaStandIn.GetFloat(player.CharacterStateController.Animator, "VerticalAxis"));
+        RewiredStandIn.SetAxis("move_v", 0f);
         float start = player.Position.x, boulderStart = boulder.position.x;
 
         GameHost.Act("wait 30");

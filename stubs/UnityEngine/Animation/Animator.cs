@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Animator and AnimatorStateInfo (the engine is not available here): no
-// state machine runs and nothing is animated. The animator keeps its bool and trigger parameters (by
-// name hash; float parameters are not kept, nothing reads them back), the state last played on each
+// state machine runs and nothing is animated. The animator keeps its bool, float and trigger parameters
+// (by name hash; the host reads floats back with MediaStandIn.GetFloat), the state last played on each
 // layer and that state's time, which advances each frame after Update (scaled time, times its speed)
 // or by Update(deltaTime). A state lasts 1 s unless the host registers
 // its length on the controller (MediaStandIn.SetStateLength). The host may also give a state's clip
@@ -40,6 +40,7 @@ namespace UnityEngine
 
         [NonSerialized] readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
         [NonSerialized] internal readonly Dictionary<int, int> triggerCounts = new Dictionary<int, int>();
+        [NonSerialized] internal readonly Dictionary<int, float> floats = new Dictionary<int, float>();
         [NonSerialized] readonly Dictionary<int, LayerState> layers = new Dictionary<int, LayerState>();
 
         class LayerState
@@ -100,9 +101,7 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
 
-        public void SetFloat(int id, float value)
-        {
-        }
+        public void SetFloat(int id, float value) => floats[id] = value;
 
         /// <summary>
         /// Sets the trigger. A trigger the controller maps to a state is consumed and starts that state;

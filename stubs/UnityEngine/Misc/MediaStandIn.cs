@@ -37,6 +37,10 @@ namespace UnityEngine
         public static int TriggerCount(Animator animator, string trigger)
             => animator.triggerCounts.TryGetValue(Animator.StringToHash(trigger), out int n) ? n : 0;
 
+        /// <summary>The float parameter last set on the animator (0 if never set).</summary>
+        public static float GetFloat(Animator animator, string name)
+            => animator.floats.TryGetValue(Animator.StringToHash(name), out float v) ? v : 0f;
+
         /// <summary>An audio clip of that length.</summary>
         public static AudioClip CreateAudioClip(string name, float seconds, int frequency = 44100)
             => new AudioClip { name = name, m_Frequency = frequency, m_Samples = Mathf.RoundToInt(seconds * frequency) };
