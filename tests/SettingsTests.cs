@@ -96,16 +96,19 @@ public class SettingsTests
     public void A_saved_locale_the_game_lacks_falls_back_to_the_store_language_then_the_first_locale()
     {
         string data = TestData.NewFolder();
-        GameHost.Boot(data);
-        PlayerPrefs.SetString("selected-locale v0.3", "fr");
-        GameHost.Boot(data);
-        Acts("wait 40");
-        Assert.Equal("en", LocalizationSettings.SelectedLocale.Identifier.Code);
-        Assert.Equal("English", Shown("Language"));
-
         string steamLanguage = SteamStandIn.GameLanguage;
         try
         {
+            // Neither the saved locale nor the store's language is the game's; GOG's selector gives none.
+            SteamStandIn.GameLanguage = "koreana";
+            GameHost.Boot(data);
+            PlayerPrefs.SetString("selected-locale v0.3", "fr");
+            GameHost.Boot(data);
+            Acts("wait 40");
+            Assert.Equal("en", LocalizationSettings.SelectedLocale.Identifier.Code);
+            Assert.Equal("English", Shown("Language"));
+            Assert.Equal("en", DialogueSystemStandIn.Language);
+
             SteamStandIn.GameLanguage = "latam";
             GameHost.Boot(data);
             Acts("wait 40");

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using PixelCrushers.DialogueSystem;
 using Rewired;
-using Steamworks;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.Localization.Settings;
 using UnityEngine.UI;
 using Xunit;
 
@@ -219,25 +216,6 @@ public class TriggerAndEffectTests
         Screen.SetResolution(2560, 1080, true);
         EngineStandIn.Step();
         Assert.Equal(1f, scaler.matchWidthOrHeight);
-        TestData.AssertNoErrors();
-    }
-
-    [Fact]
-    public void J6_with_no_saved_language_and_a_store_language_the_game_lacks_the_GOG_selector_passes_and_the_first_locale_is_chosen()
-    {
-        string steamLanguage = SteamStandIn.GameLanguage;
-        try
-        {
-            SteamStandIn.GameLanguage = "koreana";
-            GameHost.Boot(TestData.NewFolder());
-            GameHost.Act("wait 40");
-            Assert.Equal("en", LocalizationSettings.SelectedLocale.Identifier.Code);
-            Assert.Equal("en", DialogueSystemStandIn.Language);
-        }
-        finally
-        {
-            SteamStandIn.GameLanguage = steamLanguage;
-        }
         TestData.AssertNoErrors();
     }
 }
