@@ -185,13 +185,13 @@ public class ClimbingTests
 
     // ------------------------------------------------------------------ J13 ledges
 
-    /// <summary>Jumps right at a block 2 wide and 3 high whose left face is at x 2.</summary>
-    static CharacterActor JumpAtLedge(bool ceiling = false)
+    /// <summary>Jumps right at a block 2 wide and `height` high (3: within reach) whose left face is at x 2.</summary>
+    static CharacterActor JumpAtLedge(bool ceiling = false, float height = 3f)
     {
         var player = PlayerMovementTests.EnterStartScene();
         Build.Scene(() =>
         {
-            Solid("Ledge", new Vector2(3f, 1.5f), new Vector2(2f, 3f));
+            Solid("Ledge", new Vector2(3f, height / 2f), new Vector2(2f, height));
             if (ceiling) Solid("Ceiling", new Vector2(3.5f, 4.25f), new Vector2(3f, 0.5f));
         })();
         Hold("move_h", 1f);
@@ -220,6 +220,18 @@ public class ClimbingTests
         Assert.Equal("NormalMovement2D", State(player));
         Near(new Vector3(2.5f, 3f), player.Position);
         Assert.Equal("Ledge", player.GroundObject.name);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
+    public void J13_jumping_beside_a_wall_too_high_to_reach_hangs_nowhere_and_lands_beside_it()
+    {
+        var player = JumpAtLedge(height: 8f);
+        Assert.Equal("NormalMovement2D", State(player));
+        GameHost.Act("wait 60");
+        Assert.Equal("NormalMovement2D", State(player));
+        Assert.True(player.IsGrounded);
+        Near(new Vector3(1.6f, 0f), player.Position);
         TestData.AssertNoErrors();
     }
 

@@ -2,7 +2,7 @@
 // simulation mode, queries hitting triggers, the layer collision matrix) and the queries the game makes
 // (ray, box and circle casts; box overlaps). Every shape is its axis-aligned box (box angles are taken
 // to the nearest quarter turn). Cast results are sorted by distance; a cast starting inside a collider
-// hits it at distance 0 with normal -direction.
+// does not report it, as the project's settings have it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,15 +27,11 @@ namespace UnityEngine
         /// <summary>Whether the layer-mask queries see trigger colliders.</summary>
         public static bool queriesHitTriggers { get; set; } = true;
 
-        /// <summary>Whether casts starting inside a collider report it (at distance 0).</summary>
-        public static bool queriesStartInColliders { get; set; } = true;
-
         internal static void ResetSettings()
         {
             gravity = new Vector2(0f, -9.81f);
             simulationMode = SimulationMode2D.FixedUpdate;
             queriesHitTriggers = true;
-            queriesStartInColliders = true;
         }
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) => PhysicsWorld2D.IgnoreLayerCollision(layer1, layer2, ignore);

@@ -662,8 +662,8 @@ namespace UnityEngine
 
         /// <summary>
         /// Sweeps a box of half size `half` (zero for a ray) from `origin` along the unit `dir` against a shape's
-        /// box. A start inside gives distance 0 and normal -dir; a start touching and moving in gives distance 0
-        /// and the face normal.
+        /// box. A start inside misses (the project's 2D physics settings: queries do not start in colliders); a
+        /// start touching and moving in gives distance 0 and the face normal.
         /// </summary>
         internal static bool Sweep(Vector2 origin, Vector2 half, Vector2 dir, float maxDistance, Shape2D shape,
             out float distance, out Vector2 normal, out Vector2 point)
@@ -674,13 +674,7 @@ namespace UnityEngine
             Vector2 min = shape.min - half, max = shape.max + half;
             bool inside = origin.x > min.x + Eps && origin.x < max.x - Eps && origin.y > min.y + Eps && origin.y < max.y - Eps;
             if (inside && shape.isCircle && half == Vector2.zero) inside = (origin - shape.center).magnitude < shape.radius - Eps;
-            if (inside)
-            {
-                if (!Physics2D.queriesStartInColliders) return false;
-                normal = -dir;
-                point = half == Vector2.zero ? origin : shape.Closest(origin);
-                return true;
-            }
+            if (inside) return false;
             if (dir == Vector2.zero) return false;
             float enter = float.NegativeInfinity, exit = float.PositiveInfinity;
             int enterAxis = -1;
