@@ -988,10 +988,11 @@ public static class Bosses
 
     /// <summary>
     /// The chase: the great Jim machine waits at x 3, its engine's blade walls (nine blades each,
-    /// front and back, pointing up) hidden. Walking in at x -3.5 brings it on: it comes after the
-    /// player leftwards (4 units a second, or 5.2 when he is more than 4 units ahead), never more
-    /// than 5 units behind him (past that it is drawn up to 4), its walls poking; reaching x -13
-    /// stops it (and its walls).
+    /// front and back, pointing up, from 3 units ahead of it back over it) hidden. Walking in at x
+    /// -3.5 brings it on: it comes after the player leftwards (the Savior at 4 units a second, or 5.2
+    /// when he is more than 4 units ahead; the boy at 3, or 3.3), never more than 5 units behind him
+    /// (past that it is drawn up to 4, its front blade a unit behind him), its walls poking; reaching
+    /// x -13 stops it (and its walls).
     /// </summary>
     public static GreatJimFollower GreatJimChase(out JimEngine engine)
     {
@@ -999,8 +1000,8 @@ public static class Bosses
         var body = Build.Add<Rigidbody2D>(go, b => b.bodyType = RigidbodyType2D.Kinematic);
         var pool = Bolts("ChaseBolt");
         var blade = Blade("Chase");
-        var front = BladeWall(go, "FrontWall", new Vector3(-4f, 0f), 9, 0f, pool, blade);
-        var back = BladeWall(go, "BackWall", new Vector3(-4f, 3f), 9, 0f, pool, blade);
+        var front = BladeWall(go, "FrontWall", new Vector3(-3f, 0f), 9, 0f, pool, blade);
+        var back = BladeWall(go, "BackWall", new Vector3(-3f, 3f), 9, 0f, pool, blade);
         var machine = engine = Build.Add<JimEngine>(go, e =>
         {
             e.startOpen = true;

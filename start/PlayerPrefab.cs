@@ -36,8 +36,11 @@ public static partial class GameAssets
         CreateSaviorAssets();
     }
 
-    /// <summary>The player's prefab; the Savior (start/SaviorPrefab.cs) is built on the same components.</summary>
-    static GameObject BuildPlayer(string name = "Player")
+    /// <summary>
+    /// The player's prefab, named "Antar" as the game tells the boy from the Savior by the name (the chase's
+    /// speeds, the big bell's tentacles); the Savior (start/SaviorPrefab.cs) is built on the same components.
+    /// </summary>
+    static GameObject BuildPlayer(string name = "Antar")
     {
         var player = EngineStandIn.Prefab(name);
         player.layer = PlayerLayer;

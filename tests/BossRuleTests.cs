@@ -202,21 +202,23 @@ public class BossRuleTests
         TestData.AssertNoErrors();
     }
 
-    [Fact]
-    public void The_listening_big_bells_tentacles_take_a_savior_who_walks_under_it()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void The_listening_big_bells_tentacles_take_whoever_walks_under_it_with_their_own_animation(bool asSavior)
     {
-        var savior = SwapTests.EnterAsSavior();
+        var player = asSavior ? SwapTests.EnterAsSavior() : PlayerMovementTests.EnterStartScene();
         StillRing();
         BigBell bell = null;
         Build.Scene(() => bell = Bosses.BigBellArena(out _, out _))();
         PlayerDead dead = null;
         GameAssets.PlayerDead.AddListener(bell.gameObject, (c, d) => { dead = d; return false; });
         RewiredStandIn.SetAxis("move_h", -1f);
-        EnemyAITests.StepUntil(() => savior.CharacterStateController.CurrentState is Harmed2D, 120, "the tentacles take him");
+        EnemyAITests.StepUntil(() => player.CharacterStateController.CurrentState is Harmed2D, 120, "the tentacles take him");
         RewiredStandIn.SetAxis("move_h", 0f);
         Assert.False(bell.playerDetector.TriggerOnEnter);
-        Assert.True(bell.TentaclesAnimator.IsPlaying);
-        Assert.False(bell.TentaclesAnimatorAntar.IsPlaying);
+        Assert.Equal(asSavior, bell.TentaclesAnimator.IsPlaying);
+        Assert.Equal(!asSavior, bell.TentaclesAnimatorAntar.IsPlaying);
         Assert.NotNull(FMODStandIn.Last("event:/Bosses/BigBell/Attack"));
         EnemyAITests.StepUntil(() => dead != null, 240, "he dies");
         Assert.Equal("Tentacles", dead.harmEntityName);

@@ -701,6 +701,36 @@ public class BossTests
     }
 
     [Fact]
+    public void J28_the_great_jim_machine_chases_the_boy_at_his_speeds_and_its_catch_up_leaves_him_alive_as_he_runs_ahead()
+    {
+        var boy = PlayerMovementTests.EnterStartScene();
+        StillRing();
+        GreatJimFollower machine = null;
+        Build.Scene(() => machine = Bosses.GreatJimChase(out _))();
+        int stopped = 0, deaths = 0;
+        machine.ChaseStopped.AddListener(() => stopped++);
+        GameAssets.PlayerDead.AddListener(machine.gameObject, (c, d) => { deaths++; return false; });
+
+        // The boy outruns it: it comes after him at his far speed (antarSpeed 3 × 1.1), drawn up to
+        // 4 units behind whenever he is 5 ahead, to the end of the chase.
+        RewiredStandIn.SetAxis("move_h", -1f);
+        var speeds = new List<float>();
+        for (int i = 0; i < 300 && stopped == 0; i++)
+        {
+            float x = machine.body.position.x;
+            EngineStandIn.Step(1);
+            float step = x - machine.body.position.x;
+            if (i > 60 && step < 0.2f) speeds.Add(step / Time.deltaTime);
+        }
+        RewiredStandIn.SetAxis("move_h", 0f);
+        Assert.Equal(1, stopped);
+        Assert.Equal(0, deaths);
+        Assert.Same(boy, GameAssets.Players.getOne());
+        Assert.Equal(3.3f, speeds.Average(), 0.1f);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
     public void J28_the_great_jim_weakens_under_slashes_hides_in_his_bell_through_a_wave_and_dies_when_the_final_bell_rings()
     {
         var savior = SwapTests.EnterAsSavior();

@@ -214,7 +214,7 @@ public class CombatTests
 
         GameHost.Act("wait 120");
         var back = GameAssets.Players.getOne();
-        Assert.StartsWith("Player", back.name);
+        Assert.StartsWith("Antar", back.name);
         Assert.Equal(Vector3.zero, back.Position);
         TestData.AssertNoErrors();
     }
