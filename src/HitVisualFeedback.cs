@@ -30,6 +30,7 @@ public class HitVisualFeedback : MonoBehaviour
     }
 
     private int index;
+    private ToolkitSource originalSource;
     
     [NaughtyAttributes.Button(enabledMode: EButtonEnableMode.Playmode)]
     public void RunFeedback()
@@ -52,7 +53,8 @@ public class HitVisualFeedback : MonoBehaviour
         // overlapping hits restart the flash instead of fighting over it.
         index += 1;
         var currentIndex = index;
-        var originalSource = ToolkitReference.Source;
+        // A hit during another's flash keeps the source saved before the first.
+        if (ToolkitReference.ToolkitProfile != HarmedProfile) originalSource = ToolkitReference.Source;
         ToolkitReference.Source = ToolkitSource.Profile;
         ToolkitReference.ToolkitProfile = HarmedProfile;
         setContributionTo(1f);
@@ -75,7 +77,7 @@ public class HitVisualFeedback : MonoBehaviour
             setContributionTo(EasingFunction.EaseInQuad(0, 1, 1-fraction));
         }
         
-        // Only the run that was not superseded restores the source it saw when it began.
+        // Only the run that was not superseded restores the source saved before the flash.
         ToolkitReference.ToolkitProfile = null;
         ToolkitReference.Source = originalSource;
     }

@@ -112,7 +112,7 @@ public class ProximityEnabler : MonoBehaviour
 
     private void OnTriggerExit2D(Collider2D other)
     {
-        if (mode != Mode.Distance)
+        if (mode != Mode.Distance || !enabled)
         {
             return;
         }

@@ -6,10 +6,6 @@ public class UIToggler : MonoBehaviour
 {
     public List<Canvas> canvases;
 
-    private void OnEnable()
-    {
-        this.enabled = false;
-    }
     protected void Start()
     {
         // In trailer mode every listed canvas is hidden. Outside trailer mode the canvases are
@@ -22,5 +18,6 @@ public class UIToggler : MonoBehaviour
             }
             
         }
+        this.enabled = false;
     }
 }

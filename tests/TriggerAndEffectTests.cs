@@ -218,4 +218,31 @@ public class TriggerAndEffectTests
         Assert.Equal(1f, scaler.matchWidthOrHeight);
         TestData.AssertNoErrors();
     }
+
+    [Fact]
+    public void J36_a_proximity_enabler_switches_its_objects_on_when_an_enabler_comes_near_and_once_enabled_leaves_them_on()
+    {
+        GameHost.Boot(TestData.NewFolder(), TestScene);
+        SpriteRenderer sprite = null;
+        Rigidbody2D enabler = null;
+        Build.Scene(() =>
+        {
+            var go = Build.Root("Statue");
+            sprite = Build.Add<SpriteRenderer>(go);
+            Build.Add<ProximityEnabler>(go, p => (p.radius, p.Components) = (5f, new Component[] { sprite }));
+            var camera = Build.Root("CameraEnabler", new Vector3(20f, 0f));
+            enabler = Build.Add<Rigidbody2D>(camera, b => b.bodyType = RigidbodyType2D.Kinematic);
+            Build.Add<CircleCollider2D>(camera, c => c.isTrigger = true);
+            Build.Add<TagManager>(camera, t => t.tags = new[] { CustomTags.Enabler });
+        })();
+        GameHost.Act("wait 5");
+        Assert.False(sprite.enabled);
+        enabler.position = new Vector2(3f, 0f);
+        GameHost.Act("wait 5");
+        Assert.True(sprite.enabled);
+        enabler.position = new Vector2(30f, 0f);
+        GameHost.Act("wait 5");
+        Assert.True(sprite.enabled);
+        TestData.AssertNoErrors();
+    }
 }

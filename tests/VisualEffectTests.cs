@@ -75,4 +75,48 @@ public class VisualEffectTests
         Assert.Equal(0f, ray.color.a);
         TestData.AssertNoErrors();
     }
+
+    [Fact]
+    public void J39_two_quick_hits_flash_the_harmed_profile_and_give_back_the_toolkit_source_the_sprite_had()
+    {
+        GameHost.Boot(TestData.NewFolder(), TestScene);
+        DV.SpriteToolkit.SpriteToolkitReference reference = null;
+        HitVisualFeedback feedback = null;
+        var harmed = Build.Asset<DV.SpriteToolkit.SpriteToolkitProfile>("Harmed");
+        Build.Scene(() =>
+        {
+            var go = Build.Root("Enemy");
+            reference = Build.Add<DV.SpriteToolkit.SpriteToolkitReference>(go, r => r.Source = DV.SpriteToolkit.ToolkitSource.Component);
+            feedback = Build.Add<HitVisualFeedback>(go, f => (f.ToolkitReference, f.HarmedProfile, f.AlsoRun) = (reference, harmed, new List<HitVisualFeedback>()));
+        })();
+        GameHost.Act("wait 2");
+        feedback.RunFeedback();
+        GameHost.Act("wait 6");
+        feedback.RunFeedback();
+        Assert.Equal(DV.SpriteToolkit.ToolkitSource.Profile, reference.Source);
+        Assert.Same(harmed, reference.ToolkitProfile);
+        GameHost.Act("wait 30");
+        Assert.Equal(DV.SpriteToolkit.ToolkitSource.Component, reference.Source);
+        Assert.Null(reference.ToolkitProfile);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
+    public void J39_in_trailer_mode_the_ui_toggler_hides_its_canvases_and_switches_itself_off()
+    {
+        GameHost.Boot(TestData.NewFolder(), TestScene);
+        BuildGameManager.Instance.TrailerMode = true;
+        Canvas hud = null;
+        UIToggler toggler = null;
+        Build.Scene(() =>
+        {
+            var go = Build.Root("HUD");
+            hud = Build.Add<Canvas>(go);
+            toggler = Build.Add<UIToggler>(go, t => t.canvases = new List<Canvas> { hud });
+        })();
+        GameHost.Act("wait 2");
+        Assert.False(hud.enabled);
+        Assert.False(toggler.enabled);
+        TestData.AssertNoErrors();
+    }
 }
