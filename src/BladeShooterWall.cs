@@ -145,18 +145,17 @@ public class BladeShooterWall : MonoBehaviour
 	{
 		int closestIndex = getClosestBladeIndex(position.x);
 		shooterList[closestIndex].Anticipate();
-		// Each iteration reaches one separation further out on both sides, so amount decides how
-		// far the spread goes.
+		// Each iteration re-anticipates the same two shooters at plus and minus separation, so
+		// amount only decides how many times they are hit, not how far the spread goes.
 		for (int i = 1; i < amount; i += separation)
 		{
-			int offset = i - 1 + separation;
-			if (closestIndex + offset <= shooterList.Count - 1)
+			if (closestIndex + separation <= shooterList.Count - 1)
 			{
-				shooterList[closestIndex + offset].Anticipate();
+				shooterList[closestIndex + separation].Anticipate();
 			}
-			if (closestIndex - offset >= 0)
+			if (closestIndex - separation >= 0)
 			{
-				shooterList[closestIndex - offset].Anticipate();
+				shooterList[closestIndex - separation].Anticipate();
 			}
 		}
 	}
@@ -170,14 +169,13 @@ public class BladeShooterWall : MonoBehaviour
 		shooterList[closestIndex].Shoot();
 		for (int i = 1; i < amount; i += separation)
 		{
-			int offset = i - 1 + separation;
-			if (closestIndex + offset <= shooterList.Count - 1)
+			if (closestIndex + separation <= shooterList.Count - 1)
 			{
-				shooterList[closestIndex + offset].Shoot();
+				shooterList[closestIndex + separation].Shoot();
 			}
-			if (closestIndex - offset >= 0)
+			if (closestIndex - separation >= 0)
 			{
-				shooterList[closestIndex - offset].Shoot();
+				shooterList[closestIndex - separation].Shoot();
 			}
 		}
 	}
@@ -402,10 +400,11 @@ public class BladeShooterWall : MonoBehaviour
 		while (coreographyRunning)
 		{
 			int i;
-			// A short last group pokes what it has.
+			// Unlike the FinalCryShoots loops, this bound does not leave room for a whole group,
+			// so i + j can run past the end when the count is not a multiple of amount.
 			for (i = 0; i < shooterList.Count; i += amount * 2)
 			{
-				for (int j = 0; j < amount && i + j < shooterList.Count; j++)
+				for (int j = 0; j < amount; j++)
 				{
 					shooterList[i + j].Poke(0.25f, 7f, 1f);
 				}
@@ -418,7 +417,7 @@ public class BladeShooterWall : MonoBehaviour
 			i = amount;
 			while (i < shooterList.Count)
 			{
-				for (int k = 0; k < amount && i + k < shooterList.Count; k++)
+				for (int k = 0; k < amount; k++)
 				{
 					shooterList[i + k].Poke(0.25f, 7f, 1f);
 				}

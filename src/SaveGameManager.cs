@@ -827,15 +827,8 @@ public class SaveGameManager : SingletonScriptableObject<SaveGameManager>
         }
         else
         {
-            // A file that is not JSON (JsonUtility throws) gives a fresh copy of the default save.
-            try
-            {
-                store.loadFromJSON(s);
-            }
-            catch (ArgumentException)
-            {
-                store = Instantiate<SaveGame>(this.defaultSaveGame);
-            }
+
+            store.loadFromJSON(s);
         }
 
         if (debug)

@@ -14,7 +14,6 @@ public class SlowMotionControl : MonoBehaviour
     public float defaultFreeze = 0.05f;
 
     private bool freezed = false;
-    private bool paused = false;
     private int index = 0;
 
     public void Awake()
@@ -26,9 +25,8 @@ public class SlowMotionControl : MonoBehaviour
 
     private bool OnFreeze(Context ctx, float time)
     {
-        // Freeze requests during a pause are dropped. A zero or negative time uses defaultFreeze.
-        if (!paused)
-            this.OnFreeze(time <= 0 ? defaultFreeze : time);
+        // A zero or negative time uses defaultFreeze.
+        this.OnFreeze(time <= 0 ? defaultFreeze : time);
         return false;
     }
 
@@ -39,13 +37,11 @@ public class SlowMotionControl : MonoBehaviour
         // pause handling.
         this.index += 1;
         this.freezed = false;
-        this.paused = true;
         return false;
     }
 
     private bool OnUnPaused(Context ctx, Void a)
     {
-        this.paused = false;
         return false;
     }
 

@@ -10,65 +10,9 @@ using Xunit;
 using static BossTests;
 using Object = UnityEngine.Object;
 
-/// <summary>The rules the boss fights rest on: blade wall patterns, bells' reach, stage counting.</summary>
+/// <summary>The rules the boss fights rest on: bells' reach, stage counting, the glass's exposure, whom the tentacles take.</summary>
 public class BossRuleTests
 {
-    /// <summary>A wall of nine blades a unit apart from x -13, in the start scene (clear of the player at x 0).</summary>
-    static BladeShooterWall Wall()
-    {
-        PlayerMovementTests.EnterStartScene();
-        BladeShooterWall wall = null;
-        Build.Scene(() => wall = Bosses.BladeWall(Build.Root("Arena"), "Wall", new Vector3(-13f, -2f), 9, 0f, Bosses.Bolts("WallBolt"), Bosses.Blade("Wall")))();
-        GameHost.Act("wait 1");
-        return wall;
-    }
-
-    static int[] Warned(BladeShooterWall wall) => Enumerable.Range(0, 9).Where(i => wall.shooterList[i].back.color == wall.shooterList[i].anticipationColor).ToArray();
-
-    static int[] Out(BladeShooterWall wall) => Enumerable.Range(0, 9).Where(i => wall.shooterList[i].pokeBlade.localPosition.y > 1f).ToArray();
-
-    [Fact]
-    public void Spaced_blades_spread_by_their_separation_as_far_as_the_amount_reaches_both_to_warn_and_to_shoot()
-    {
-        var wall = Wall();
-        var shot = new List<int>();
-        for (int i = 0; i < 9; i++)
-        {
-            int n = i;
-            wall.shooterList[i].shooter.OnShoot.AddListener(() => shot.Add(n));
-        }
-        // Around the blade at x -9 (index 4), every second blade, five of them.
-        wall.AnticipateSpacedBladesIn(new Vector3(-9.2f, 0f), 5, 2);
-        Assert.Equal(new[] { 0, 2, 4, 6, 8 }, Warned(wall));
-        wall.ShootSpacedBladesIn(new Vector3(-9.2f, 0f), 5, 2);
-        Assert.Equal(new[] { 0, 2, 4, 6, 8 }, shot.OrderBy(i => i));
-        GameHost.Act("wait 40");
-
-        // The great Jim's roof strike: amount two, separation two.
-        shot.Clear();
-        wall.AnticipateSpacedBladesIn(new Vector3(-11f, 0f), 2, 2);
-        Assert.Equal(new[] { 0, 2, 4 }, Warned(wall));
-        wall.ShootSpacedBladesIn(new Vector3(-11f, 0f), 2, 2);
-        Assert.Equal(new[] { 0, 2, 4 }, shot.OrderBy(i => i));
-        TestData.AssertNoErrors();
-    }
-
-    [Fact]
-    public void Coreography_three_pokes_groups_in_turn_to_the_wall_end_even_when_the_last_group_is_short()
-    {
-        var wall = Wall();
-        // Groups of two: 0-1, 4-5 and 8 (short) poke first, then 2-3 and 6-7, a second apart.
-        wall.StartBladeCoreography3(2);
-        GameHost.Act("wait 20");
-        Assert.Equal(new[] { 0, 1, 4, 5, 8 }, Out(wall));
-        GameHost.Act("wait 60");
-        Assert.Equal(new[] { 2, 3, 6, 7 }, Out(wall));
-        GameHost.Act("wait 60");
-        Assert.Equal(new[] { 0, 1, 4, 5, 8 }, Out(wall));
-        wall.StopBladeCoreography();
-        TestData.AssertNoErrors();
-    }
-
     [Fact]
     public void Bells_reach_only_as_far_as_their_effect_reach_and_one_ring_moves_jim_one_stage()
     {

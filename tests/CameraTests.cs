@@ -10,7 +10,7 @@ using Xunit;
 
 public class CameraTests
 {
-    static string Live() => CinemachineCore.Instance.GetActiveBrain(0).ActiveVirtualCamera?.Name;
+    static string Live() => CinemachineCore.Instance.GetActiveBrain(0).ActiveVirtualCamera?.VirtualCameraGameObject.name;
 
     /// <summary>An area camera following the given target (null: the players).</summary>
     static VirtualCameraHandler AreaCamera(string name, Vector3 position, CinemachineTargetGroup group = null)

@@ -207,7 +207,7 @@ public class CinematicTests
         return letter;
     }
 
-    static string Live() => CinemachineCore.Instance.GetActiveBrain(0).ActiveVirtualCamera?.Name;
+    static string Live() => CinemachineCore.Instance.GetActiveBrain(0).ActiveVirtualCamera?.VirtualCameraGameObject.name;
 
     [Fact]
     public void A_cinematic_item_takes_the_camera_and_control_turns_its_pages_and_gives_them_back_once_read()
@@ -282,25 +282,27 @@ public class CinematicTests
             });
         })();
         var brain = CinemachineCore.Instance.GetActiveBrain(0);
+        bool Blending(string from) => CinemachineCore.Instance.IsLive(GameObject.Find(from).GetComponent<CinemachineVirtualCamera>());
 
+        // While the brain blends, the camera it leaves is still live (as CameraActivationControl sees it).
         attention.StartAttention();
         GameHost.Act("wait 70");
         Assert.Equal("Attention", Live());
-        Assert.True(brain.IsBlending);
+        Assert.True(Blending("CM Start"));
         Assert.False(input.enabled);
         Assert.Equal(new Vector2(0f, -120f), bands.top.rectTransform.anchoredPosition);
 
         GameHost.Act("wait 70");
-        Assert.False(brain.IsBlending);
+        Assert.False(Blending("CM Start"));
         Assert.Equal(new Vector3(10f, 3f, -10f), brain.transform.position);
         GameHost.Act("wait 60");
         Assert.Equal("CM Start", Live());
         Assert.False(input.enabled);
         GameHost.Act("wait 60");
         Assert.True(input.enabled);
-        Assert.True(brain.IsBlending);
+        Assert.True(Blending("Attention"));
         GameHost.Act("wait 60");
-        Assert.False(brain.IsBlending);
+        Assert.False(Blending("Attention"));
         Assert.Equal(Vector2.zero, bands.top.rectTransform.anchoredPosition);
         TestData.AssertNoErrors();
     }

@@ -342,7 +342,7 @@ public class ItemInteractionTests
         Assert.InRange(player.Position.x, -9f + 3f - 1.4f, -9f + 3f - 1.4f + 0.2f);
         Assert.True(player.Velocity.x > 0f, "the run goes on");
         Assert.Equal(1, arrivals);
-        Assert.Equal("CM West", CinemachineCore.Instance.GetActiveBrain(0).ActiveVirtualCamera?.Name);
+        Assert.Equal("CM West", CinemachineCore.Instance.GetActiveBrain(0).ActiveVirtualCamera?.VirtualCameraGameObject.name);
         GameHost.Act("wait 10");
 
         RewiredStandIn.SetAxis("move_h", -1f);

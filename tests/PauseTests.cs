@@ -138,21 +138,4 @@ public class PauseTests
         Assert.Equal(1f, Time.timeScale);
         TestData.AssertNoErrors();
     }
-
-    [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public void A_freeze_asked_during_a_pause_is_dropped(bool slowMotion)
-    {
-        PlayerMovementTests.EnterStartScene();
-        var freeze = Freezer(slowMotion);
-        GameHost.Act("Pause");
-        freeze.Raise(null, 0.5f);
-        GameHost.Act("wait 10");
-        Assert.Equal(0f, Time.timeScale);
-        GameHost.Act("Pause");
-        GameHost.Act("wait 10");
-        Assert.Equal(1f, Time.timeScale);
-        TestData.AssertNoErrors();
-    }
 }

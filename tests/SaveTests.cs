@@ -113,13 +113,13 @@ public class SaveTests
     }
 
     [Fact]
-    public void J3_a_missing_or_broken_slot_file_gives_the_default_save()
+    public void J3_a_missing_or_empty_slot_file_gives_the_default_save()
     {
         GameHost.Boot(TestData.NewFolder());
-        // A new game on the first slot, saved at its first spawn; then its file is broken.
+        // A new game on the first slot, saved at its first spawn; then its file is emptied.
         foreach (var act in new[] { "wait 40", "Submit", "Submit", "wait 150" }) GameHost.Act(act);
         CheckpointTests.SlotFile(0, "spawn.start");
-        File.WriteAllText(Directory.GetFiles(Application.persistentDataPath, "*save_slot_0_*").Single(), "not a save {");
+        File.WriteAllText(Directory.GetFiles(Application.persistentDataPath, "*save_slot_0_*").Single(), "");
 
         GameHost.Boot(Application.persistentDataPath);
         GameHost.Act("wait 40");

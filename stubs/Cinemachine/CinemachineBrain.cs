@@ -22,7 +22,7 @@ namespace Cinemachine
         public ICinemachineCamera ActiveVirtualCamera => CinemachineCore.Instance.TopCamera();
 
         /// <summary>True while the brain eases from the previous live camera to the current one.</summary>
-        public bool IsBlending => blendFrom != null && blendElapsed < blend.BlendTime;
+        bool IsBlending => blendFrom != null && blendElapsed < blend.BlendTime;
 
         /// <summary>True when the camera is the live one or the one being blended away from.</summary>
         public bool IsLive(ICinemachineCamera vcam)

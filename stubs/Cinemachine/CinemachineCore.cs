@@ -10,10 +10,6 @@ namespace Cinemachine
     /// <summary>What a brain can show: a virtual camera.</summary>
     public interface ICinemachineCamera
     {
-        string Name { get; }
-
-        int Priority { get; set; }
-
         GameObject VirtualCameraGameObject { get; }
     }
 

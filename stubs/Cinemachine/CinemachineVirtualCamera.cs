@@ -20,10 +20,6 @@ namespace Cinemachine
 
         public virtual Transform Follow { get; set; }
 
-        public virtual Transform LookAt { get; set; }
-
-        public string Name => name;
-
         public GameObject VirtualCameraGameObject => this ? gameObject : null;
 
         protected virtual void OnEnable() => CinemachineCore.Instance.AddActiveCamera(this);
@@ -57,18 +53,11 @@ namespace Cinemachine
     public class CinemachineVirtualCamera : CinemachineVirtualCameraBase
     {
         [SerializeField] Transform m_Follow;
-        [SerializeField] Transform m_LookAt;
 
         public override Transform Follow
         {
             get => m_Follow;
             set => m_Follow = value;
-        }
-
-        public override Transform LookAt
-        {
-            get => m_LookAt;
-            set => m_LookAt = value;
         }
     }
 

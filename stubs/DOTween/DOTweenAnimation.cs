@@ -2,18 +2,17 @@
 // set up as data on a GameObject. It builds its tween from the shortcuts when it wakes (or, if it had
 // no animation type then, at Start), plays it unless autoPlay is off, and kills it when destroyed.
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace DG.Tweening
 {
     public class DOTweenAnimation : MonoBehaviour
     {
         /// <summary>What the tween animates.</summary>
-        public enum AnimationType { None, Move, LocalMove, Rotate, LocalRotate, Scale, Fade, Color }
+        public enum AnimationType { None, Move, LocalMove, Rotate, LocalRotate, Scale }
 
         public AnimationType animationType;
 
-        /// <summary>The animated component; when null, the matching one on this GameObject (its Transform, or a SpriteRenderer, CanvasGroup or UI graphic for Fade and Color).</summary>
+        /// <summary>The animated component; when null, this GameObject's Transform.</summary>
         public Component target;
 
         public float duration = 1f;
@@ -32,10 +31,6 @@ namespace DG.Tweening
 
         /// <summary>End of Move, LocalMove, Rotate, LocalRotate and Scale.</summary>
         public Vector3 endValueV3;
-        /// <summary>End alpha of Fade.</summary>
-        public float endValueFloat;
-        /// <summary>End of Color.</summary>
-        public Color endValueColor = Color.white;
 
         /// <summary>The tween built by CreateTween (kept after it is killed).</summary>
         public Tween tween;
@@ -89,9 +84,7 @@ namespace DG.Tweening
 
         Tween Build()
         {
-            Component c = target != null ? target : DefaultTarget();
-            if (c == null) return null;
-            Transform tr = c as Transform ?? c.transform;
+            Transform tr = target != null ? target.transform : transform;
             switch (animationType)
             {
                 case AnimationType.Move: return tr.DOMove(endValueV3, duration);
@@ -99,36 +92,8 @@ namespace DG.Tweening
                 case AnimationType.Rotate: return tr.DORotate(endValueV3, duration);
                 case AnimationType.LocalRotate: return tr.DOLocalRotate(endValueV3, duration);
                 case AnimationType.Scale: return tr.DOScale(endValueV3, duration);
-                case AnimationType.Fade:
-                    switch (c)
-                    {
-                        case SpriteRenderer sr: return sr.DOFade(endValueFloat, duration);
-                        case CanvasGroup cg: return cg.DOFade(endValueFloat, duration);
-                        case Graphic g:
-                            return ShortcutExtensions.Value(g, () => g.color.a, a => { var col = g.color; col.a = a; g.color = col; }, endValueFloat, duration);
-                    }
-                    return null;
-                case AnimationType.Color:
-                    switch (c)
-                    {
-                        case SpriteRenderer sr: return sr.DOColor(endValueColor, duration);
-                        case Graphic g: return ShortcutExtensions.Value(g, () => g.color, col => g.color = col, endValueColor, duration);
-                    }
-                    return null;
             }
             return null;
-        }
-
-        Component DefaultTarget()
-        {
-            if (animationType == AnimationType.Fade || animationType == AnimationType.Color)
-            {
-                if (TryGetComponent(out SpriteRenderer sr)) return sr;
-                if (animationType == AnimationType.Fade && TryGetComponent(out CanvasGroup cg)) return cg;
-                if (TryGetComponent(out Graphic g)) return g;
-                return null;
-            }
-            return animationType == AnimationType.None ? null : transform;
         }
     }
 }

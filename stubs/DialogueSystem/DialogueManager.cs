@@ -198,7 +198,7 @@ namespace PixelCrushers.DialogueSystem
 
         static DialogueSystemStandIn() => Hook();
 
-        /// <summary>Clears the stand-in on EngineStandIn.Reset: conversations, variables, language, Lua functions, the active conversation.</summary>
+        /// <summary>Clears the stand-in on EngineStandIn.Reset: conversations, language, Lua functions, the active conversation.</summary>
         internal static void Hook()
         {
             if (hooked) return;
@@ -214,9 +214,6 @@ namespace PixelCrushers.DialogueSystem
         /// <summary>The language last set by DialogueManager.SetLanguage (null before).</summary>
         public static string Language { get; internal set; }
 
-        /// <summary>The Lua Variable[] table.</summary>
-        public static Dictionary<string, object> Variables { get; } = new Dictionary<string, object>();
-
         /// <summary>A conversation of the database: its Lua lines run, in order, when it starts.</summary>
         public static void AddConversation(string title, params string[] luaLines) => conversations[title] = luaLines ?? Array.Empty<string>();
 
@@ -226,7 +223,6 @@ namespace PixelCrushers.DialogueSystem
         internal static void Clear()
         {
             conversations.Clear();
-            Variables.Clear();
             Language = null;
         }
     }

@@ -68,7 +68,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
 
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
 

@@ -35,7 +35,7 @@ namespace UnityEngine
             Save();
         }
 
-        public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
+        static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
 
         public static bool HasKey(string key) => Values.ContainsKey(key);
 

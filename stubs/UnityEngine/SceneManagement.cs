@@ -64,10 +64,6 @@ namespace UnityEngine.SceneManagement
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
-        public static event Action<Scene> sceneUnloaded;
-
-        public static event Action<Scene, Scene> activeSceneChanged;
-
         public static Scene GetActiveScene() => new Scene(activeHandle);
 
         public static void LoadScene(string sceneName, LoadSceneMode mode) => pending.Add((sceneName, mode, null, 0));
@@ -101,7 +97,6 @@ namespace UnityEngine.SceneManagement
             var scene = new Scene(handle);
             foreach (var root in scene.GetRootGameObjects()) root.DestroyHierarchy();
             scenes.Remove(handle);
-            sceneUnloaded?.Invoke(scene);
         }
 
         /// <summary>Loads at once: used by the boot and by the frame for the loads asked before it.</summary>
@@ -114,12 +109,10 @@ namespace UnityEngine.SceneManagement
                 foreach (var h in scenes.Keys.Where(h => h != DontDestroyOnLoadHandle).ToList()) Unload(h);
             int handle = nextHandle++;
             scenes[handle] = new Info { name = Path.GetFileNameWithoutExtension(path), path = path, buildIndex = index };
-            var old = GetActiveScene();
             int previous = activeHandle;
             activeHandle = handle;
             if (builders.TryGetValue(path, out var build)) build();
             if (mode == LoadSceneMode.Additive && scenes.ContainsKey(previous)) activeHandle = previous;
-            else activeSceneChanged?.Invoke(old, GetActiveScene());
             sceneLoaded?.Invoke(new Scene(handle), mode);
         }
 
@@ -129,8 +122,6 @@ namespace UnityEngine.SceneManagement
             pending.Clear();
             activeHandle = 0;
             sceneLoaded = null;
-            sceneUnloaded = null;
-            activeSceneChanged = null;
         }
     }
 }

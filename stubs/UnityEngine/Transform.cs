@@ -76,14 +76,12 @@ namespace UnityEngine
             this.rotation = rotation;
         }
 
-        public void SetSiblingIndex(int index)
+        public void SetAsLastSibling()
         {
             if (parentValue == null) return;
             parentValue.children.Remove(this);
-            parentValue.children.Insert(Math.Clamp(index, 0, parentValue.children.Count), this);
+            parentValue.children.Add(this);
         }
-
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         public bool IsChildOf(Transform p)
         {

@@ -43,12 +43,12 @@ namespace Lightbug.CharacterControllerPro.Core
         /// <summary>How far below the feet ground still counts when the actor was not grounded.</summary>
         const float GroundCheckDistance = 0.05f;
 
-        [Header("Ground")]
-        public float slopeLimit = 55f;
         /// <summary>Steps up to this height are climbed while grounded.</summary>
-        public float stepUpDistance = 0.5f;
+        const float StepUpDistance = 0.5f;
         /// <summary>While grounded, ground this far below is followed (steps down).</summary>
-        public float stepDownDistance = 0.5f;
+        const float StepDownDistance = 0.5f;
+
+        [Header("Ground")]
         /// <summary>Never grounded while set (this project's addition).</summary>
         public bool alwaysNotGrounded;
         /// <summary>Moves without collisions while set.</summary>
@@ -224,7 +224,8 @@ namespace Lightbug.CharacterControllerPro.Core
         /// <summary>The center of the lower round end of the capsule.</summary>
         public Vector3 BottomCenter => Position + Up * (BodySize.x * 0.5f);
 
-        public float SlopeLimit => slopeLimit;
+        /// <summary>The steepest ground that is stable (degrees).</summary>
+        public float SlopeLimit => 55f;
 
         // ---------------------------------------------------------------- ground
 
@@ -395,7 +396,7 @@ namespace Lightbug.CharacterControllerPro.Core
             Init();
             forceNotGroundedFrames = 0;
             var pos = (Vector2)Position;
-            if (CastBody(pos, Vector2.down, stepDownDistance + GroundCheckDistance, out var hit, out float d))
+            if (CastBody(pos, Vector2.down, StepDownDistance + GroundCheckDistance, out var hit, out float d))
             {
                 pos.y -= d;
                 Position = pos;
@@ -546,9 +547,9 @@ namespace Lightbug.CharacterControllerPro.Core
             if (!CastBody(pos, dir, dist, out var hit, out float free)) return pos + dir * dist;
 
             // A low step in front of a grounded actor is climbed.
-            if (grounded && stepUpDistance > 0f && Mathf.Abs(hit.normal.x) > 0.5f)
+            if (grounded && Mathf.Abs(hit.normal.x) > 0.5f)
             {
-                float rise = stepUpDistance;
+                float rise = StepUpDistance;
                 if (CastBody(pos, Vector2.up, rise, out _, out float room)) rise = room;
                 if (rise > Skin)
                 {
@@ -595,7 +596,7 @@ namespace Lightbug.CharacterControllerPro.Core
                 ClearGround();
                 return;
             }
-            float reach = groundedBefore ? stepDownDistance : GroundCheckDistance;
+            float reach = groundedBefore ? StepDownDistance : GroundCheckDistance;
             if (!CastBody(pos, Vector2.down, reach, out var hit, out float d) || hit.normal.y <= 0f)
             {
                 ClearGround();
@@ -619,10 +620,10 @@ namespace Lightbug.CharacterControllerPro.Core
             lastGroundObject = groundCollider.gameObject;
             groundPoint = hit.point;
             groundNormal = hit.normal;
-            isStable = Vector3.Angle(Up, groundNormal) <= slopeLimit;
+            isStable = Vector3.Angle(Up, groundNormal) <= SlopeLimit;
 
             // The feet's center over nothing: the actor stands on an edge.
-            var below = Physics2D.RaycastAll(pos + Vector2.up * Skin, Vector2.down, stepDownDistance + 2f * Skin, CollisionMask());
+            var below = Physics2D.RaycastAll(pos + Vector2.up * Skin, Vector2.down, StepDownDistance + 2f * Skin, CollisionMask());
             isOnEdge = true;
             foreach (var h in below)
                 if (Blocks(h.collider)) { isOnEdge = false; break; }

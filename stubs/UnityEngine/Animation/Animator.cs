@@ -95,9 +95,7 @@ namespace UnityEngine
 
         public void SetBool(int id, bool value) => bools[id] = value;
 
-        public bool GetBool(string name) => GetBool(StringToHash(name));
-
-        public bool GetBool(int id) => bools.TryGetValue(id, out bool v) && v;
+        public bool GetBool(string name) => bools.TryGetValue(StringToHash(name), out bool v) && v;
 
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
 

@@ -56,7 +56,7 @@ namespace UnityEngine
 
         public override bool Equals(object other) => other is Bounds b && Equals(b);
         public bool Equals(Bounds other) => center.Equals(other.center) && extents.Equals(other.extents);
-        public override int GetHashCode() => center.GetHashCode() ^ (extents.GetHashCode() << 2);
+        public override int GetHashCode() => HashCode.Combine(center, extents);
         public override string ToString() => "Center: " + center + ", Extents: " + extents;
     }
 }

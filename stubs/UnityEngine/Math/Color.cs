@@ -60,7 +60,7 @@ namespace UnityEngine
 
         public override bool Equals(object other) => other is Color c && Equals(c);
         public bool Equals(Color other) => r == other.r && g == other.g && b == other.b && a == other.a;
-        public override int GetHashCode() => r.GetHashCode() ^ (g.GetHashCode() << 2) ^ (b.GetHashCode() >> 2) ^ (a.GetHashCode() >> 1);
+        public override int GetHashCode() => HashCode.Combine(r, g, b, a);
 
         public override string ToString()
         {

@@ -57,28 +57,26 @@ namespace UnityEngine
             return SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
         }
 
-        // Critically damped spring (Game Programming Gems 4, 1.10), as Unity implements it.
+        /// <summary>
+        /// Moves toward the target as a critically damped spring that settles in about smoothTime: the spring
+        /// (stiffness from 2 / smoothTime) is solved over deltaTime, it pulls over at most maxSpeed × smoothTime,
+        /// and the result stops at the target instead of passing it.
+        /// </summary>
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
             smoothTime = Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float x = omega * deltaTime;
-            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-            float change = current - target;
-            float originalTo = target;
-            float maxChange = maxSpeed * smoothTime;
-            change = Clamp(change, -maxChange, maxChange);
-            target = current - change;
-            float temp = (currentVelocity + omega * change) * deltaTime;
-            currentVelocity = (currentVelocity - omega * temp) * exp;
-            float output = target + (change + temp) * exp;
-            // Do not overshoot the target.
-            if (originalTo - current > 0f == output > originalTo)
+            float rate = 2f / smoothTime;
+            float gap = Clamp(current - target, -maxSpeed * smoothTime, maxSpeed * smoothTime);
+            float decay = (float)Math.Exp(-rate * deltaTime);
+            float drift = (currentVelocity + rate * gap) * deltaTime;
+            float next = current - gap + (gap + drift) * decay;
+            if (target > current == next > target)
             {
-                output = originalTo;
-                currentVelocity = (output - originalTo) / deltaTime;
+                currentVelocity = 0f;
+                return target;
             }
-            return output;
+            currentVelocity = (currentVelocity - rate * drift) * decay;
+            return next;
         }
 
         public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
@@ -93,9 +91,11 @@ namespace UnityEngine
             return delta;
         }
 
+        /// <summary>Equal within a millionth of the larger magnitude (or both all but zero).</summary>
         public static bool Approximately(float a, float b)
         {
-            return Math.Abs(b - a) < Max(0.000001f * Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
+            float scale = Math.Max(Math.Abs(a), Math.Abs(b));
+            return Math.Abs(a - b) <= scale * 1e-6f + 1e-44f;
         }
 
         // Ken Perlin's improved gradient noise on the plane z = 0, mapped from about [-1, 1] to [0, 1].

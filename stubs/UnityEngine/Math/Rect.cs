@@ -21,14 +21,6 @@ namespace UnityEngine
             this.height = height;
         }
 
-        public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y)
-        {
-        }
-
-        public Rect(Rect source) : this(source.x, source.y, source.width, source.height)
-        {
-        }
-
         public Vector2 center
         {
             get => new Vector2(x + width / 2f, y + height / 2f);
@@ -44,7 +36,7 @@ namespace UnityEngine
 
         public override bool Equals(object other) => other is Rect r && Equals(r);
         public bool Equals(Rect other) => x == other.x && y == other.y && width == other.width && height == other.height;
-        public override int GetHashCode() => x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1);
+        public override int GetHashCode() => HashCode.Combine(x, y, width, height);
 
         public override string ToString()
         {

@@ -137,32 +137,22 @@ namespace UnityEngine
             return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
         }
 
-        // Critically damped spring, as Unity implements it: the change is clamped to maxSpeed * smoothTime
-        // and the result never overshoots the target.
+        /// <summary>Mathf.SmoothDamp in space: the gap pulled over is at most maxSpeed × smoothTime long.</summary>
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
             smoothTime = Math.Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float x = omega * deltaTime;
-            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-            Vector3 change = current - target;
-            Vector3 originalTo = target;
-            float maxChange = maxSpeed * smoothTime;
-            float sqrMag = change.sqrMagnitude;
-            if (sqrMag > maxChange * maxChange)
+            float rate = 2f / smoothTime;
+            Vector3 gap = ClampMagnitude(current - target, maxSpeed * smoothTime);
+            float decay = (float)Math.Exp(-rate * deltaTime);
+            Vector3 drift = (currentVelocity + rate * gap) * deltaTime;
+            Vector3 next = current - gap + (gap + drift) * decay;
+            if (Dot(target - current, next - target) > 0f)
             {
-                change = change / (float)Math.Sqrt(sqrMag) * maxChange;
+                currentVelocity = zero;
+                return target;
             }
-            target = current - change;
-            Vector3 temp = (currentVelocity + omega * change) * deltaTime;
-            currentVelocity = (currentVelocity - omega * temp) * exp;
-            Vector3 output = target + (change + temp) * exp;
-            if (Dot(originalTo - current, output - originalTo) > 0f)
-            {
-                output = originalTo;
-                currentVelocity = (output - originalTo) / deltaTime;
-            }
-            return output;
+            currentVelocity = (currentVelocity - rate * drift) * decay;
+            return next;
         }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
@@ -185,7 +175,7 @@ namespace UnityEngine
 
         public override bool Equals(object other) => other is Vector3 v && Equals(v);
         public bool Equals(Vector3 other) => x == other.x && y == other.y && z == other.z;
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
+        public override int GetHashCode() => HashCode.Combine(x, y, z);
 
         public override string ToString() => ToString("F2");
 

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.ParticleSystem (the engine is not available here): nothing is drawn and
 // particles have no positions, but the system really runs: its play state (playing, paused,
 // stopped), start delay, duration and looping, emission by rate over time (scaled time times the
-// simulation speed) and Emit, each particle living for the start lifetime, playOnAwake when enabled,
+// simulation speed), each particle living for the start lifetime, playOnAwake when enabled,
 // and the Play/Stop/Pause/Clear calls on its child systems. The modules are structs that refer to
 // their system, so `var m = ps.main; m.duration = 2;` changes the system, as in the engine.
 using System;
@@ -11,58 +11,20 @@ namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
 
-    internal enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
-
     public sealed class ParticleSystem : Component
     {
-        /// <summary>A value that is a constant, two constants or a curve over the system's time.</summary>
+        /// <summary>A value over the system's time; the game sets constants only.</summary>
         [Serializable]
         public struct MinMaxCurve
         {
-            [SerializeField] ParticleSystemCurveMode m_Mode;
-            [SerializeField] float m_ConstantMin;
-            [SerializeField] float m_ConstantMax;
-            [SerializeField] float m_CurveMultiplier;
-            [SerializeField] AnimationCurve m_Curve;
+            [SerializeField] float m_Constant;
 
-            public MinMaxCurve(float constant)
-            {
-                m_Mode = ParticleSystemCurveMode.Constant;
-                m_ConstantMin = m_ConstantMax = constant;
-                m_CurveMultiplier = 1f;
-                m_Curve = null;
-            }
-
-            public MinMaxCurve(float min, float max)
-            {
-                m_Mode = ParticleSystemCurveMode.TwoConstants;
-                m_ConstantMin = min;
-                m_ConstantMax = max;
-                m_CurveMultiplier = 1f;
-                m_Curve = null;
-            }
-
-            public MinMaxCurve(float multiplier, AnimationCurve curve)
-            {
-                m_Mode = ParticleSystemCurveMode.Curve;
-                m_ConstantMin = m_ConstantMax = 0f;
-                m_CurveMultiplier = multiplier;
-                m_Curve = curve;
-            }
+            public MinMaxCurve(float constant) => m_Constant = constant;
 
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
 
-            /// <summary>The value at a normalized time of the system's cycle (two constants give their middle).</summary>
-            internal float Evaluate(float normalizedTime)
-            {
-                switch (m_Mode)
-                {
-                    case ParticleSystemCurveMode.TwoConstants: return (m_ConstantMin + m_ConstantMax) * 0.5f;
-                    case ParticleSystemCurveMode.Curve:
-                    case ParticleSystemCurveMode.TwoCurves: return m_Curve == null ? 0f : m_Curve.Evaluate(normalizedTime) * m_CurveMultiplier;
-                    default: return m_ConstantMax;
-                }
-            }
+            /// <summary>The value at a normalized time of the system's cycle.</summary>
+            internal float Evaluate(float normalizedTime) => m_Constant;
         }
 
         public struct MainModule
@@ -240,8 +202,7 @@ namespace UnityEngine
             foreach (var ps in Systems(withChildren)) ps.particles.Clear();
         }
 
-        /// <summary>Emits particles now, whether or not the system plays.</summary>
-        public void Emit(int count)
+        void Emit(int count)
         {
             float life = m_StartLifetime.Evaluate(CycleTime());
             for (int i = 0; i < count && particles.Count < m_MaxParticles; i++) particles.Add(life);

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Physics2D (the engine is not available here): the settings (gravity,
-// simulation mode, queries hitting triggers, the layer collision matrix) and the queries the game makes
+// simulation mode, the layer collision matrix; layer-mask queries see triggers) and the queries the game makes
 // (ray, box and circle casts; box overlaps). Every shape is its axis-aligned box (box angles are taken
 // to the nearest quarter turn). Cast results are sorted by distance; a cast starting inside a collider
 // does not report it, as the project's settings have it.
@@ -24,14 +24,10 @@ namespace UnityEngine
         /// <summary>FixedUpdate: a step after each FixedUpdate; Update: once a frame; Script: only Simulate.</summary>
         public static SimulationMode2D simulationMode { get; set; } = SimulationMode2D.FixedUpdate;
 
-        /// <summary>Whether the layer-mask queries see trigger colliders.</summary>
-        public static bool queriesHitTriggers { get; set; } = true;
-
         internal static void ResetSettings()
         {
             gravity = new Vector2(0f, -9.81f);
             simulationMode = SimulationMode2D.FixedUpdate;
-            queriesHitTriggers = true;
         }
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) => PhysicsWorld2D.IgnoreLayerCollision(layer1, layer2, ignore);
@@ -52,7 +48,7 @@ namespace UnityEngine
             public static Filter Of(int layerMask, float minDepth, float maxDepth) => new Filter
             {
                 mask = layerMask,
-                triggers = queriesHitTriggers,
+                triggers = true,
                 useDepth = !float.IsNegativeInfinity(minDepth) || !float.IsPositiveInfinity(maxDepth),
                 minDepth = minDepth,
                 maxDepth = maxDepth,
