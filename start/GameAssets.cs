@@ -51,6 +51,8 @@ public static partial class GameAssets
     {
         foreach (var (key, text) in new[] { ("slot", "Slot"), ("newfile", "New game") })
             LocalizationStandIn.AddEntry("UI", key, "en", text);
+        // The sorting layer the scenes use besides Default: the characters' sprites are drawn on it.
+        MediaStandIn.AddSortingLayer("Characters");
 
         SceneLoad = Build.Asset<SceneLoadGameEvent>("SceneLoadEvent");
         PlayerDead = Build.Asset<PlayerDeadGameEvent>("PlayerDead");

@@ -38,7 +38,8 @@ public static class GameHost
     /// <summary>
     /// One act of the player: "Submit", "Up"/"Down"/"Left"/"Right" (menu navigation), "wait N",
     /// "Horizontal v [frames]" / "Vertical v [frames]" (an axis held), or an action name with the frames
-    /// it is held ("Jump", "Attack 10", "Delete 70"). Runs the frames the act takes, plus one (two for a
+    /// it is held ("Jump", "Attack 10", "Delete 70"), or "Key K[+K...] [frames]" (keyboard keys held together,
+    /// "Key LeftShift+Alpha1"). Runs the frames the act takes, plus one (two for a
     /// menu act: what the menu starts on the act resumes a frame later, as in the engine).
     /// </summary>
     public static void Act(string line)
@@ -63,6 +64,12 @@ public static class GameHost
                 RewiredStandIn.SetAxis(Action(w[0]), float.Parse(w[1], CultureInfo.InvariantCulture));
                 EngineStandIn.Step(Int(2, 1));
                 RewiredStandIn.SetAxis(Action(w[0]), 0f);
+                break;
+            case "key":
+                var keys = Array.ConvertAll(w[1].Split('+'), k => Enum.Parse<KeyCode>(k, true));
+                foreach (var k in keys) InputStandIn.Press(k);
+                EngineStandIn.Step(Int(2, 1));
+                foreach (var k in keys) InputStandIn.Release(k);
                 break;
             default:
                 RewiredStandIn.Press(Action(w[0]));

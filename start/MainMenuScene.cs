@@ -1,8 +1,8 @@
 // The main menu scene, as its scene file would hold it: the event system, the camera, Steam, the glyphs,
 // the brightness volume, rumble (answering the settings' vibration event), the dialogue language, the
 // scene loader with its black overlay, and the menu canvas with the game's MainMenu and SettingsMenu and
-// the panels, buttons, selectors, prompts and sounds they reference. Each panel's NavigationSetup chains its
-// buttons for up/down; texts are placeholders.
+// the panels, buttons, selectors, prompts and sounds they reference, the build's version and a "Demo" mark
+// that a demo build shows. Each panel's NavigationSetup chains its buttons for up/down; texts are placeholders.
 using System.Collections.Generic;
 using DV.Events;
 using FMODUnity;
@@ -83,6 +83,10 @@ public static partial class Scenes
             m.SaveGameSlot = GameAssets.Text("slot");
             m.SaveGameNewFile = GameAssets.Text("newfile");
         });
+
+        Build.Add<BuildVersion>(Build.Child<TextMeshProUGUI>(canvas, "Version").gameObject);
+        var demoMark = Build.Child<TextMeshProUGUI>(canvas, "DemoMark", t => { t.text = "Demo"; t.enabled = false; });
+        Build.Add<ConditionalDemoActions>(canvas, c => c.EnableOnDemo = new List<Component> { demoMark });
     }
 
     /// <summary>What the menus of every scene rest on: the event system, Steam, the glyphs and the brightness volume.</summary>

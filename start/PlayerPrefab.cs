@@ -46,7 +46,7 @@ public static partial class GameAssets
         player.layer = PlayerLayer;
 
         var graphics = Build.Child(player, "Graphics");
-        var sprite = Build.Add<SpriteRenderer>(graphics);
+        var sprite = Build.Add<SpriteRenderer>(graphics, s => s.sortingLayerName = "Characters");
         var animator = Build.Add<Animator>(graphics, a => a.runtimeAnimatorController = MediaStandIn.CreateAnimatorController("Player", "Idle"));
         var timer = BuildTimer(player);
 

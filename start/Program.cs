@@ -22,9 +22,9 @@ public static class Program
         {
             if (line.Trim() == "quit") break;
             try { GameHost.Act(line); }
-            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
+            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
             {
-                Console.WriteLine($"? {line.Trim()}: an act is an action name with frames, 'Horizontal 1 30', 'Submit', 'wait 60' or 'quit'");
+                Console.WriteLine($"? {line.Trim()}: an act is an action name with frames, 'Horizontal 1 30', 'Submit', 'Key LeftShift+Alpha1', 'wait 60' or 'quit'");
                 continue;
             }
             Show(line.Trim());

@@ -2,7 +2,9 @@
 // remote config and analytics managers, the 16:9 camera with its brain and the area's virtual camera
 // following the players, what the menus rest on (event system, Steam, glyphs, brightness), the dialogue
 // UI, the pause menu with its settings menu, the scene loader (black overlay, FMOD banks, loading logo),
-// the spawners of the player at the start spawn point and at the checkpoint's, and the level: ground on
+// the spawners of the player at the start spawn point, the demo's and the checkpoint's, the development
+// shortcuts (DebugSpawnLoader over the scene's spawn points, a debug sound on X heard at the camera's
+// listener), and the level: ground on
 // the "Ground" layer with a step and an end wall, two one-way edges stacked above each other (jump up
 // through them, drop down through them, or walk off the high one for a hard fall) and, past the left end
 // of the ground, the abyss whose InfiniteFall harm kills.
@@ -50,6 +52,10 @@ public static partial class Scenes
         var lens = Build.Add<Camera>(camera, c => c.orthographic = true);
         Build.Add<CinemachineBrain>(camera);
         Build.Add<FixedAspectRatioCamera>(camera, f => f._camera = lens);
+        var cameras = Build.Asset<DV.Sets.TransformRuntimeSet>("Cameras");
+        Build.Add<DV.Sets.RuntimeSetMember<Transform, DV.Sets.TransformRuntimeSet>>(camera, m => m.set = cameras);
+        Build.Add<StudioListener>(camera);
+        Build.Add<FollowCameraAudioListener>(camera, f => f.Follow = cameras);
         var area = Build.Root("CM Start", new Vector3(0f, 1f, -10f));
         Build.Add<CinemachineVirtualCamera>(area);
         var areaCamera = Build.Add<VirtualCameraHandler>(area, h => h.ActorSets.Add(GameAssets.Players));
@@ -75,16 +81,23 @@ public static partial class Scenes
             s.musicEvent.Event = FMODStandIn.Event("event:/Music/Lighthouse");
             s.ambientEvent.Event = FMODStandIn.Event("event:/Ambient/Lighthouse");
         });
-        // Where the player respawns once the checkpoint on the shore has saved.
-        Build.Add<CharacterActorSpawner>(Build.Root("Checkpoint Spawner", new Vector3(-10f, 0f)), s =>
+        // Where the player respawns once the checkpoint on the shore has saved, and where the demo starts.
+        foreach (var (name, point, x) in new[] { ("Checkpoint Spawner", GameAssets.CheckpointSpawn, -10f), ("Demo Spawner", GameAssets.DemoSpawn, -3f) })
+            Build.Add<CharacterActorSpawner>(Build.Root(name, new Vector3(x, 0f)), s =>
+            {
+                s.spawnPoint = point;
+                s.actor = GameAssets.PlayerPrefab;
+                s.enableCamera = areaCamera;
+                s.FMODMusicEvent = GameAssets.MusicEvent;
+                s.FMODAmbientEvent = GameAssets.AmbientEvent;
+                s.musicEvent.Event = FMODStandIn.Event("event:/Music/Lighthouse");
+                s.ambientEvent.Event = FMODStandIn.Event("event:/Ambient/Lighthouse");
+            });
+        Build.Add<DebugSpawnLoader>(Build.Root("Debug Spawn Loader"), d =>
         {
-            s.spawnPoint = GameAssets.CheckpointSpawn;
-            s.actor = GameAssets.PlayerPrefab;
-            s.enableCamera = areaCamera;
-            s.FMODMusicEvent = GameAssets.MusicEvent;
-            s.FMODAmbientEvent = GameAssets.AmbientEvent;
-            s.musicEvent.Event = FMODStandIn.Event("event:/Music/Lighthouse");
-            s.ambientEvent.Event = FMODStandIn.Event("event:/Ambient/Lighthouse");
+            d.SceneLoadEvent = GameAssets.SceneLoad;
+            d.SpawnPoints = new List<SceneSpawnPoint> { GameAssets.StartSpawn, GameAssets.CheckpointSpawn, GameAssets.DemoSpawn };
+            d.DebugSounds = new List<DebugSpawnLoader.AudioKeyMap> { new DebugSpawnLoader.AudioKeyMap { Key = KeyCode.X, Sound = FMODStandIn.Event("event:/Debug/Marker") } };
         });
 
         int ground = LayerMask.NameToLayer("Ground");

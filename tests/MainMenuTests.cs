@@ -36,6 +36,30 @@ public class MainMenuTests
     }
 
     [Fact]
+    public void J2_a_demo_build_shows_its_version_and_the_demo_start_which_loads_the_demo_spawn_point()
+    {
+        System.Environment.SetEnvironmentVariable("UNITY_APPLICATION_VERSION", "0.9d");
+        try
+        {
+            GameHost.Boot(TestData.NewFolder());
+            Acts("wait 40");
+            Assert.Equal("StartDemo", Selected());
+            Assert.False(Object.FindObjectOfType<MainMenu>().startGame.gameObject.activeSelf);
+            Assert.Equal("0.9d", GameObject.Find("Version").GetComponent<TMP_Text>().text);
+            Assert.True(GameObject.Find("DemoMark").GetComponent<TMP_Text>().enabled);
+
+            Acts("Submit", "wait 60");
+            Assert.Equal(GameAssets.StartScene, SceneManager.GetActiveScene().path);
+            Assert.Equal(new Vector3(-3f, 0f), GameAssets.Players.getOne().Position);
+            TestData.AssertNoErrors();
+        }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("UNITY_APPLICATION_VERSION", null);
+        }
+    }
+
+    [Fact]
     public void J2_a_long_delete_on_a_saved_slot_empties_it()
     {
         string data = TestData.NewFolder();

@@ -199,4 +199,30 @@ public class SceneLoadingTests
         Assert.False(PlayerPrefs.HasKey(TrailerControl.WATCHED_VIDEO));
         TestData.AssertNoErrors();
     }
+
+    [Fact]
+    public void J40_development_keys_load_a_listed_spawn_point_give_a_vanitas_and_play_a_debug_sound()
+    {
+        var player = PlayerMovementTests.EnterStartScene();
+        var save = SaveGameManager.Instance;
+
+        // Shift + 1 is spawn point 11, past the scene's three: nothing happens.
+        GameHost.Act("Key LeftShift+Alpha1");
+        GameHost.Act("wait 30");
+        Assert.Same(GameAssets.StartSpawn, save.CurrentSave.currentSpawnPoint);
+        Assert.Same(player, GameAssets.Players.getOne());
+
+        // V with 0 gives the first vanitas; X plays the debug sound at the camera's listener.
+        GameHost.Act("Key V+Alpha0");
+        Assert.True(save.HasVanitas(GameAssets.Vanitas));
+        GameHost.Act("Key X");
+        Assert.Equal(Camera.main.transform.position, FMODStandIn.Last("event:/Debug/Marker").Position);
+
+        // 1 saves the checkpoint's spawn point and loads its scene: the player comes back there.
+        GameHost.Act("Key Alpha1");
+        GameHost.Act("wait 150");
+        Assert.Same(GameAssets.CheckpointSpawn, save.CurrentSave.currentSpawnPoint);
+        Assert.Equal(new Vector3(-10f, 0f), GameAssets.Players.getOne().Position);
+        TestData.AssertNoErrors();
+    }
 }

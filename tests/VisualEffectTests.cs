@@ -119,4 +119,26 @@ public class VisualEffectTests
         Assert.False(toggler.enabled);
         TestData.AssertNoErrors();
     }
+
+    [Fact]
+    public void J39_a_sorting_event_puts_the_sprite_on_the_named_project_layer_and_an_unknown_name_on_default()
+    {
+        GameHost.Boot(TestData.NewFolder(), TestScene);
+        var sorting = Build.Asset<DV.Events.AnimationGameEvent>("Sorting");
+        SpriteRenderer sprite = null;
+        Build.Scene(() =>
+        {
+            var go = Build.Root("Climber");
+            sprite = Build.Add<SpriteRenderer>(go);
+            Build.Add<SpriteRendererSortingListener>(go, l => l.SortingEvent = sorting);
+        })();
+        GameHost.Act("wait 1");
+        sorting.Raise(null, new AnimationEvent { stringParameter = "Characters", intParameter = 5 });
+        Assert.Equal("Characters", sprite.sortingLayerName);
+        Assert.NotEqual(0, sprite.sortingLayerID);
+        Assert.Equal(5, sprite.sortingOrder);
+        sorting.Raise(null, new AnimationEvent { stringParameter = "Nowhere", intParameter = 1 });
+        Assert.Equal("Default", sprite.sortingLayerName);
+        TestData.AssertNoErrors();
+    }
 }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Application (the engine is not available here). persistentDataPath comes from
-// the environment variable UNITY_PERSISTENT_DATA_PATH (the host and the tests set it to a folder of their own).
+// the environment variable UNITY_PERSISTENT_DATA_PATH (the host and the tests set it to a folder of their own),
+// the build's version from UNITY_APPLICATION_VERSION ("1.0" when unset).
 using System;
 using System.IO;
 
@@ -18,7 +19,7 @@ namespace UnityEngine
             }
         }
 
-        public static string version => "1.0";
+        public static string version => Environment.GetEnvironmentVariable("UNITY_APPLICATION_VERSION") ?? "1.0";
 
         public static bool isPlaying => true;
 

@@ -1,5 +1,7 @@
-// Stand-in for the engine's legacy UnityEngine.Input (the engine is not available here). The host has no
-// keyboard of its own (the player's input comes through the Rewired stand-in), so no key is ever held.
+// Stand-in for the engine's legacy UnityEngine.Input (the engine is not available here): the keys the host
+// holds down (InputStandIn), as a keyboard would. GetKeyDown is true in the frame after the key went down.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public enum KeyCode
@@ -13,8 +15,26 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static bool GetKey(KeyCode key) => false;
+        /// <summary>The held keys and the frame each went down in.</summary>
+        internal static readonly Dictionary<KeyCode, int> held = new Dictionary<KeyCode, int>();
 
-        public static bool GetKeyDown(KeyCode key) => false;
+        static Input() => EngineStandIn.ResetHooks += held.Clear;
+
+        public static bool GetKey(KeyCode key) => held.ContainsKey(key);
+
+        public static bool GetKeyDown(KeyCode key) => held.TryGetValue(key, out int frame) && frame == Time.frameCount;
+    }
+
+    /// <summary>The host's keyboard.</summary>
+    public static class InputStandIn
+    {
+        /// <summary>Holds the key down from the next frame on.</summary>
+        public static void Press(KeyCode key)
+        {
+            if (!Input.held.ContainsKey(key)) Input.held[key] = Time.frameCount;
+        }
+
+        /// <summary>Lets the key go.</summary>
+        public static void Release(KeyCode key) => Input.held.Remove(key);
     }
 }

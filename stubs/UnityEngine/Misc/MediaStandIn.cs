@@ -9,6 +9,9 @@ namespace UnityEngine
 {
     public static class MediaStandIn
     {
+        /// <summary>Adds a sorting layer of the project after the others (a known name keeps its id); its id.</summary>
+        public static int AddSortingLayer(string name) => SortingLayer.Add(name);
+
         /// <summary>An animator controller whose animators start in `defaultState` (if given).</summary>
         public static RuntimeAnimatorController CreateAnimatorController(string name, string defaultState = null)
             => new RuntimeAnimatorController { name = name, defaultState = defaultState };

@@ -355,6 +355,14 @@ namespace UnityEngine
             return 0;
         }
 
+        internal static int Add(string name)
+        {
+            int id = NameToID(name);
+            if (id != 0 || name == "Default") return id;
+            all.Add((name, all.Count));
+            return all.Count - 1;
+        }
+
         public static string IDToName(int id)
         {
             foreach (var l in all) if (l.id == id) return l.name;
