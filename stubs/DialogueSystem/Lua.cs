@@ -20,9 +20,9 @@ namespace PixelCrushers.DialogueSystem
 
             public Result(object value) => this.value = value;
 
-            public bool AsBool => value is bool b ? b : value is double d && d != 0;
+            public bool AsBool => value is bool b && b;
 
-            public int AsInt => value is double d ? (int)d : value is bool b && b ? 1 : 0;
+            public int AsInt => value is IConvertible c && !(value is string) ? c.ToInt32(CultureInfo.InvariantCulture) : 0;
         }
 
         static readonly Dictionary<string, (object target, MethodInfo method)> functions = new Dictionary<string, (object, MethodInfo)>();
@@ -78,8 +78,7 @@ namespace PixelCrushers.DialogueSystem
             try
             {
                 object value = f.method.Invoke(f.method.IsStatic ? null : f.target, clrArgs);
-                if (!m.Groups[1].Success) return new Result(null);
-                return new Result(value is bool || value is string || value == null ? value : Convert.ToDouble(value, CultureInfo.InvariantCulture));
+                return new Result(m.Groups[1].Success ? value : null);
             }
             catch (TargetInvocationException e)
             {
