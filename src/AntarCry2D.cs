@@ -16,6 +16,7 @@ public class AntarCry2D : CharacterState
 	public bool triggerEnter;
 	public UnityEvent OnEnterState;
 	public float cryDelay = 2;
+	private Coroutine cryRoutine;
 
 	#region Protected Methods
 
@@ -68,7 +69,7 @@ public class AntarCry2D : CharacterState
 		OnEnterState.Invoke();
 		CharacterActor.Velocity = Vector2.zero;
 		CharacterActor.ForceGrounded();
-		StartCoroutine(StartCrying());
+		cryRoutine = StartCoroutine(StartCrying());
 	}
 
 
@@ -79,7 +80,11 @@ public class AntarCry2D : CharacterState
 	/// <param name="toState">The next state</param>
 	public override void ExitBehaviour(float dt, CharacterState toState)
 	{
-
+		if (cryRoutine != null)
+		{
+			StopCoroutine(cryRoutine);
+			cryRoutine = null;
+		}
 	}
 
 

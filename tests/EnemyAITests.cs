@@ -280,6 +280,23 @@ public class EnemyAITests
     }
 
     [Fact]
+    public void J25_antar_hit_before_it_cries_does_not_cry_afterwards()
+    {
+        var savior = EnemyTests.EnterAsSavior();
+        BossTests.Stand(savior, 1f, 1f);
+        var antar = UnityEngine.Object.Instantiate(Antar(Point(new Vector3(100f, 0f))), savior.Position + Vector3.right * 1.2f, Quaternion.identity);
+        antar.GetComponent<AIFearPlayer>().StartCry();
+        StepUntil(() => State(antar) is AntarCry2D, 5, "it starts crying");
+
+        // The Savior slashes it within the cry's delay.
+        GameHost.Act("Attack 2");
+        StepUntil(() => State(antar) is Lightbug.CharacterControllerPro.Demo.RecieveHit2D, 10, "it is hit");
+        GameHost.Act("wait 60");
+        Assert.Equal(0, MediaStandIn.TriggerCount(antar.GetComponentInChildren<Animator>(), "Cry"));
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
     public void J25_a_fixed_action_trigger_walks_the_player_until_a_clear_trigger_gives_him_back_his_controls()
     {
         var player = PlayerMovementTests.EnterStartScene();
