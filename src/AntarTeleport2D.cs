@@ -17,9 +17,9 @@ public class AntarTeleport2D : CharacterState
 	[SerializeField]
 	protected float moveDownTime = 0.5f;
 	[SerializeField]
-	protected AnimationCurve movementUpCurve = AnimationCurve.Linear( 0.0f, 1.0f, 1.0f, 0.0f );
+	protected AnimationCurve movementUpCurve = AnimationCurve.Linear( 0.0f, 0.0f, 1.0f, 1.0f );
 	[SerializeField]
-	protected AnimationCurve movementDownCurve = AnimationCurve.Linear( 0.0f, 1.0f, 1.0f, 0.0f );
+	protected AnimationCurve movementDownCurve = AnimationCurve.Linear( 0.0f, 0.0f, 1.0f, 1.0f );
 	[SerializeField]
 	protected float displacement = 5;
 	[SerializeField]
@@ -56,7 +56,7 @@ public class AntarTeleport2D : CharacterState
 
 		do
 		{
-			// Example: with moveUpTime 2, after 1 s t is 0.5; the default curves run from 1 to 0.
+			// Example: with moveUpTime 2, after 1 s t is 0.5; the default curves run from 0 to 1.
 			float t = spent / moveUpTime;
 			CharacterActor.Position = startPosition + Vector2.up * displacement * movementUpCurve.Evaluate(t);
 			yield return null;

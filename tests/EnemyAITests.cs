@@ -182,7 +182,7 @@ public class EnemyAITests
     /// where a jump signal tells it, teleports where a teleport trigger sends it, and past its cry
     /// position it stops and cries once the player comes near.
     /// </summary>
-    static GameObject Antar(Transform cryPosition)
+    static GameObject Antar(Transform cryPosition, bool defaultCurves = false)
     {
         var prefab = GameAssets.EnemyBody("Antar", new Vector2(0.8f, 1.4f), 2f, out var graphics);
         var movement = Build.Add<BasicEnemyMovement2D>(prefab, m => m.movementParameters = GameAssets.EnemyMovement);
@@ -193,6 +193,7 @@ public class EnemyAITests
             Field(t, "moveUpTime", 0.5f);
             Field(t, "moveDownTime", 0.3f);
             Field(t, "displacement", 3f);
+            if (defaultCurves) return;
             // It rises out of sight and sinks down onto its destination.
             Field(t, "movementUpCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
             Field(t, "movementDownCurve", AnimationCurve.Linear(0f, 0f, 1f, 1f));
@@ -293,6 +294,25 @@ public class EnemyAITests
         StepUntil(() => State(antar) is Lightbug.CharacterControllerPro.Demo.RecieveHit2D, 10, "it is hit");
         GameHost.Act("wait 60");
         Assert.Equal(0, MediaStandIn.TriggerCount(antar.GetComponentInChildren<Animator>(), "Cry"));
+        TestData.AssertNoErrors();
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void J25_antar_rises_from_where_it_stands_and_sinks_onto_its_destination(bool defaultCurves)
+    {
+        PlayerMovementTests.EnterStartScene();
+        var antar = UnityEngine.Object.Instantiate(Antar(Point(new Vector3(100f, 0f)), defaultCurves), new Vector3(1f, 0f), Quaternion.identity);
+        var actor = antar.GetComponent<CharacterActor>();
+        GameHost.Act("wait 10");
+        float ground = actor.Position.y;
+
+        antar.GetComponent<AIFearPlayer>().TeleportTo(Point(new Vector3(-10f, 0f)));
+        StepUntil(() => State(antar) is AntarTeleport2D, 5, "it teleports");
+        Assert.True(actor.Position.y < ground + 0.5f, $"y {actor.Position.y} on leaving");
+        StepUntil(() => State(antar) is BasicEnemyMovement2D, 120, "it arrives");
+        Assert.Equal(ground, actor.Position.y, 1);
         TestData.AssertNoErrors();
     }
 

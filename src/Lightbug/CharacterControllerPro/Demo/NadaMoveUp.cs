@@ -25,7 +25,7 @@ namespace Lightbug.CharacterControllerPro.Demo
 		protected float moveUpTime = 2f;
 
 		[SerializeField]
-		protected AnimationCurve movementUpCurve = AnimationCurve.Linear(0, 1, 1, 0);
+		protected AnimationCurve movementUpCurve = AnimationCurve.Linear(0, 0, 1, 1);
 
 		[SerializeField]
 		protected float displacement = 5;
@@ -45,8 +45,8 @@ namespace Lightbug.CharacterControllerPro.Demo
 
 		/// <summary>
 		/// The curve is sampled on normalized time 0..1 and scaled by displacement. With the
-		/// default 1-to-0 curve, the character starts displacement units up and ends back at the
-		/// start. Particles fire once, after 25% of moveUpTime.
+		/// default 0-to-1 curve, the character rises displacement units. Particles fire once, after
+		/// 25% of moveUpTime.
 		/// </summary>
 		IEnumerator MoveUp()
         {
