@@ -209,13 +209,13 @@ public class AutoRailPlatform : Platform, ICharacterBrainControlled
         {
             moveDisplacement.y = UpLimit.position.y;
             verticalVelocity.y = 0;
-            currentState = State.Up;
+            if (currentState != State.Crashed) currentState = State.Up;
         }
         else if (moveDisplacement.y < DownLimit.position.y)
         {
             moveDisplacement.y = DownLimit.position.y;
             verticalVelocity.y = 0;
-            currentState = State.Down;
+            if (currentState != State.Crashed) currentState = State.Down;
         }
 
         //ALWAYS, ALWAYS call the Move(displacementMovement) method for moving...

@@ -356,6 +356,34 @@ public class BrainControlTests
         TestData.AssertNoErrors();
     }
 
+    [Fact]
+    public void A_wagon_crashed_on_its_top_lane_is_destroyed_once_however_often_it_is_hit_after()
+    {
+        PlayerMovementTests.EnterStartScene();
+        AutoRailPlatform rail = null;
+        Build.Scene(() => (rail, _) = Rail(new Vector3(-2f, 1.25f)))();
+        // A rail of one lane: the wagon runs at its top.
+        rail.UpLimit.position = rail.transform.position;
+        int destroyed = 0;
+        rail.WagonDestoyed.AddListener(() => destroyed++);
+        RewiredStandIn.Press("jump");
+        GameHost.Act("wait 10");
+        GameHost.Act("Horizontal -1 12");
+        RewiredStandIn.Release("jump");
+        GameHost.Act("wait 30");
+        Interact(60);
+
+        // Sparks hit its hull: it crashes; a later hit does not destroy it again.
+        Harm2D sparks = null;
+        Build.Scene(() => sparks = Bosses.Harm(Build.Root("Sparks", rail.HarmDetector.transform.position), "Sparks", Vector3.zero, new Vector2(4f, 2f), Harm2D.HarmType.Hit, true))();
+        GameHost.Act("wait 10");
+        Assert.Equal(1, destroyed);
+        sparks.setHarming(true);
+        GameHost.Act("wait 10");
+        Assert.Equal(1, destroyed);
+        TestData.AssertNoErrors();
+    }
+
     /// <summary>
     /// The friendly robot at `at`: its body slides between three positions (listed right to left), its arm
     /// punches out as far as the attack was held, its hard hit stretched with it.
