@@ -21,6 +21,8 @@ public class BackgroundMaskController : MonoBehaviour
         // the Set calls.
         var newVertices = new NativeArray<Vector3>(vertices.Length, Allocator.Temp);
         var newUvs = new NativeArray<Vector2>(uvs.Length, Allocator.Temp);
+        vertices.CopyTo(newVertices);
+        uvs.CopyTo(newUvs);
 
         convertedSprite.SetVertexAttribute(VertexAttribute.Position, newVertices);
         convertedSprite.SetVertexAttribute(VertexAttribute.TexCoord0, newUvs);

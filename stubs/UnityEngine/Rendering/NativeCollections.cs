@@ -35,15 +35,22 @@ namespace Unity.Collections
         T[] Checked() => buffer ?? throw new ObjectDisposedException("The NativeArray has been deallocated, it is not allowed to access it");
     }
 
-    /// <summary>A whole NativeArray seen as a slice; src reads only its length.</summary>
+    /// <summary>A whole NativeArray seen as a slice; src reads its length and copies it out.</summary>
     public struct NativeSlice<T> where T : struct
     {
-        readonly int length;
+        readonly NativeArray<T> array;
 
-        public NativeSlice(NativeArray<T> array) => length = array.Length;
+        public NativeSlice(NativeArray<T> array) => this.array = array;
 
         public static implicit operator NativeSlice<T>(NativeArray<T> array) => new NativeSlice<T>(array);
 
-        public int Length => length;
+        public int Length => array.Length;
+
+        /// <summary>Copies the slice into an array of the same length.</summary>
+        public void CopyTo(NativeArray<T> array)
+        {
+            if (array.Length != Length) throw new ArgumentException("The slice and the array must have the same length");
+            this.array.buffer?.CopyTo(array.buffer, 0);
+        }
     }
 }
