@@ -83,6 +83,8 @@ public class BlackBands : MonoBehaviour
         }
         else
         {
+            top.rectTransform.DOKill();
+            bottom.rectTransform.DOKill();
             top.rectTransform.anchoredPosition = Vector2.zero;
             bottom.rectTransform.anchoredPosition = Vector2.zero;
             for (int i = 0; i < hideWithBands.Count; i++)

@@ -136,6 +136,23 @@ public class CinematicTests
         TestData.AssertNoErrors();
     }
 
+    [Fact]
+    public void Bands_toggled_off_while_sliding_in_stay_hidden()
+    {
+        PlayerMovementTests.EnterStartScene();
+        BlackBands bands = null;
+        Build.Scene(() => bands = Bands())();
+        GameHost.Act("wait 1");
+        bands.Show();
+        GameHost.Act("wait 20");
+        bands.ToggleInstant();
+        GameHost.Act("wait 90");
+        Assert.Equal(Vector2.zero, bands.top.rectTransform.anchoredPosition);
+        Assert.Equal(Vector2.zero, bands.bottom.rectTransform.anchoredPosition);
+        Assert.Equal(1f, bands.hideWithBands[0].alpha);
+        TestData.AssertNoErrors();
+    }
+
     static ActionPrompt Prompt(GameObject parent, string name, string action)
     {
         var go = Build.Child(parent, name);
