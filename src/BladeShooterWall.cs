@@ -295,7 +295,7 @@ public class BladeShooterWall : MonoBehaviour
 			{
 				break;
 			}
-			if (i == half_spikes - 1)
+			if (i == half_spikes - 1 && shooterList.Count % 2 == 1)
 			{
 				i = half_spikes;
 				shooterList[i].Anticipate();
@@ -400,11 +400,11 @@ public class BladeShooterWall : MonoBehaviour
 		while (coreographyRunning)
 		{
 			int i;
-			// Unlike the FinalCryShoots loops, this bound does not leave room for a whole group,
-			// so i + j can run past the end when the count is not a multiple of amount.
+			// Unlike the FinalCryShoots loops, a partial group at the end of the list is still
+			// poked, stopping at the last shooter.
 			for (i = 0; i < shooterList.Count; i += amount * 2)
 			{
-				for (int j = 0; j < amount; j++)
+				for (int j = 0; j < amount && i + j < shooterList.Count; j++)
 				{
 					shooterList[i + j].Poke(0.25f, 7f, 1f);
 				}
@@ -417,7 +417,7 @@ public class BladeShooterWall : MonoBehaviour
 			i = amount;
 			while (i < shooterList.Count)
 			{
-				for (int k = 0; k < amount; k++)
+				for (int k = 0; k < amount && i + k < shooterList.Count; k++)
 				{
 					shooterList[i + k].Poke(0.25f, 7f, 1f);
 				}

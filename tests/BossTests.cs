@@ -701,6 +701,39 @@ public class BossTests
     }
 
     [Fact]
+    public void A_blade_wall_of_eight_closes_in_for_the_final_cry_each_blade_moved_out_once()
+    {
+        PlayerMovementTests.EnterStartScene();
+        BladeShooterWall wall = null;
+        Build.Scene(() => wall = Bosses.BladeWall(Build.Root("Arena", new Vector3(-20f, -5f)), "Blades", Vector3.zero, 8, 0f, Bosses.Bolts("FinalBolt"), Bosses.Blade("Final"), 2f))();
+        wall.StartCoreographyFinalCryV2();
+        GameHost.Act("wait 240");
+        Assert.All(wall.shooterList, b => Assert.Equal(8.5f, b.pokeBlade.localPosition.y, 1));
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
+    public void A_blade_wall_of_ten_pokes_groups_of_three_in_turn_the_last_group_short_and_goes_on()
+    {
+        PlayerMovementTests.EnterStartScene();
+        BladeShooterWall wall = null;
+        Build.Scene(() => wall = Bosses.BladeWall(Build.Root("Arena", new Vector3(-20f, -5f)), "Blades", Vector3.zero, 10, 0f, Bosses.Bolts("GroupBolt"), Bosses.Blade("Group"), 2f))();
+        var seen = new List<string>();
+        wall.StartBladeCoreography3(3);
+        for (int i = 0; i < 150; i++)
+        {
+            EngineStandIn.Step(1);
+            Changed(seen, string.Concat(wall.shooterList.Select(b => b.pokeBlade.localPosition.y > 0.5f ? "o" : "-")));
+        }
+        wall.StopBladeCoreography();
+        // Groups 0-2 and 6-8, then 3-5 and the short 9, then round again.
+        Assert.Contains("ooo---ooo-", seen);
+        Assert.Contains("---ooo---o", seen);
+        Assert.Equal(2, seen.Count(p => p == "ooo---ooo-"));
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
     public void J28_the_great_jim_machine_chases_the_boy_at_his_speeds_and_its_catch_up_leaves_him_alive_as_he_runs_ahead()
     {
         var boy = PlayerMovementTests.EnterStartScene();
