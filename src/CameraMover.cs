@@ -19,6 +19,16 @@ public class CameraMover : CameraModifier
         brain = CinemachineCore.Instance.GetActiveBrain(0);
     }
 
+    protected override void OnDisable()
+    {
+        base.OnDisable();
+        foreach (var cachedOffset in cameraCache.Values)
+        {
+            if (cachedOffset != null)
+                cachedOffset.m_Offset = Vector3.zero;
+        }
+    }
+
     void Update()
     {
         var actor = ActorReferenceSet.getOne();

@@ -212,6 +212,35 @@ public class CameraTests
     }
 
     [Fact]
+    public void A_camera_mover_switched_off_at_once_gives_the_camera_back_its_offset()
+    {
+        PlayerMovementTests.EnterStartScene();
+        VirtualCameraHandler room = null;
+        CinemachineCameraOffset offset = null;
+        CameraMover mover = null;
+        Build.Scene(() =>
+        {
+            room = AreaCamera("CM Room", new Vector3(0f, 1f, -10f));
+            offset = Build.Add<CinemachineCameraOffset>(room.gameObject);
+            mover = Build.Add<CameraMover>(Build.Root("Mover", new Vector3(-1f, 0f)), m =>
+            {
+                m.ActorReferenceSet = GameAssets.Players;
+                m.reactionSpeed = 0.05f;
+                m.transitionWeight = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+                m.extensionOffset = new Vector3(0f, 3f, 0f);
+            });
+        })();
+        room.Enter();
+        GameHost.Act("wait 30");
+        Assert.Equal(3f, offset.m_Offset.y, 2);
+
+        mover.DisableWithTransition(0f);
+        GameHost.Act("wait 30");
+        Assert.Equal(0f, offset.m_Offset.y, 2);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
     public void The_main_camera_keeps_16_9_in_any_window_and_the_audio_listener_follows_it()
     {
         GameHost.Boot(TestData.NewFolder(), GameAssets.StartScene);
