@@ -330,9 +330,9 @@ public class CharacterSoundEffect : MonoBehaviour, INotificationReceiver
 
     bool GetInstance(CharacterSoundEffectParameters p, bool createIfNotFound, out EventInstance instance)
     {
-        // Returns true only when an instance already existed. A freshly created one returns false,
+        // Returns true only when a valid instance already existed. A freshly created one returns false,
         // which is why Play treats false as the signal to start.
-        var toRet = soundCache.TryGetValue(p.FOMDEvent.Event.Guid, out instance);
+        var toRet = soundCache.TryGetValue(p.FOMDEvent.Event.Guid, out instance) && instance.isValid();
         if (!toRet && createIfNotFound)
         {
             instance = RuntimeManager.CreateInstance(p.FOMDEvent.Event);
