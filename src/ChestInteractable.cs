@@ -293,12 +293,12 @@ public class ChestInteractable : Interactable
     
 
     /// <summary>
-    /// Shared by both dialogues; for key chests it also makes the chest usable again.
+    /// Shared by both dialogues; for key chests the no-key dialogue also makes the chest usable again.
     /// </summary>
     void onDialogueEnded()
     {
         dialogueEnded = true;
-        if (!isVanitas)
+        if (!isVanitas && !chestContent.enabled)
         {
             interactableNow = true;
         }

@@ -80,20 +80,24 @@ public class InteractableTests
     /// carried), the lid that animates open, the content that rises, and the no-key conversation whose
     /// end is wired back to its dialogue trigger.
     /// </summary>
-    static ChestInteractable Chest(float x)
+    static ChestInteractable Chest(float x, bool described = false)
     {
         var go = Build.Root("Chest", new Vector3(x, 0f));
         Area(go, 1.5f);
         var prompt = Build.Child(go, "ItemPrompt");
         var icon = Build.Child(prompt, "Icon");
-        var noKey = Build.Child(go, "NoKey");
-        var conversation = Build.Add<DialogueSystemTrigger>(noKey, t => t.conversation = "Chest/NoKey");
-        var dialogue = Build.Add<DialogueTrigger>(noKey, t =>
+        DialogueTrigger Talk(string name)
         {
-            t.trigger = conversation;
-            t.players = GameAssets.Players;
-        });
-        Build.Add<DialogueSystemEvents>(noKey, e => EngineStandIn.AddPersistentListener(e.conversationEvents.onConversationEnd, dialogue, nameof(DialogueTrigger.DialogueEnded)));
+            var child = Build.Child(go, name);
+            var conversation = Build.Add<DialogueSystemTrigger>(child, t => t.conversation = "Chest/" + name);
+            var dialogue = Build.Add<DialogueTrigger>(child, t =>
+            {
+                t.trigger = conversation;
+                t.players = GameAssets.Players;
+            });
+            Build.Add<DialogueSystemEvents>(child, e => EngineStandIn.AddPersistentListener(e.conversationEvents.onConversationEnd, dialogue, nameof(DialogueTrigger.DialogueEnded)));
+            return dialogue;
+        }
         var content = Build.Child<SpriteRenderer>(go, "Content");
         return Build.Add<ChestInteractable>(go, c =>
         {
@@ -108,7 +112,8 @@ public class InteractableTests
                 p.text = Build.Child<TextMeshProUGUI>(prompt, "Text");
                 p.ActionIcon = Build.Child<Image>(icon, "Image");
             });
-            c.dialogueTriggerNoKey = dialogue;
+            c.dialogueTriggerNoKey = Talk("NoKey");
+            if (described) c.dialogueTriggerDescription = Talk("Description");
             c.topLidOpen = Build.Child(go, "LidOpen");
             c.topLidClosed = Build.Child<SimpleSpriteAnimator>(go, "LidClosed", a => a.defaultAnim = new AnimationClip { name = "LidOpening" });
             c.chestContent = content;
@@ -213,6 +218,32 @@ public class InteractableTests
         Assert.True(pages.PageImages[0].enabled, "the page shows in the HUD");
         Assert.False(chest.interactableNow);
         Assert.IsType<NormalMovement2D>(player.CharacterStateController.CurrentState);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
+    public void J29_a_chest_opened_and_described_stays_shut_for_a_second_key()
+    {
+        var player = PlayerMovementTests.EnterStartScene();
+        var save = SaveGameManager.Instance.CurrentSave;
+        SaveGameManager.Instance.addWorldItem(GameAssets.Key);
+        SaveGameManager.Instance.addWorldItem(GameAssets.Key);
+        ChestInteractable chest = null;
+        Build.Scene(() => chest = Chest(1.5f, described: true))();
+
+        GameHost.Act("Horizontal 1 15");
+        GameHost.Act("Interact");
+        GameHost.Act("wait 200");
+        Assert.Equal("Chest/Description", DialogueManager.lastConversationStarted);
+        DialogueManager.StopConversation();
+        GameHost.Act("wait 60");
+        Assert.Equal(new[] { GameAssets.Page }, save.collectedItems);
+        Assert.False(chest.interactableNow);
+
+        GameHost.Act("Interact");
+        GameHost.Act("wait 240");
+        Assert.Single(save.worldItems);
+        Assert.Single(save.collectedItems);
         TestData.AssertNoErrors();
     }
 
