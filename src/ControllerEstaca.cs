@@ -22,6 +22,8 @@ public class ControllerEstaca : MonoBehaviour
 
     public ParticleSystem particles;
 
+    private Vector3 restPosition;
+
     protected void Awake() 
     {
         if (RetractOnAwake) 
@@ -43,7 +45,10 @@ public class ControllerEstaca : MonoBehaviour
 
     protected void OnDisable()
     {
-        transform.DOKill();
+        if (transform.DOKill() > 0)
+        {
+            transform.localPosition = restPosition;
+        }
     }
 
     public void StickOutDelayed(float delay)
@@ -60,6 +65,7 @@ public class ControllerEstaca : MonoBehaviour
     public void StickOut() 
     {
         Vector3 initialPos = transform.localPosition;
+        restPosition = initialPos;
         // The tilt adds on top of the current rotation, so repeated pops keep adding
         // initialRotation plus a random value within ±rotationVariation.
         float rot = transform.localRotation.eulerAngles.z + initialRotation + (-rotationVariation + Random.value * rotationVariation * 2);

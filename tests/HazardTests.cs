@@ -314,6 +314,23 @@ public class HazardTests
     }
 
     [Fact]
+    public void J30_a_stake_switched_off_while_out_pops_again_from_where_it_rests()
+    {
+        PlayerMovementTests.EnterStartScene();
+        ControllerEstaca stake = null;
+        Build.Scene(() => stake = Build.Add<ControllerEstaca>(Build.Root("Estaca", new Vector3(-4f, 0f)), e => e.RetractOnAwake = true))();
+        var under = stake.transform.position;
+
+        GameHost.Act("wait 13");
+        Assert.Equal(under + stake.transform.up, stake.transform.position);
+        stake.gameObject.SetActive(false);
+        stake.gameObject.SetActive(true);
+        GameHost.Act("wait 60");
+        Assert.Equal(under, stake.transform.position);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
     public void J30_the_chase_target_follows_the_player_left_of_its_threshold_and_takes_the_savior_once_the_boy_is_swapped_out()
     {
         PlayerMovementTests.EnterStartScene();
