@@ -261,6 +261,15 @@ public class Door : MonoBehaviour
                         return;
                     }
 
+                    StopAllCoroutines();
+
+                    // A delayed open that has not moved the door yet leaves it closed.
+                    if (tween != null && tween.Elapsed() <= 0f)
+                    {
+                        GoToState(State.Closed);
+                        return;
+                    }
+
                     if (tween != null)
                     {
                         for (int i = 0; i < alsoControl.Count; i++)

@@ -222,6 +222,23 @@ public class InteractableTests
     }
 
     [Fact]
+    public void J29_a_door_closed_while_it_waits_to_open_stays_closed()
+    {
+        PlayerMovementTests.EnterStartScene();
+        Door door = null;
+        Build.Scene(() => door = LeverAndDoor().Item2)();
+        door.openDelay = 0.5f;
+
+        door.Open();
+        GameHost.Act("wait 10");
+        door.Close();
+        GameHost.Act("wait 60");
+        Assert.Equal(Door.State.Closed, door.currentState);
+        Assert.Equal(0f, door.doorBody.transform.position.y, 3);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
     public void J29_a_chest_opened_and_described_stays_shut_for_a_second_key()
     {
         var player = PlayerMovementTests.EnterStartScene();

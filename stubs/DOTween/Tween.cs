@@ -109,6 +109,9 @@ namespace DG.Tweening
             else isComplete = false;
         }
 
+        /// <summary>Seconds played over all loops, delay excluded.</summary>
+        public float Elapsed() => position;
+
         /// <summary>Plays towards the end (from wherever it is).</summary>
         public void PlayForward()
         {
