@@ -168,7 +168,7 @@ public class EnemyWave : MonoBehaviour
 		}
 
 		GameObject enemyInstance;
-		if (enemy.Prefab.scene.buildIndex < 0)
+		if (!enemy.Prefab.scene.IsValid())
 		{  // prefab isn't from scene, it's asset. Need to instantiate it.
 			// Deactivating the asset first makes the copy start inactive, so its components only
 			// start after the ProximityEnabler flag is cleared below.

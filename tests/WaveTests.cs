@@ -125,6 +125,33 @@ public class WaveTests
     }
 
     [Fact]
+    public void J27_a_wave_in_a_scene_outside_the_build_list_wakes_its_placed_enemy_and_ends_with_its_death()
+    {
+        GameHost.Boot(TestData.NewFolder(), "Assets/Scenes/Test.unity");
+        EnemyWave wave = null;
+        GameObject guard = null;
+        Build.Scene(() =>
+        {
+            var go = Build.Root("Wave");
+            guard = Build.Child(go, "Guard");
+            guard.SetActive(false);
+            wave = Build.Add<EnemyWave>(go, w =>
+            {
+                w.EnemyDead = GameAssets.EnemyDead;
+                w.EnemyQueue = new List<EnemyWave.EnemySpawn> { Step(0, 0f, (guard, guard.transform)) };
+            });
+        })();
+        Assert.Equal(-1, guard.scene.buildIndex);
+
+        wave.StartWave();
+        Assert.True(guard.activeSelf);
+        Assert.Equal(1, wave.transform.childCount);
+        GameAssets.EnemyDead.Raise(wave, guard);
+        Assert.True(wave.Done);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
     public void J27_a_pool_instantiator_spawns_with_offset_scale_velocity_and_colour_and_takes_them_back()
     {
         PlayerMovementTests.EnterStartScene();

@@ -25,6 +25,9 @@ namespace UnityEngine.SceneManagement
 
         public int buildIndex => info?.buildIndex ?? -1;
 
+        /// <summary>A loaded scene; an asset's objects belong to none.</summary>
+        public bool IsValid() => info != null;
+
         public GameObject[] GetRootGameObjects()
         {
             int h = id;
