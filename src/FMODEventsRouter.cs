@@ -90,6 +90,16 @@ public class FMODEventsRouter : MonoBehaviour
 
         // A repeat raise only updates parameters on the running instance and never restarts it.
         bool isPlaying = TryGetRunning(payload.Event.Guid, out var runningEvent);
+        if (isPlaying)
+        {
+            runningEvent.Instance.getPlaybackState(out PLAYBACK_STATE playbackState);
+            if (playbackState == PLAYBACK_STATE.STOPPED)
+            {
+                runningEvent.Instance.release();
+                activeFMODEvents.Remove(runningEvent);
+                isPlaying = false;
+            }
+        }
         if (!isPlaying)
         {
             runningEvent = new RunningEvent()

@@ -74,6 +74,13 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
 
+        public RESULT getPlaybackState(out PLAYBACK_STATE state)
+        {
+            var r = Live;
+            state = r?.State ?? PLAYBACK_STATE.STOPPED;
+            return r == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+        }
+
         public RESULT set3DAttributes(ATTRIBUTES_3D attributes)
         {
             var r = Live;
