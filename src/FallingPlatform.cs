@@ -149,6 +149,10 @@ public class FallingPlatform : MonoBehaviour
     {
         // Counted even if the platform already fell, so counts stay balanced with OnSteppedOut.
         actorsStepping++;
+        if (falled)
+        {
+            return;
+        }
         if (shakeWhileStepping)
         {
             StartShake();

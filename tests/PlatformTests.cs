@@ -111,6 +111,32 @@ public class PlatformTests
         TestData.AssertNoErrors();
     }
 
+    [Fact]
+    public void J30_a_fallen_platform_still_under_the_player_is_gone_five_seconds_after_its_fall_though_he_lands_on_it_again()
+    {
+        var player = PlayerMovementTests.EnterStartScene();
+        FallingPlatform platform = null;
+        Build.Scene(() =>
+        {
+            var go = Build.Root("FallingPlatform", new Vector3(2.5f, 1.25f));
+            var (_, step) = PlatformTop(go);
+            platform = Build.Add<FallingPlatform>(go, p => p.groundStep = step);
+        })();
+        int falls = 0;
+        platform.OnFall.AddListener(() => falls++);
+
+        JumpOntoPlatform(player);
+        GameHost.Act("wait 70");
+        Assert.Equal(1, falls);
+        GameHost.Act("Jump 10");
+        GameHost.Act("wait 50");
+        Assert.Equal(1.5f, player.Position.y, 2);
+        GameHost.Act("wait 250");
+        Assert.False(platform.gameObject.activeSelf, "gone five seconds after the fall");
+        Assert.Equal(1, falls);
+        TestData.AssertNoErrors();
+    }
+
     /// <summary>
     /// The projectile prefab: a kinematic body with its trigger, the harm it carries (breaking itself on
     /// what it harms and on the ground) and the fader of its sprite once it collided.
