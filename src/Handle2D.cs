@@ -252,7 +252,7 @@ public class Handle2D : IndexedMonoBehaviour<Handle2D>, IGrabbable
             case State.Motor:
                 // The motor speed follows returnSpeedScale at the current progress until the
                 // handle comes back to the start, where it locks at the top.
-                if (currentProgress <= 0f)
+                if (Vector2.Dot(slider2D.attachedRigidbody.position + slider2D.anchor - (Vector2)startPos, (Vector2)(endPos - startPos)) <= 0f)
                 {
                     moveToState(State.Top);
                 }

@@ -518,6 +518,21 @@ public class ClimbingTests
     }
 
     [Fact]
+    public void J15_a_handle_let_go_at_the_bottom_goes_back_up_and_locks_at_the_top()
+    {
+        var player = PlayerMovementTests.EnterStartScene();
+        var handle = HandleRoom(returnToTop: true, disableOnBottom: false);
+        // A return that still pushes at the top, so the handle gets there.
+        handle.returnSpeedScale = AnimationCurve.Linear(0f, 0.5f, 1f, 1f);
+        RideHandleDown(player, handle);
+        GameHost.Act("Jump");
+        GameHost.Act("wait 240");
+        Assert.False(handle.slider2D.useMotor);
+        Assert.Equal(3.6f, handle.transform.position.y, 3);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
     public void J15_a_handle_that_disables_at_the_bottom_stays_there_and_cannot_be_grabbed_again()
     {
         var player = PlayerMovementTests.EnterStartScene();
