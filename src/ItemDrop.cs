@@ -47,7 +47,7 @@ public class ItemDrop : MonoBehaviour
         Vector3 separation = Vector3.up * 1;
         if (harm != null)
         {
-            Vector2 direction = transform.position.x > harm.transform.position.x ? -Vector2.right : Vector2.right;
+            Vector2 direction = transform.position.x > harm.transform.position.x ? Vector2.right : -Vector2.right;
             separation += (Vector3)direction * separationFromHarm;
         }
         item.transform.position = transform.position + separation;
