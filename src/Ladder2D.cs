@@ -109,10 +109,10 @@ public class Ladder2D : IndexedMonoBehaviour<Ladder2D>, IGrabbable
 
     public void SetupTopEdge()
     {
-        // Cast down from the top of the grab area; a floor found here is assumed to be an
-        // EdgeCollider2D, and any other collider type on floorMask makes the cast throw.
+        // Cast down from the top of the grab area; an edge found here is the top edge, while any
+        // other floor is probed at the sides below, which puts a top edge of its own on it.
         RaycastHit2D rayCeil = Physics2D.Raycast(TopReference, -transform.up, downSearch, floorMask);
-        if (rayCeil.collider != null)
+        if (rayCeil.collider is EdgeCollider2D)
         {
             TopEdge = (EdgeCollider2D) rayCeil.collider;
             addLadder(TopEdge, this);

@@ -156,6 +156,32 @@ public class ClimbingTests
     }
 
     [Fact]
+    public void J12_down_at_a_ladder_top_in_a_solid_floor_climbs_down_through_it()
+    {
+        var player = PlayerMovementTests.EnterStartScene();
+        Ladder2D ladder = null;
+        Build.Scene(() =>
+        {
+            Solid("Floor", new Vector2(1f, 3f), new Vector2(6f, 1f));
+            ladder = Ladder(new Vector3(1f, 0f), 4f);
+        })();
+        // The floor gets a top edge of the ladder's own, just under its top.
+        Assert.NotNull(ladder.TopEdge);
+        Assert.Equal(3.497f, ladder.TopReference.y, 3);
+
+        player.Teleport(new Vector3(0f, 3.5f));
+        GameHost.Act("Horizontal 1 12");
+        Hold("move_v", -1f);
+        GameHost.Act("wait 2");
+        Assert.Equal("LadderClimbing2D", State(player));
+        GameHost.Act("wait 90");
+        Hold("move_v", 0f);
+        Assert.Equal("NormalMovement2D", State(player));
+        Near(new Vector3(1f, 0f), player.Position);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
     public void J12_jump_down_drops_off_a_ladder_that_holds_again_only_after_a_while_and_jump_sideways_flies_off()
     {
         var player = PlayerMovementTests.EnterStartScene();
