@@ -247,6 +247,9 @@ public class LedgeHang2D : CharacterState
         // None stops FixedUpdate and LateUpdate from driving the character after the state is
         // left.
         this.state = LedgeHangingState.None;
+        if (grabbedPositionReference == null)
+            grabbedPositionReference = new GameObject("ClimbUpReference").transform;
+        grabbedPositionReference.parent = transform;
         GroundStepManager.NotGroundedForcedGround = null;
         CharacterActor.ClearIndirectGround();
     }
@@ -259,9 +262,10 @@ public class LedgeHang2D : CharacterState
     {
         // If the ledge collider is disabled or deactivated, the hang breaks and the character
         // falls.
-        if (!grabbedToHitInfo.collider2D.enabled || !grabbedToHitInfo.collider2D.gameObject.activeInHierarchy)
+        if (grabbedToHitInfo.collider2D == null || !grabbedToHitInfo.collider2D.enabled || !grabbedToHitInfo.collider2D.gameObject.activeInHierarchy)
         {
             exitReason = ExitReason.Break;
+            state = LedgeHangingState.None;
             return;
         }
         else
