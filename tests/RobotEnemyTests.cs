@@ -316,6 +316,39 @@ public class RobotEnemyTests
         TestData.AssertNoErrors();
     }
 
+    [Fact]
+    public void J26_the_machete_bell_slashed_while_it_rises_rises_no_more_and_falls_back_down()
+    {
+        var savior = Savior();
+        var prefab = Robot<MacheteBellJumpAttack2D>("MacheteBell", new Vector2(0.9f, 1.4f), 2f, 2f, 0.5f, 0.1f, 2.5f, (a, robot, graphics) =>
+        {
+            Field(a, "movementParameters", GameAssets.EnemyMovement);
+            Field(a, "timeToJumpStart", 0.2f);
+            Field(a, "timeToJumpEnd", 1f);
+            Field(a, "timeToAttackEnd", 1.5f);
+            Field(a, "jumpHeight", 2f);
+            Field(a, "ShootEvent", new UnityEngine.Events.UnityEvent());
+        });
+        var bell = Object.Instantiate(prefab, new Vector3(-5f, 0f), Quaternion.identity);
+        var leap = bell.GetComponent<MacheteBellJumpAttack2D>();
+        var actor = bell.GetComponent<CharacterActor>();
+        StepUntil(() => State(bell) == leap, 240, "the bell leaps at the savior");
+        StepUntil(() => actor.Position.y > 0.4f, 60, "it rises");
+
+        GameHost.Act($"Horizontal {(bell.transform.position.x > savior.Position.x ? 1 : -1)} 1");
+        GameHost.Act("Attack 3");
+        StepUntil(() => State(bell) is RecieveHit2D, 10, "the slash hits it");
+        float hitAt = actor.Position.y, top = hitAt;
+        for (int i = 0; i < 40; i++)
+        {
+            EngineStandIn.Step(1);
+            top = Mathf.Max(top, actor.Position.y);
+        }
+        Assert.InRange(top, hitAt, hitAt + 0.1f);
+        Assert.Equal(0f, actor.Position.y, 2);
+        TestData.AssertNoErrors();
+    }
+
     // ------------------------------------------------------------------------------------ column robot
 
     [Fact]

@@ -124,6 +124,7 @@ namespace Lightbug.CharacterControllerPro.Demo
 		public override void ExitBehaviour( float dt, CharacterState toState )
 		{
 			StopAllCoroutines();
+			CharacterActor.transform.DOKill();
 		}
 
 		public override void UpdateBehaviour( float dt )
