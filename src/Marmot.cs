@@ -145,10 +145,10 @@ public class Marmot : MonoBehaviour {
                           distanceToPlayer > 0 && this.transform.position.x > RightLimit.position.x;
         }
         
-        // Advances only when the player is more than maxDistanceFromPlayer to the right and the
+        // Advances only when the player is more than maxDistanceFromPlayer away and the
         // enemy is not past the limit on that side. With defaults of 30 and 2 s, a move covers 29
         // units in 2 seconds.
-        return !needAdvance && canChasePlayer && (distanceToPlayer > maxDistanceFromPlayer);
+        return !needAdvance && canChasePlayer && (Mathf.Abs(distanceToPlayer) > maxDistanceFromPlayer);
     }
 
     public IEnumerator StateCycle() {
@@ -158,10 +158,10 @@ public class Marmot : MonoBehaviour {
                     // A roll request takes priority over moving and flipping.
                     if (rollTriggered) {
                         currentState = State.rolling;
-                    } else if (needToAdvance()) {
-                        currentState = State.moving;
                     } else if (needFlip()) {
                         currentState = State.flipping;
+                    } else if (needToAdvance()) {
+                        currentState = State.moving;
                     }
                     break;
                 }
@@ -187,15 +187,15 @@ public class Marmot : MonoBehaviour {
                     // The roll starts moving only when the animation event fires.
                     yield return new WaitUntil(RollTrigerred);
 
-                    RightParticles?.Play();
+                    (Forward.x > 0f ? RightParticles : LeftParticles)?.Play();
 
-                    // Moves rollAttackDistance in total along +x, whatever the facing: 28 units
+                    // Moves rollAttackDistance in total along the facing direction: 28 units
                     // linearly, then 2 units easing out. With default values that is 28 units over
                     // 2 s, then 2 units over 1 s.
-                    this.transform.DOMoveX(rollAttackDistance - 2f, rollAttackTime).SetRelative().SetEase(Ease.Linear);
+                    this.transform.DOMoveX((rollAttackDistance - 2f) * Forward.x, rollAttackTime).SetRelative().SetEase(Ease.Linear);
                     yield return new WaitForSeconds(rollAttackTime);
                     animator.SetTrigger(attackRollDoneParameter);
-                    this.transform.DOMoveX(2f, 1f).SetRelative().SetEase(Ease.OutQuad);
+                    this.transform.DOMoveX(2f * Forward.x, 1f).SetRelative().SetEase(Ease.OutQuad);
                     yield return new WaitForSeconds(1);
                     currentState = State.waitingForAction;
                     break;

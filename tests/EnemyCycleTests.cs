@@ -440,6 +440,44 @@ public class EnemyCycleTests
     }
 
     [Fact]
+    public void J26_the_rolling_marmot_turns_to_a_player_far_on_its_left_comes_up_to_him_and_rolls_at_him()
+    {
+        PlayerMovementTests.EnterStartScene();
+        var flipDone = Build.Asset<AnimationGameEvent>("MarmotFlipDone");
+        var rollStart = Build.Asset<AnimationGameEvent>("MarmotStartRollAttack");
+        Marmot marmot = null;
+        Build.Scene(() =>
+        {
+            var go = Build.Root("Marmot", new Vector3(40f, 0f));
+            marmot = Build.Add<Marmot>(go, m =>
+            {
+                // Its turn and its roll's start are told by their clips, 0.2 s in.
+                m.animator = Bosses.Animator(go, "Idle", "Flip", "RollDone");
+                Bosses.ClipEvent(m.animator, "Flip", 0.2f, flipDone);
+                Bosses.ClipEvent(m.animator, "Roll", 0.2f, rollStart);
+                (m.FlipDone, m.StartRollAttack, m.Players) = (flipDone, rollStart, GameAssets.Players);
+                m.spriteFlipper = Bosses.Flipper(go, out _);
+                (m.RightParticles, m.LeftParticles) = (Bosses.Particles(go, "Right"), Bosses.Particles(go, "Left"));
+                m.canChasePlayer = true;
+            });
+        })();
+
+        // The player stands 40 units to its left: it turns and comes 29 units toward him.
+        GameHost.Act("wait 240");
+        Assert.Equal(11f, marmot.transform.position.x, 1);
+        // Its roll goes at him, 30 units along its facing, with the left particles (both were
+        // playing since they woke).
+        marmot.RightParticles.Stop();
+        marmot.LeftParticles.Stop();
+        marmot.AttackRoll();
+        GameHost.Act("wait 240");
+        Assert.Equal(-19f, marmot.transform.position.x, 1);
+        Assert.True(marmot.LeftParticles.isPlaying);
+        Assert.False(marmot.RightParticles.isPlaying);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
     public void J26_nada_keeps_away_from_the_player_stops_far_enough_and_rises_out_of_reach_when_he_comes_to_the_edge()
     {
         var player = PlayerMovementTests.EnterStartScene();
