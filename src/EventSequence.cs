@@ -51,8 +51,12 @@ public class EventSequence : MonoBehaviour
         return Current;
     }
 
+    Coroutine sequenceRoutine;
+
     void OnEnable() {
-        StartCoroutine(StartEventSequence());
+        if (sequenceRoutine != null)
+            StopCoroutine(sequenceRoutine);
+        sequenceRoutine = StartCoroutine(StartEventSequence());
     }
 
     IEnumerator StartEventSequence() {

@@ -58,8 +58,12 @@ public class PeriodicEvents : MonoBehaviour
         currentEventSequence++;
     }
 
+    Coroutine sequenceRoutine;
+
     void OnEnable() {
-        StartCoroutine(StartEventSequence());
+        if (sequenceRoutine != null)
+            StopCoroutine(sequenceRoutine);
+        sequenceRoutine = StartCoroutine(StartEventSequence());
     }
 
     IEnumerator StartEventSequence() {

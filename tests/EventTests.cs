@@ -77,6 +77,28 @@ public class EventTests
         TestData.AssertNoErrors();
     }
 
+    [Fact]
+    public void J36_timed_events_switched_off_and_on_while_waiting_go_on_once_and_not_twice()
+    {
+        GameHost.Boot(TestData.NewFolder(), TestScene);
+        PeriodicEvents timer = null;
+        Build.Scene(() => timer = Build.Add<PeriodicEvents>(Build.Root("Timer"), p =>
+            p.periodicEvents = new List<PeriodicEvents.EventSequence>
+            {
+                new PeriodicEvents.EventSequence { events = new List<PeriodicEvents.Event> { new PeriodicEvents.Event { timeBefore = 0.5f, timedEvent = new UnityEvent() } } },
+            }))();
+        int fired = 0;
+        timer.periodicEvents[0].events[0].timedEvent.AddListener(() => fired++);
+
+        EngineStandIn.Step(12); // 0.2 s
+        timer.enabled = false;
+        EngineStandIn.Step();
+        timer.enabled = true;
+        EngineStandIn.Step(108); // 2 s: once every half second from the switch on
+        Assert.Equal(3, fired);
+        TestData.AssertNoErrors();
+    }
+
     /// <summary>A door on the object that unlocks when the object's listener of `entered` gets a raise.</summary>
     static GameObject Door(GameObject go, VoidGameEvent entered)
     {
