@@ -38,7 +38,7 @@ public class PiecesSplitterAnimated : MonoBehaviour
     public Vector2 delaySplitRange = new Vector2(0, 1);
 
     [Header("Pieces Sprites Setup")]
-    [Layer]
+    [SortingLayer]
     public int spriteLayer;
     public int spriteLayerOrder;
 
