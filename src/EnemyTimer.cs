@@ -90,6 +90,7 @@ public Color growColor = Color.blue;
 
     private void OnEnable()
     {
+        depleted = false;
         setTime(startTime);
     }
 

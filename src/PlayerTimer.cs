@@ -110,6 +110,7 @@ public class PlayerTimer : MonoBehaviour
     /// </summary>
     void OnEnable()
     {
+        depleted = false;
         setTime(startTime);
     }
     void Awake()

@@ -203,4 +203,37 @@ public class TimerTests
         Assert.Equal(1, depleted);
         TestData.AssertNoErrors();
     }
+
+    [Fact]
+    public void A_ring_run_out_then_switched_off_and_on_starts_again_from_its_start_time_and_runs_out_again()
+    {
+        PlayerMovementTests.EnterStartScene();
+        PlayerTimer timer = null;
+        Build.Scene(() =>
+        {
+            var go = Build.Root("Ring", new Vector3(5f, 3f));
+            timer = Build.Add<PlayerTimer>(go, t =>
+            {
+                t.startTime = 1f;
+                t.startEnabled = true;
+                t.aura = Build.Child<SpriteRenderer>(go, "Aura");
+                t.TimerCircle = Build.Child<LineRenderer>(go, "Circle");
+                t.TimerCircleBad = Build.Child<LineRenderer>(go, "CircleBad");
+                t.TimerCircleBack = Build.Child<LineRenderer>(go, "CircleBack");
+            });
+        })();
+        int depleted = 0;
+        timer.onTimeDepleted += () => depleted++;
+        GameHost.Act("wait 90");
+        Assert.Equal(1, depleted);
+
+        timer.gameObject.SetActive(false);
+        timer.gameObject.SetActive(true);
+        Assert.Equal(1f, timer.TimeLeft);
+        GameHost.Act("wait 30");
+        Assert.Equal(0.5f, timer.TimeLeft, 1);
+        GameHost.Act("wait 60");
+        Assert.Equal(2, depleted);
+        TestData.AssertNoErrors();
+    }
 }
