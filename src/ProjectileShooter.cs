@@ -66,7 +66,7 @@ public class ProjectileShooter : MonoBehaviour
             var trans = ShootFrom(Origins[0]);
             OnShoot.Invoke();
 
-            if(i > 0)
+            if(i > 0 && trans != null && last != null)
             {
                 trans.position = last.position - last.up * 0.5f;
             }
