@@ -42,6 +42,7 @@ public class PushPull2D : NormalMovement2D
 
     private PlanarMovementParameters.PlanarMovementProperties backup;
     private float baseSpeed;
+    private float boostSpeed;
 
     #endregion
     public override string GetInfo()
@@ -214,6 +215,7 @@ public class PushPull2D : NormalMovement2D
     {
         backup = movementParameters.planarMovementParameters.stableMovement;
         baseSpeed = movementParameters.planarMovementParameters.baseSpeedLimit;
+        boostSpeed = movementParameters.planarMovementParameters.boostSpeedLimit;
     }
     /// <summary>
     /// Speeds are always rebuilt from the backup rather than the current values, so calling this
@@ -229,8 +231,8 @@ public class PushPull2D : NormalMovement2D
     {
         movementParameters.planarMovementParameters.stableMovement = backup;
         movementParameters.planarMovementParameters.baseSpeedLimit = baseSpeed;
-        // Boost limit is restored to the base limit, not to any earlier boost value.
-        movementParameters.planarMovementParameters.boostSpeedLimit = baseSpeed;
+        // Boost limit is restored to the value saved before dragging began.
+        movementParameters.planarMovementParameters.boostSpeedLimit = boostSpeed;
     }
 
 

@@ -75,8 +75,7 @@ public static partial class GameAssets
         });
         var dash = Build.Add<Dash2D>(player);
         Build.Add<WallSlide>(player);
-        // Its own parameters: PushPull2D rewrites the speeds while dragging and restores the run
-        // speed to the walk speed, which would slow NormalMovement2D's run for good on a shared asset.
+        // Its own parameters: the speeds PushPull2D scales by the crate's drag speed.
         Build.Add<PushPull2D>(player, p => p.movementParameters = Build.Asset<NormalMovementParameters>("PlayerPushPull", a =>
         {
             a.planarMovementParameters.baseSpeedLimit = 4f;

@@ -141,6 +141,26 @@ public class MovementStateTests
     }
 
     [Fact]
+    public void J16_letting_go_of_a_crate_gives_back_the_run_speed_of_a_movement_asset_shared_with_walking()
+    {
+        var player = PlayerMovementTests.EnterStartScene();
+        // The drag state on the walking state's asset (run 10, walk 6).
+        player.GetComponent<PushPull2D>().movementParameters = GameAssets.MovementParameters;
+        Crate(-1.5f);
+        GameHost.Act("wait 2");
+        RewiredStandIn.Press("pullpush");
+        GameHost.Act("wait 2");
+        Assert.IsType<PushPull2D>(State(player));
+
+        RewiredStandIn.Release("pullpush");
+        GameHost.Act("wait 2");
+        Assert.IsType<NormalMovement2D>(State(player));
+        Assert.Equal(10f, GameAssets.MovementParameters.planarMovementParameters.boostSpeedLimit);
+        Assert.Equal(6f, GameAssets.MovementParameters.planarMovementParameters.baseSpeedLimit);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
     public void J16_facing_away_grabs_for_a_pull_the_crate_sets_the_drag_speed_and_a_stuck_crate_is_let_go()
     {
         var player = PlayerMovementTests.EnterStartScene();
