@@ -32,8 +32,7 @@ public class RayBlocker : MonoBehaviour, ICharacterBrainControlled, IOppenable
     private FMODEventPlayer soundPlayer;
 
     /// <summary>
-    /// Only ever switches things on. Passing false leaves the exit ray and glass colours as they
-    /// were.
+    /// Passing false switches the exit ray off and turns the enter glass white.
     /// </summary>
     public void SetOpen(bool value)
     {
@@ -45,6 +44,11 @@ public class RayBlocker : MonoBehaviour, ICharacterBrainControlled, IOppenable
                 setExitRay(true);
             }
             enterGlass.color = LighthouseRay.color.withAlpha(enterGlass.color.a);
+        }
+        else if (!open)
+        {
+            enterGlass.color = Color.white.withAlpha(enterGlass.color.a);
+            setExitRay(false);
         }
     }
 

@@ -63,6 +63,10 @@ public class RayBlockerTurn : MonoBehaviour, IOppenable
             enterGlass.color = LighthouseRay.color.withAlpha(enterGlass.color.a);
             timer.StopTimer();
         }
+        else if (!open)
+        {
+            setExitRayForward(false);
+        }
     }
     
     public bool SparkAndRay
