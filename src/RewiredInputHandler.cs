@@ -122,6 +122,7 @@ public class RewiredInputHandler : InputHandler
     {
         if (ReInput.isReady)
         {
+            if (player == null) player = ReInput.players.GetPlayer(MainPlayerName);
             player.controllers.maps.SetAllMapsEnabled(false);
             player.controllers.maps.SetMapsEnabled(true, "Extras", "Default");
         }
