@@ -135,7 +135,7 @@ public class RoomCover : MonoBehaviour
                 SpriteShapeRenderer shape = (SpriteShapeRenderer)Sprites[i];
 
                 if (time == 0) {shape.color = shape.color.withAlpha(startAlpha[i]); }
-                else DOTween.To(()=> shape.color.a, (a) => {shape.color = shape.color.withAlpha(a); }, startAlpha[i], time).SetDelay(delay);
+                else DOTween.To(()=> shape.color.a, (a) => {shape.color = shape.color.withAlpha(a); }, startAlpha[i], time).SetDelay(delay).SetTarget(shape);
             }
         }
 
@@ -171,7 +171,7 @@ public class RoomCover : MonoBehaviour
                 SpriteShapeRenderer shape = (SpriteShapeRenderer)Sprites[i];
 
                 if (time == 0) { shape.color = shape.color.withAlpha(0); }
-                else DOTween.To(() => shape.color.a, (a) => { shape.color = shape.color.withAlpha(a); }, 0, time).SetDelay(delay);
+                else DOTween.To(() => shape.color.a, (a) => { shape.color = shape.color.withAlpha(a); }, 0, time).SetDelay(delay).SetTarget(shape);
             }
         }
 

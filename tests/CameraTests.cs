@@ -6,6 +6,7 @@ using DV.Sets;
 using FMODUnity;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
+using UnityEngine.U2D;
 using Xunit;
 
 public class CameraTests
@@ -130,6 +131,33 @@ public class CameraTests
         Assert.False(lamp.enabled);
         Assert.Equal(1f, wall.color.a);
         Assert.True(dust.isEmitting);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
+    public void A_room_left_at_once_before_its_shape_has_faded_out_keeps_the_shape_covering()
+    {
+        PlayerMovementTests.EnterStartScene();
+        RoomCover cover = null;
+        SpriteShapeRenderer shape = null;
+        Build.Scene(() =>
+        {
+            var coverGo = Build.Root("Cover", new Vector3(5f, 1f));
+            shape = Build.Child<SpriteShapeRenderer>(coverGo, "Shape");
+            cover = Build.Add<RoomCover>(coverGo, c =>
+            {
+                c.Sprites = new List<Renderer> { shape };
+                c.Particles = new List<ParticleSystem>();
+            });
+        })();
+        GameHost.Act("wait 1");
+
+        cover.EnterRoom();
+        GameHost.Act("wait 10");
+        Assert.InRange(shape.color.a, 0.01f, 0.99f);
+        cover.ExitRoomInstant(0f);
+        GameHost.Act("wait 60");
+        Assert.Equal(1f, shape.color.a);
         TestData.AssertNoErrors();
     }
 
