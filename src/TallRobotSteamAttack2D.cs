@@ -148,14 +148,17 @@ public class TallRobotSteamAttack2D : NormalMovement2D
   */
   public override void ExitBehaviour( float dt, CharacterState toState )
   {
-    // Coroutines are stopped last; a running routine cannot resume in this frame, so the order
-    // still leaves harm untouched by this exit.
+    // Coroutines are stopped last; harm is switched off here because the routine that would
+    // clear it does not get to finish.
     base.ExitBehaviour( dt, toState );
 
     toolkitReference.ToolkitProfile = null;
     movementBlock = MovementBlock.allAllowed;
     particles.Stop( true, ParticleSystemStopBehavior.StopEmitting );
+    if (currentState == State.EnablingHarm || currentState == State.Harming)
+      vapor.Stop();
     currentState = State.Done;
+    harmBody.Harming = false;
 
     StopAllCoroutines();
   }

@@ -231,6 +231,22 @@ public class RobotEnemyTests
     }
 
     [Fact]
+    public void J26_the_tall_robot_killed_while_its_body_harms_stops_harming()
+    {
+        Savior();
+        var steamer = Object.Instantiate(SteamRobot(), new Vector3(-5f, 0f), Quaternion.identity).GetComponent<TallRobotSteamAttack2D>();
+        StepUntil(() => steamer.harmBody.Harming, 300, "the body harms");
+
+        // Spikes under it while it harms: it dies, and neither its body nor its steam harms any more.
+        Build.Scene(() => Bosses.Harm(Build.Root("Spikes", steamer.transform.position), "Harm", new Vector3(0f, 0.5f), Vector2.one, Harm2D.HarmType.Spikes, harming: true))();
+        StepUntil(() => State(steamer.gameObject) is Dead2D, 10, "the robot dies");
+        Assert.False(steamer.harmBody.Harming);
+        Assert.False(steamer.vapor.harm.Harming);
+        Assert.False(FMODStandIn.Last("event:/Enemies/TallRobot/Steam").IsPlaying);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
     public void J26_the_tall_robots_bulb_grows_its_ball_near_the_savior_holds_and_shrinks_it_then_it_walks_on_and_dies_of_slashes()
     {
         var savior = Savior();
