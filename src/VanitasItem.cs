@@ -14,11 +14,11 @@ public class VanitasItem : IDScriptableObject
 	public LocalizedString loc_name_desc;
 	
 	public int getCollectablesCount(SaveGame sg) {
-		// Counts each matching entry in collectedItems, so duplicates there count more than once.
+		// Counts each dependant item present in collectedItems once.
 		var collected = sg.collectedItems;
 		int count = 0;
-		for(int i = 0; i < collected.Count; i++) {
-			if (dependantItems.Contains(collected[i]))
+		for(int i = 0; i < dependantItems.Count; i++) {
+			if (collected.Contains(dependantItems[i]))
 				count++;
 		}
 		return count;
@@ -37,8 +37,14 @@ public class VanitasItem : IDScriptableObject
 	public bool areAllCollectablesDone(SaveGame sg) {
 		// An item with no dependants is never reported done or delivered.
 		if (dependantItems.Count <= 0) return false;
-		// >= rather than == because duplicates can push the count past the list size.
-		return getCollectablesCount(sg) >= dependantItems.Count;
+		// Each dependant item must itself be present; duplicates cannot stand in for a missing one.
+		var collected = sg.collectedItems;
+		for(int i = 0; i < dependantItems.Count; i++) {
+			if (!collected.Contains(dependantItems[i])) {
+				return false;
+			}
+		}
+		return true;
 	}
 
 	public bool areAllCollectablesDelivered(SaveGame sg) {

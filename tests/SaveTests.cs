@@ -113,6 +113,22 @@ public class SaveTests
     }
 
     [Fact]
+    public void J3_a_page_saved_twice_does_not_stand_in_for_a_missing_one_of_the_vanitas()
+    {
+        PlayerMovementTests.EnterStartScene();
+        // The scene's vanitas with a second page; the save holds the first page twice.
+        var second = Build.Asset<CollectableItem>("page.second", p => p.Id = "page.second");
+        GameAssets.Vanitas.dependantItems.Add(second);
+        var save = SaveGameManager.Instance.CurrentSave;
+        save.collectedItems.AddRange(new[] { GameAssets.Page, GameAssets.Page });
+        Assert.False(Lua.Run("return IsVanitasReady()").AsBool);
+
+        save.collectedItems.Add(second);
+        Assert.True(Lua.Run("return IsVanitasReady()").AsBool);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
     public void J3_a_missing_or_empty_slot_file_gives_the_default_save()
     {
         GameHost.Boot(TestData.NewFolder());
