@@ -11,7 +11,7 @@ namespace PlayEveryWare.EpicOnlineServices
 
     /// <summary>
     /// A sub-manager told about Connect logins. Holds no member: src/EpicAchievementManager.cs
-    /// implements it with an empty body and nothing here logs in (see shared/MENDS.md).
+    /// implements it with an empty body and nothing here logs in.
     /// </summary>
     public interface IEOSOnConnectLogin
     {
