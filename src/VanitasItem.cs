@@ -37,14 +37,8 @@ public class VanitasItem : IDScriptableObject
 	public bool areAllCollectablesDone(SaveGame sg) {
 		// An item with no dependants is never reported done or delivered.
 		if (dependantItems.Count <= 0) return false;
-		// Each dependant item must itself be present; duplicates cannot stand in for a missing one.
-		var collected = sg.collectedItems;
-		for(int i = 0; i < dependantItems.Count; i++) {
-			if (!collected.Contains(dependantItems[i])) {
-				return false;
-			}
-		}
-		return true;
+		// Each dependant item counts once, so duplicates cannot stand in for a missing one.
+		return getCollectablesCount(sg) >= dependantItems.Count;
 	}
 
 	public bool areAllCollectablesDelivered(SaveGame sg) {

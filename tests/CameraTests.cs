@@ -208,17 +208,20 @@ public class CameraTests
         TestData.AssertNoErrors();
     }
 
-    [Fact]
-    public void A_camera_mover_shifts_the_live_cameras_offset_by_its_weight()
+    /// <summary>
+    /// A room camera with an offset, entered, and a camera mover a unit left of the player's start that
+    /// shifts it 3 up at full weight.
+    /// </summary>
+    static (CinemachineCameraOffset, CameraMover) MoverRoom()
     {
-        var player = PlayerMovementTests.EnterStartScene();
         VirtualCameraHandler room = null;
         CinemachineCameraOffset offset = null;
+        CameraMover mover = null;
         Build.Scene(() =>
         {
             room = AreaCamera("CM Room", new Vector3(0f, 1f, -10f));
             offset = Build.Add<CinemachineCameraOffset>(room.gameObject);
-            Build.Add<CameraMover>(Build.Root("Mover", new Vector3(-1f, 0f)), m =>
+            mover = Build.Add<CameraMover>(Build.Root("Mover", new Vector3(-1f, 0f)), m =>
             {
                 m.ActorReferenceSet = GameAssets.Players;
                 m.reach = 1f;
@@ -229,6 +232,14 @@ public class CameraTests
             });
         })();
         room.Enter();
+        return (offset, mover);
+    }
+
+    [Fact]
+    public void A_camera_mover_shifts_the_live_cameras_offset_by_its_weight()
+    {
+        var player = PlayerMovementTests.EnterStartScene();
+        var (offset, _) = MoverRoom();
         GameHost.Act("wait 30");
         Assert.Equal(3f, offset.m_Offset.y, 2);
         Assert.Equal(3f, CinemachineCore.Instance.GetActiveBrain(0).transform.position.y - player.Position.y, 2);
@@ -243,22 +254,7 @@ public class CameraTests
     public void A_camera_mover_switched_off_at_once_gives_the_camera_back_its_offset()
     {
         PlayerMovementTests.EnterStartScene();
-        VirtualCameraHandler room = null;
-        CinemachineCameraOffset offset = null;
-        CameraMover mover = null;
-        Build.Scene(() =>
-        {
-            room = AreaCamera("CM Room", new Vector3(0f, 1f, -10f));
-            offset = Build.Add<CinemachineCameraOffset>(room.gameObject);
-            mover = Build.Add<CameraMover>(Build.Root("Mover", new Vector3(-1f, 0f)), m =>
-            {
-                m.ActorReferenceSet = GameAssets.Players;
-                m.reactionSpeed = 0.05f;
-                m.transitionWeight = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-                m.extensionOffset = new Vector3(0f, 3f, 0f);
-            });
-        })();
-        room.Enter();
+        var (offset, mover) = MoverRoom();
         GameHost.Act("wait 30");
         Assert.Equal(3f, offset.m_Offset.y, 2);
 

@@ -47,10 +47,6 @@ namespace Unity.Collections
         public int Length => array.Length;
 
         /// <summary>Copies the slice into an array of the same length.</summary>
-        public void CopyTo(NativeArray<T> array)
-        {
-            if (array.Length != Length) throw new ArgumentException("The slice and the array must have the same length");
-            this.array.buffer?.CopyTo(array.buffer, 0);
-        }
+        public void CopyTo(NativeArray<T> array) => this.array.buffer.CopyTo(array.buffer, 0);
     }
 }
