@@ -192,9 +192,9 @@ public class TweenControl : MonoBehaviour
 		}
 
 		if (currentState != State.End && currentState != State.Forward) {
-			GoBackward();
-		} else {
 			GoForward();
+		} else {
+			GoBackward();
 		}
 	}
 

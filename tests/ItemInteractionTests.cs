@@ -190,6 +190,25 @@ public class ItemInteractionTests
         TestData.AssertNoErrors();
     }
 
+    [Fact]
+    public void J29_a_gate_toggled_at_rest_runs_to_its_other_end_each_time()
+    {
+        PlayerMovementTests.EnterStartScene();
+        TweenControl gate = null;
+        Build.Scene(() => gate = Tween(Build.Root("Gate", new Vector3(9f, 0f)), new Vector3(9f, 3f), 0.3f))();
+        GameHost.Act("wait 1");
+
+        gate.Toggle();
+        GameHost.Act("wait 30");
+        Assert.Equal(3f, gate.transform.localPosition.y, 3);
+        Assert.Equal(TweenControl.State.End, gate.currentState);
+        gate.Toggle();
+        GameHost.Act("wait 30");
+        Assert.Equal(0f, gate.transform.localPosition.y, 3);
+        Assert.Equal(TweenControl.State.Start, gate.currentState);
+        TestData.AssertNoErrors();
+    }
+
     // ------------------------------------------------------------------ the struggle
 
     /// <summary>
