@@ -93,6 +93,7 @@ public class PlayAnimation2D : CharacterState
     float movementCursor = 0;
 
     Action onExitEvent;
+    Action nextOnExitEvent;
 
     /// <summary>
     /// Queues the request; if this state is already active it re-enters itself so the new clip
@@ -107,8 +108,9 @@ public class PlayAnimation2D : CharacterState
         if(CharacterStateController.CurrentState == this) {
             forceExit = true;
         }
-        // Replaces any earlier exit callback, even with null.
-        onExitEvent = onExit;
+        // Replaces any earlier callback of a request not yet entered, even with null; a playing
+        // animation keeps its own until it exits.
+        nextOnExitEvent = onExit;
     }
 
     public void ExitAnimationState() {
@@ -172,6 +174,7 @@ public class PlayAnimation2D : CharacterState
     {
         current = next;
         next = null;
+        onExitEvent = nextOnExitEvent;
         movementCursor = 0;
 
         if(current.Position != null)

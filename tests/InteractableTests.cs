@@ -167,6 +167,25 @@ public class InteractableTests
     static Image Slot(WorldItemUI hud) => hud.itemTemplate.transform.GetChild(0).GetComponent<Image>();
 
     [Fact]
+    public void J29_an_animation_asked_for_while_another_plays_leaves_each_its_own_exit_callback()
+    {
+        var player = PlayerMovementTests.EnterStartScene();
+        var state = player.CharacterStateController.GetComponent<PlayAnimation2D>();
+        var interact = new PlayAnimation2D.AnimationRequest { Name = "Interact", ExitOnFinished = true };
+        int first = 0, second = 0;
+
+        state.PlayAnimation(interact, () => first++);
+        GameHost.Act("wait 5");
+        state.PlayAnimation(interact, () => second++);
+        GameHost.Act("wait 5");
+        Assert.Equal((1, 0), (first, second));
+        Assert.IsType<PlayAnimation2D>(player.CharacterStateController.CurrentState);
+        GameHost.Act("wait 120");
+        Assert.Equal((1, 1), (first, second));
+        Assert.IsType<NormalMovement2D>(player.CharacterStateController.CurrentState);
+    }
+
+    [Fact]
     public void J29_the_lever_opens_the_door_to_the_key_and_the_key_opens_the_chest_items_landing_in_the_save_and_the_hud()
     {
         var player = PlayerMovementTests.EnterStartScene();
