@@ -115,14 +115,15 @@ public class Projectile : MonoBehaviour
 
     /// <summary>
     /// A null argument stops vertical tracking. Otherwise the current vertical gap is stored, e.g.
-    /// t at y=10 and body at y=7 gives YOffset 3, so the projectile stays 3 below t.
+    /// t at y=10 and the projectile's transform, where the shooter has just put it, at y=7 gives
+    /// YOffset 3, so the projectile stays 3 below t. The body's own position lags until physics runs.
     /// </summary>
     public void SetYOffset(Transform t)
     {
         keepYOffsetFrom = t;
         if(keepYOffsetFrom != null)
         {
-            YOffset = t.transform.position.y - body.position.y;
+            YOffset = t.transform.position.y - body.transform.position.y;
         }
 
     }
