@@ -160,12 +160,12 @@ public class RayBlockerTurn : MonoBehaviour, IOppenable
         
         yield return new WaitForSeconds(time);
         
-        // Only the latest blast restores the forward ray and stops the timer; an overlapped
-        // earlier run does nothing here.
+        // Only the latest blast restores the forward ray (if spark, ray and open cover remain) and
+        // stops the timer; an overlapped earlier run does nothing here.
         if (index == coroutineIndex)
         {
             setExitRayTurn(false);
-            setExitRayForward(true);
+            setExitRayForward(SparkAndRay && open);
             timer.StopTimer();
         }
     }

@@ -252,4 +252,45 @@ public class RayTests
         Assert.True(sounds.isPlaying(idle), "the forward ray's idle loop plays again");
         TestData.AssertNoErrors();
     }
+
+    [Fact]
+    public void J31_a_splitter_whose_spark_is_taken_out_during_a_blast_does_not_send_the_ray_forward_when_it_ends()
+    {
+        PlayerMovementTests.EnterStartScene();
+        NewRayEvents();
+        var idle = FMODStandIn.Event("event:/Ray/Idle");
+        LighthouseRay forward = null, turned = null;
+        RayBlockerTurn splitter = null;
+        Build.Scene(() =>
+        {
+            Ray(Build.Root("Lighthouse", new Vector3(-10f, 2f)), true);
+            var go = Solid("Splitter", new Vector3(-4f, 2f), Vector2.one);
+            forward = Ray(Build.Child(go, "Forward", new Vector3(0.5f, 0f)), false);
+            turned = Ray(Build.Child(go, "Turn", new Vector3(0f, 0.5f)), false);
+            var timerGo = Build.Child(go, "Timer");
+            splitter = Build.Add<RayBlockerTurn>(go, r =>
+            {
+                r.startsWithSpark = true;
+                r.exitRayForward = forward;
+                r.exitRayTurn = turned;
+                r.timer = Build.Add<Timer>(timerGo, t => t.UIElement = Build.Add<UnityEngine.UI.Image>(timerGo));
+                r.coverAnim = Cover(go);
+                r.enterGlass = Build.Child<SpriteRenderer>(go, "EnterGlass");
+                r.soundIdle = idle;
+            });
+            OnRay(go, splitter, nameof(RayBlockerTurn.setRayHitting));
+        })();
+        var sounds = splitter.GetComponent<FMODEventPlayer>();
+        GameHost.Act("wait 70");
+        Assert.True(forward.enabled);
+
+        splitter.TurnOnFor(1f);
+        GameHost.Act("wait 30");
+        splitter.removeSpark();
+        GameHost.Act("wait 35");
+        Assert.False(turned.enabled);
+        Assert.False(forward.enabled, "no spark is in");
+        Assert.False(sounds.isPlaying(idle));
+        TestData.AssertNoErrors();
+    }
 }
