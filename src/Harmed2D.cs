@@ -202,9 +202,12 @@ public class Harmed2D : NormalMovement2D
 			// Forced harms bypass immunity and the protection window, and they always enter the
 			// state unless the reaction is visual only.
 			deathType = getDeathType( ForcedHarm );
+			// a forced harm has no Harm2D of its own
+			currentHarm = null;
 
 			if( visualReactionOnly )
 				{
+				ForcedHarm = Harm2D.HarmType.None;
 				doVisualReaction();
 				getHitSoundEvent.PlayOneShot( CharacterActor );
 				return false;
@@ -245,6 +248,7 @@ public class Harmed2D : NormalMovement2D
 
 				if( visualReactionOnly )
 					{
+					lastEnteredTime = Time.time;
 					doVisualReaction();
 					getHitSoundEvent.PlayOneShot( CharacterActor );
 					return false;
@@ -418,10 +422,12 @@ public class Harmed2D : NormalMovement2D
 				// Damage that uses up the remaining time is lethal unless time is about to be
 				// added. For example, with 1.5 s left and Damage 2, the character dies; with 3 s
 				// left, it survives with 1 s.
-				bool mustDie = playerTimer != null && playerTimer.TimeLeft <= currentHarm.Damage && !playerTimer.aboutToGetTime;
+				// A forced harm has no Harm2D, so it takes no time.
+				float damage = currentHarm != null ? currentHarm.Damage : 0f;
+				bool mustDie = playerTimer != null && playerTimer.TimeLeft <= damage && !playerTimer.aboutToGetTime;
 				diedAfterHarm = mustDie;
 				if( playerTimer != null )
-					playerTimer.RemoveTime( currentHarm.Damage );
+					playerTimer.RemoveTime( damage );
 
 				if( mustDie )
 					{
@@ -498,6 +504,9 @@ public class Harmed2D : NormalMovement2D
 
 			disableOnDeath.DisableAll();
 			}
+
+		// The forced harm is taken now; one forced while in this state stays for the next check.
+		ForcedHarm = Harm2D.HarmType.None;
 		}
 
 	private string getHarmName()
@@ -532,7 +541,10 @@ public class Harmed2D : NormalMovement2D
 		{
 		Vector3 dir;
 
-		if( currentHarm.harmDirectionMode == Harm2D.HarmDirectionMode.Velocity )
+		// A forced harm has no source, so it pushes back from the facing.
+		if( currentHarm == null )
+			dir = -CharacterActor.Forward;
+		else if( currentHarm.harmDirectionMode == Harm2D.HarmDirectionMode.Velocity )
 			{
 			if( currentHarm.harmingActor != null && currentHarm.harmingActor.Velocity.magnitude > 0.01f )
 				dir = currentHarm.harmingActor.Velocity.normalized;

@@ -252,6 +252,57 @@ public class CombatTests
         TestData.AssertNoErrors();
     }
 
+    [Fact]
+    public void A_forced_harm_the_boy_is_harmed_by_knocks_him_back_from_his_facing_once_and_takes_no_time()
+    {
+        var boy = PlayerMovementTests.EnterStartScene();
+        var harmed = boy.CharacterStateController.GetComponent<Harmed2D>();
+        harmed.HarmedBy.Add(Harm2D.HarmType.Electricity);
+        harmed.ForcedHarm = Harm2D.HarmType.Electricity;
+        GameHost.Act("wait 2");
+        Assert.IsType<Harmed2D>(boy.CharacterStateController.CurrentState);
+        Assert.True(boy.Velocity.x < -2f && boy.Velocity.y > 1f, $"velocity {boy.Velocity}");
+
+        GameHost.Act("wait 150");
+        Assert.IsType<NormalMovement2D>(boy.CharacterStateController.CurrentState);
+        Assert.Equal(5f, boy.GetComponentInChildren<PlayerTimer>(true).TimeLeft);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
+    public void A_forced_death_while_standing_in_a_harm_that_is_not_harming_is_told_by_the_forced_harm()
+    {
+        var boy = PlayerMovementTests.EnterStartScene();
+        var dead = Deaths();
+        Build.Scene(() => Hazard("Dormant", boy.Position, Harm2D.HarmType.DeadlyHit).Harming = false)();
+        GameHost.Act("wait 10");
+        boy.CharacterStateController.GetComponent<Harmed2D>().ForcedHarm = Harm2D.HarmType.TimeIsUp;
+        GameHost.Act("wait 1");
+        Assert.Equal("TimeIsUp", dead()?.harmEntityName);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
+    public void A_visual_only_reaction_flashes_once_for_a_forced_harm_and_once_on_stepping_into_a_harm()
+    {
+        var boy = PlayerMovementTests.EnterStartScene();
+        var harmed = boy.CharacterStateController.GetComponent<Harmed2D>();
+        harmed.visualReactionOnly = true;
+        harmed.ForcedHarm = Harm2D.HarmType.Electricity;
+        GameHost.Act("wait 2");
+        Assert.Equal(Color.red, harmed.sprite.color);
+        GameHost.Act("wait 30");
+        Assert.Equal(Color.white, harmed.sprite.color);
+
+        Build.Scene(() => Hazard("Bug", boy.Position, Harm2D.HarmType.Hit))();
+        GameHost.Act("wait 2");
+        Assert.Equal(Color.red, harmed.sprite.color);
+        GameHost.Act("wait 30");
+        Assert.Equal(Color.white, harmed.sprite.color);
+        Assert.IsType<NormalMovement2D>(boy.CharacterStateController.CurrentState);
+        TestData.AssertNoErrors();
+    }
+
     /// <summary>
     /// A small enemy standing (or, without gravity, hovering) at `at`: its idle state goes to Dead2D
     /// when its crush detector, a trigger on its top, is hit by something that crushes.
