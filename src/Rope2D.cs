@@ -356,8 +356,11 @@ public class Rope2D : IndexedMonoBehaviour<Rope2D>, IGrabbable
         // Two extra points are kept for the top cap and the repeated bottom point.
         linePositions = new Vector3[chainHingedCapsules.Length + 2];
 
-        this.RopeRenderer.positionCount = linePositions.Length;
-        this.RopeRenderer.useWorldSpace = true;
+        if (RopeRenderer != null)
+        {
+            this.RopeRenderer.positionCount = linePositions.Length;
+            this.RopeRenderer.useWorldSpace = true;
+        }
 
         freeLimits = new JointAngleLimits2D
         {

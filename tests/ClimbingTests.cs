@@ -448,6 +448,31 @@ public class ClimbingTests
     }
 
     [Fact]
+    public void J14_a_rope_without_a_line_renderer_is_set_up_and_can_be_grabbed()
+    {
+        var player = PlayerMovementTests.EnterStartScene();
+        Rope2D rope = null;
+        Build.Scene(() =>
+        {
+            var go = Chain(new Vector3(2.5f, 5f), 8);
+            rope = Build.Add<Rope2D>(go, r =>
+            {
+                r.Length = 8;
+                r.atachedTo = go.GetComponent<Rigidbody2D>();
+            });
+        })();
+        GameHost.Act("wait 80");
+        Assert.Equal(100f, rope.TopHinge.hinge.limits.max);
+
+        Hold("move_h", 1f);
+        GameHost.Act("Jump 20");
+        Hold("move_h", 0f);
+        GameHost.Act("wait 60");
+        Assert.Equal("RopeClimbing2D", State(player));
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
     public void J14_a_rope_renderer_draws_its_chain_and_keeps_it_under_its_threshold()
     {
         PlayerMovementTests.EnterStartScene();
