@@ -182,8 +182,8 @@ public class MusicTrack : MonoBehaviour {
 
     float scaledVolume (float vol) {
         // Converts linear gain to decibels, with zero or less mapped to -80 dB. Example: 0.5 gives
-        // 20·ln(0.5), about -13.9.
-        return (vol <= 0) ? -80f : Mathf.Log(vol) * 20;
+        // 20·log10(0.5), about -6.0.
+        return (vol <= 0) ? -80f : Mathf.Log10(vol) * 20;
     }
 
     void stopCoroutines (List<Coroutine> list) {
@@ -216,11 +216,11 @@ public class MusicTrack : MonoBehaviour {
                 currentClipSection = order.section;
 
                 var newSource = secondaryAudioSource;
-                // The incoming source is stopped before its position and clip are set, so it
+                // The incoming source is stopped before its clip and position are set, so it
                 // starts clean at that sample.
                 newSource.Stop();
-                newSource.timeSamples = order.specificStartTime ? order.startSample : currentClipSection.startSample;
                 newSource.clip = currentClipSection.clip;
+                newSource.timeSamples = order.specificStartTime ? order.startSample : currentClipSection.startSample;
                 newSource.volume = 1f;
 
                 if (order.specificVolume) {
@@ -268,6 +268,7 @@ public class MusicTrack : MonoBehaviour {
     }
 
     public void Stop() {
+        currentClipSection = null;
         audioSourceExit.Stop();
         audioSource1.Stop();
         audioSource2.Stop();
@@ -299,6 +300,7 @@ public class MusicTrack : MonoBehaviour {
             return;
 
         muted = false;
+        stopCoroutines(mixerCoroutines);
         mixerGroup.audioMixer.SetFloat(volumeParamName, scaledVolume(currentVolume));
     }
 

@@ -151,4 +151,57 @@ public class AudioTests
         Assert.Equal(-80f, muted);
         TestData.AssertNoErrors();
     }
+
+    [Fact]
+    public void J35_a_new_section_starts_at_its_start_sample_and_stays_silent_after_stop()
+    {
+        GameHost.Boot(TestData.NewFolder(), TestScene);
+        var trackOrder = Build.Asset<TrackOrderGameEvent>("MusicTrackOrder");
+        var group = MusicGroup(out _);
+        MusicTrack track = null;
+        TrackOrderGameEventTrigger play = null;
+        Build.Scene(() =>
+        {
+            track = Build.Add<MusicTrack>(Build.Root("MusicTrack"), t => { t.mixerGroup = group; t.actionEvent = trackOrder; });
+            play = Build.Add<TrackOrderGameEventTrigger>(Build.Root("Orders"), t => { t.gameEvent = trackOrder; t.payload = NewClip("theme"); });
+        })();
+        play.payload.newClip.section.customStart = true;
+        play.payload.newClip.section.customStartSample = 44100 * 10;
+
+        play.Trigger();
+        EngineStandIn.Step(2);
+        Assert.InRange(Playing(track, "theme").timeSamples, 44100 * 10, 44100 * 11);
+        track.Stop();
+        EngineStandIn.Step(2);
+        Assert.False(Playing(track, "theme").isPlaying);
+        TestData.AssertNoErrors();
+    }
+
+    [Fact]
+    public void J35_half_volume_is_about_minus_six_decibels_and_an_unmute_order_stops_a_mute_fade()
+    {
+        GameHost.Boot(TestData.NewFolder(), TestScene);
+        var trackOrder = Build.Asset<TrackOrderGameEvent>("MusicTrackOrder");
+        var group = MusicGroup(out var mixer);
+        MusicTrack track = null;
+        TrackOrderGameEventTrigger half = null, unmute = null;
+        Build.Scene(() =>
+        {
+            track = Build.Add<MusicTrack>(Build.Root("MusicTrack"), t => { t.mixerGroup = group; t.actionEvent = trackOrder; });
+            var orders = Build.Root("Orders");
+            half = Build.Add<TrackOrderGameEventTrigger>(orders, t => { t.gameEvent = trackOrder; t.payload = new TrackOrder { action = TrackOrder.Action.SetVolume, volume = 0.5f }; });
+            unmute = Build.Add<TrackOrderGameEventTrigger>(orders, t => { t.gameEvent = trackOrder; t.payload = new TrackOrder { action = TrackOrder.Action.UnMute }; });
+        })();
+
+        half.Trigger();
+        mixer.GetFloat("volume", out float set);
+        Assert.Equal(-6.02f, set, 2);
+        track.Mute(2f);
+        EngineStandIn.Step(30);
+        unmute.Trigger();
+        EngineStandIn.Step(30);
+        mixer.GetFloat("volume", out float unmuted);
+        Assert.Equal(-6.02f, unmuted, 2);
+        TestData.AssertNoErrors();
+    }
 }
