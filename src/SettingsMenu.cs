@@ -201,7 +201,7 @@ public class SettingsMenu : MonoBehaviour
         /// </summary>
         private static float scaledVolume(float vol) {
             if(vol <= 0.0) return -80;
-            return Mathf.Log(vol) * 20;
+            return Mathf.Log10(vol) * 20;
         }
 
         public static float MasterVolume

@@ -198,31 +198,29 @@ public class RayTests
         TestData.AssertNoErrors();
     }
 
-    [Fact]
-    public void J31_a_splitter_turns_the_ray_aside_for_a_blast_then_sends_it_forward_again_with_its_idle_sound()
+    /// <summary>
+    /// A lighthouse ray (from x -10) into a splitter at (-4, 2) holding a spark, sending its ray on
+    /// forward or turned up for a blast onto a ceiling, with its timer, cover, glasses and idle sound.
+    /// </summary>
+    static RayBlockerTurn Splitter(EventReference idle)
     {
-        PlayerMovementTests.EnterStartScene();
         NewRayEvents();
-        var idle = FMODStandIn.Event("event:/Ray/Idle");
-        LighthouseRay forward = null, turned = null;
         RayBlockerTurn splitter = null;
-        Timer timer = null;
         Build.Scene(() =>
         {
             Ray(Build.Root("Lighthouse", new Vector3(-10f, 2f)), true);
             var go = Solid("Splitter", new Vector3(-4f, 2f), Vector2.one);
-            forward = Ray(Build.Child(go, "Forward", new Vector3(0.5f, 0f)), false);
+            var forward = Ray(Build.Child(go, "Forward", new Vector3(0.5f, 0f)), false);
             var turnGo = Build.Child(go, "Turn", new Vector3(0f, 0.5f));
             turnGo.transform.rotation = Quaternion.Euler(0f, 0f, 90f);
-            turned = Ray(turnGo, false);
+            var turned = Ray(turnGo, false);
             var timerGo = Build.Child(go, "Timer");
-            timer = Build.Add<Timer>(timerGo, t => t.UIElement = Build.Add<UnityEngine.UI.Image>(timerGo));
             splitter = Build.Add<RayBlockerTurn>(go, r =>
             {
                 r.startsWithSpark = true;
                 r.exitRayForward = forward;
                 r.exitRayTurn = turned;
-                r.timer = timer;
+                r.timer = Build.Add<Timer>(timerGo, t => t.UIElement = Build.Add<UnityEngine.UI.Image>(timerGo));
                 r.coverAnim = Cover(go);
                 r.enterGlass = Build.Child<SpriteRenderer>(go, "EnterGlass");
                 r.exitGlassForward = Build.Child<SpriteRenderer>(go, "ExitForward");
@@ -232,6 +230,17 @@ public class RayTests
             OnRay(go, splitter, nameof(RayBlockerTurn.setRayHitting));
             Solid("Ceiling", new Vector3(-4f, 8f), new Vector2(4f, 1f));
         })();
+        return splitter;
+    }
+
+    [Fact]
+    public void J31_a_splitter_turns_the_ray_aside_for_a_blast_then_sends_it_forward_again_with_its_idle_sound()
+    {
+        PlayerMovementTests.EnterStartScene();
+        var idle = FMODStandIn.Event("event:/Ray/Idle");
+        var splitter = Splitter(idle);
+        LighthouseRay forward = splitter.exitRayForward, turned = splitter.exitRayTurn;
+        Timer timer = splitter.timer;
         var sounds = splitter.GetComponent<FMODEventPlayer>();
         GameHost.Act("wait 70");
         Assert.True(forward.enabled);
@@ -257,29 +266,9 @@ public class RayTests
     public void J31_a_splitter_whose_spark_is_taken_out_during_a_blast_does_not_send_the_ray_forward_when_it_ends()
     {
         PlayerMovementTests.EnterStartScene();
-        NewRayEvents();
         var idle = FMODStandIn.Event("event:/Ray/Idle");
-        LighthouseRay forward = null, turned = null;
-        RayBlockerTurn splitter = null;
-        Build.Scene(() =>
-        {
-            Ray(Build.Root("Lighthouse", new Vector3(-10f, 2f)), true);
-            var go = Solid("Splitter", new Vector3(-4f, 2f), Vector2.one);
-            forward = Ray(Build.Child(go, "Forward", new Vector3(0.5f, 0f)), false);
-            turned = Ray(Build.Child(go, "Turn", new Vector3(0f, 0.5f)), false);
-            var timerGo = Build.Child(go, "Timer");
-            splitter = Build.Add<RayBlockerTurn>(go, r =>
-            {
-                r.startsWithSpark = true;
-                r.exitRayForward = forward;
-                r.exitRayTurn = turned;
-                r.timer = Build.Add<Timer>(timerGo, t => t.UIElement = Build.Add<UnityEngine.UI.Image>(timerGo));
-                r.coverAnim = Cover(go);
-                r.enterGlass = Build.Child<SpriteRenderer>(go, "EnterGlass");
-                r.soundIdle = idle;
-            });
-            OnRay(go, splitter, nameof(RayBlockerTurn.setRayHitting));
-        })();
+        var splitter = Splitter(idle);
+        LighthouseRay forward = splitter.exitRayForward, turned = splitter.exitRayTurn;
         var sounds = splitter.GetComponent<FMODEventPlayer>();
         GameHost.Act("wait 70");
         Assert.True(forward.enabled);
